@@ -1,0 +1,40 @@
+using System;
+namespace BelbeVo.Entities
+{
+    /// <summary>
+    /// A call that was not answered. The time is taken when the object is created, not passed in.
+    /// </summary>
+    public class MissedSIPCall
+    {
+        private string displayName;
+        private string address;
+        private DateTime when;
+        public MissedSIPCall(string dn,string ad){
+            this.displayName=dn;
+            this.address=ad;
+            // Local time, so it follows the machine's clock and time zone.
+            this.when=DateTime.Now;
+        }
+        public string DisplayName
+        {
+            get
+            {
+                return displayName;
+            }
+        }
+        public string Address
+        {
+            get{
+            return address;
+            }
+        }
+
+
+        public DateTime When
+        {
+            get{
+            return when;
+            }
+        }
+    }
+}
