@@ -72,7 +72,7 @@ namespace BelbeVo.Tests
 					keys += button.Data + " ";
 			}
 			foreach (string act in Actions)
-				Assert.Contains(act, clicked);
+				Assert.True(clicked.Contains(act), act);
 			Assert.Equal("1 2 3 4 5 6 7 8 9 * 0+ # ", keys);
 		}
 
