@@ -8,5 +8,23 @@ namespace BelbeVo.Entities
         private string reciever;
         private string body;
         private string replyTo;
+
+        public string Reciever
+        {
+            get { return reciever; }
+            set { reciever = value; }
+        }
+
+        public string Body
+        {
+            get { return body; }
+            set { body = value; }
+        }
+
+        public string ReplyTo
+        {
+            get { return replyTo; }
+            set { replyTo = value; }
+        }
     }
 }

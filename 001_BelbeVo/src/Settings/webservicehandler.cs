@@ -358,5 +358,26 @@ namespace BelbeVo.Settings
             welvotec.updatePassword(pin, password, newPassword);
             return true;
         }
+
+        /// <summary>
+        /// True when the service took the message; on failure status tells why.
+        /// </summary>
+        public bool SendSMS(string pin, string password, SMS sms, ref string status)
+        {
+            try
+            {
+                welvotec.sendSMS(pin, password, sms.Reciever, sms.Body, sms.ReplyTo);
+                return true;
+            }
+            catch (WebException)
+            {
+                status = "Could not connect to server, check your network.";
+            }
+            catch (SoapException s)
+            {
+                status = parseSoapException(s.Message);
+            }
+            return false;
+        }
     }
 }
