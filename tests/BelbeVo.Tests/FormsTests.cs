@@ -1,9 +1,13 @@
 using System;
 using System.Collections;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using BelbeVo.Entities;
+using BelbeVo.Forms.Messaging;
+using BelbeVo.Settings;
+using Welvotec;
 using Xunit;
 
 namespace BelbeVo.Tests
@@ -53,6 +57,39 @@ namespace BelbeVo.Tests
 					Thread.Sleep(20);
 				}
 				Assert.False(notifier.Visible);
+			}
+		}
+
+		[Fact]
+		public void SendSMSReachesTheServiceAndShowsItsFault()
+		{
+			WelvotecServer server = new WelvotecServer(18140);
+			server.Start();
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:18140");
+			WelvotecRegistrySetting.Pin = "1234";
+			WelvotecRegistrySetting.Password = "secret";
+			try
+			{
+				using (frmSendSMS form = new frmSendSMS())
+				{
+					form.Show();
+					form.Controls["receiverTextBox"].Text = "+46701112233";
+					form.Controls["bodyTextBox"].Text = "Hello";
+					form.Controls["replyToTextBox"].Text = "+46701234567";
+					((Button)form.Controls["sendButton"]).PerformClick();
+					SentSMS sent = (SentSMS)server.Messages[0];
+					Assert.Equal("1234 +46701112233 Hello +46701234567", sent.Pin + " " + sent.Receiver + " " + sent.Body + " " + sent.ReplyTo);
+					Assert.Equal("Message sent.", form.Controls["status"].Text);
+
+					form.Controls["receiverTextBox"].Text = "";
+					((Button)form.Controls["sendButton"]).PerformClick();
+					Assert.Equal("Invalid number format.", form.Controls["status"].Text);
+					Assert.Single(server.Messages);
+				}
+			}
+			finally
+			{
+				server.Stop();
 			}
 		}
 	}
