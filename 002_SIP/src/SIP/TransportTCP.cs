@@ -313,7 +313,7 @@ namespace SIP {
 						sock = null;
 						continue;
 					}
-					Logger.Log(LogLevel.ERR, "Failed to bind to local address: " + e.Message + " - " + e.ErrorCode);
+					Logger.Log(LogLevel.ERROR, "Failed to bind to local address: " + e.Message + " - " + e.ErrorCode);
 					sock.Close();
 					this.Unlock();
 					return false;

@@ -122,7 +122,7 @@ namespace SIP {
 				try {
 					Message mess = Message.Parse(msg);
 					
-					if (mess.type == Message.MessageType.REQUEST) {
+					if (mess.type == Message.MessageType.Request) {
 						RequestMessage req;
 						ViaHeader via;
 						IPHostEntry vhost;
@@ -240,7 +240,7 @@ namespace SIP {
 						sock = null;
 						continue;
 					}
-					Logger.Log(LogLevel.ERR, "Failed to bind to local address: " + e.Message + " - " + e.ErrorCode);
+					Logger.Log(LogLevel.ERROR, "Failed to bind to local address: " + e.Message + " - " + e.ErrorCode);
 					sock.Close();
 					this.Unlock();
 					return false;
@@ -276,7 +276,7 @@ namespace SIP {
 
 			this.Lock();
 
-			if (msg.type == Message.MessageType.REQUEST) {
+			if (msg.type == Message.MessageType.Request) {
 				RequestMessage req = (RequestMessage) msg;
 				Logger.Log(LogLevel.DEBUG, "<--- " + req.method + " " + req.reqURI + " " + req.sipVer + " (" + ip + ":" + port + ")");
 			} else {

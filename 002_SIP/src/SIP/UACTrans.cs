@@ -119,7 +119,7 @@ namespace SIP
 		        // The destination comes from the first Route entry if one exists, otherwise from
 		        // the proxy when it is forced or when the target is not a local IPv4 address,
 		        // otherwise from the Request-URI itself.
-		        RouteHeader rh = (RouteHeader)msg.FindHeader (Header.HeaderType.Route);
+		        RouteHeader rh = (RouteHeader)msg.FindHeader (Header.HeaderType.Route, 1);
 		        if (rh != null && rh.routes.Count > 0) {
 		                Logger.Debug ("Using first record route as destination");
 		                uri = (URI)rh.routes [0];
@@ -185,7 +185,7 @@ namespace SIP
 		        if (trans != null) {
 		                // The first Via entry is rewritten to the transport actually chosen, so
 		                // replies come back on the same protocol and local port.
-		                ViaHeader vh = (ViaHeader)msg.FindHeader (Header.HeaderType.Via);
+		                ViaHeader vh = (ViaHeader)msg.FindHeader (Header.HeaderType.Via, 1);
 		                vh.entries [0].trans = trans.Protocol.ToUpper ();
 		                vh.entries [0].hostPort = trans.LocalPort.ToString ();
 		                if (trans.Send (addr, port, msg)) {
@@ -210,17 +210,17 @@ namespace SIP
 
 		        bool nat = ua.ShouldNAT (contact.host, contact.transport);
 
-		        CSeqHeader cseq = (CSeqHeader)initReq.FindHeader (Header.HeaderType.CSeq);
-		        CallIdHeader call = (CallIdHeader)initReq.FindHeader (Header.HeaderType.CallId);
-		        FromHeader from = (FromHeader)initReq.FindHeader (Header.HeaderType.From);
+		        CSeqHeader cseq = (CSeqHeader)initReq.FindHeader (Header.HeaderType.CSeq, 1);
+		        CallIdHeader call = (CallIdHeader)initReq.FindHeader (Header.HeaderType.CallId, 1);
+		        FromHeader from = (FromHeader)initReq.FindHeader (Header.HeaderType.From, 1);
 		        // The To header is taken from the response rather than the original request
 		        // because the response's To carries the remote side's tag.
-		        ToHeader to = (ToHeader)res.FindHeader (Header.HeaderType.To);
-		        ViaHeader via = (ViaHeader)initReq.FindHeader (Header.HeaderType.Via);
+		        ToHeader to = (ToHeader)res.FindHeader (Header.HeaderType.To, 1);
+		        ViaHeader via = (ViaHeader)initReq.FindHeader (Header.HeaderType.Via, 1);
 
 		        ack = new RequestMessage ("ACK", initReq.reqURI, "SIP/2.0");
 
-		        RouteHeader mr = (RecordRouteHeader)res.FindHeader (Header.HeaderType.RecordRoute);
+		        RouteHeader mr = (RecordRouteHeader)res.FindHeader (Header.HeaderType.RecordRoute, 1);
 		        string route = "";
 		        bool first = true;
 		        int j = 2;
@@ -301,15 +301,15 @@ namespace SIP
 		        }
 
 		        /* Check call ID */
-		        rId = (CallIdHeader)msg.FindHeader (Header.HeaderType.CallId);
-		        lId = (CallIdHeader)initReq.FindHeader (Header.HeaderType.CallId);
+		        rId = (CallIdHeader)msg.FindHeader (Header.HeaderType.CallId, 1);
+		        lId = (CallIdHeader)initReq.FindHeader (Header.HeaderType.CallId, 1);
 		        if (!rId.callId.Equals (lId.callId)) {
 		                return false;
 		        }
 
 		        /* Check CSeq header */
-		        rIseq = (CSeqHeader)msg.FindHeader (Header.HeaderType.CSeq);
-		        lIseq = (CSeqHeader)initReq.FindHeader (Header.HeaderType.CSeq);
+		        rIseq = (CSeqHeader)msg.FindHeader (Header.HeaderType.CSeq, 1);
+		        lIseq = (CSeqHeader)initReq.FindHeader (Header.HeaderType.CSeq, 1);
 		        // A CSeq matches when the numbers are equal and either the methods are equal or an
 		        // incoming ACK meets a stored INVITE, so an ACK is paired with the INVITE it
 		        // acknowledges.
@@ -317,8 +317,8 @@ namespace SIP
 		                return false;
 		        }
 
-		        rFrom = (FromHeader)msg.FindHeader (Header.HeaderType.From);
-		        lFrom = (FromHeader)initReq.FindHeader (Header.HeaderType.From);
+		        rFrom = (FromHeader)msg.FindHeader (Header.HeaderType.From, 1);
+		        lFrom = (FromHeader)initReq.FindHeader (Header.HeaderType.From, 1);
 		        // Both From tags must be present or both absent, and if present they must be
 		        // equal.
 		        if ((rFrom.tag == null && lFrom.tag != null) || (rFrom.tag != null && lFrom.tag == null)) {
@@ -334,7 +334,7 @@ namespace SIP
 
 		public bool RemoteResponse (ResponseMessage res)
 		{
-		        CSeqHeader hd = (CSeqHeader)res.FindHeader (Header.HeaderType.CSeq);
+		        CSeqHeader hd = (CSeqHeader)res.FindHeader (Header.HeaderType.CSeq, 1);
 		        int rCSeq = hd.seq;
 
 		        switch (state) {
@@ -490,7 +490,7 @@ namespace SIP
 		        // Requests are accepted only in Start. In any other state the call does nothing
 		        // and still returns true.
 		        case State.Start:
-		                ViaHeader vh = (ViaHeader)req.FindHeader (Header.HeaderType.Via);
+		                ViaHeader vh = (ViaHeader)req.FindHeader (Header.HeaderType.Via, 1);
 		                // The branch from the first Via is stored as this transaction's
 		                // identifier.
 		                HeaderParam param = vh.entries [0].FindParameter ("branch");

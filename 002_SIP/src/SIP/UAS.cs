@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using SIP.RTP;
+using RTP;
 using SIP.SDP;
 
 namespace SIP

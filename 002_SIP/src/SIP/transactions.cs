@@ -80,7 +80,7 @@ namespace SIP {
 	    public UASTrans FindUASTrans(Message msg) {
 		UASTrans trans;
 		
-		if (msg.type == Message.MessageType.REQUEST) {
+		if (msg.type == Message.MessageType.Request) {
 		    for (int i=0; i<uasTrans.Count; i++) {
 			trans = (UASTrans)uasTrans[i];
 			if (trans.Matches((RequestMessage)msg)) {
@@ -174,7 +174,7 @@ namespace SIP {
 		}
 
 		// used by request or response
-		if (msg.type == Message.MessageType.REQUEST) {
+		if (msg.type == Message.MessageType.Request) {
 		    if (!ua.running) {
 			Logger.Debug("UA not running");
 			// we don't want responses so just discard the message
@@ -260,7 +260,7 @@ namespace SIP {
 		CSeqHeader cseq = (CSeqHeader)msg.FindHeader(Header.HeaderType.CSeq, 1);
 
 		// request
-		if (msg.type == Message.MessageType.REQUEST) {
+		if (msg.type == Message.MessageType.Request) {
 		    
 		    UACTrans trans = null;
 
