@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using DNSLookup;
 using RTP;
 using RTP.Codecs;
 using Xunit;
@@ -60,6 +62,19 @@ namespace BelbeVo.Tests
 		public void ILbcNeedsItsLibrary()
 		{
 			Assert.Throws<DllNotFoundException>(delegate { AVP.GetCodec(AVP.iLBC.type); });
+		}
+
+		[Fact]
+		public void DnsLooksUpThroughTheSystemResolver()
+		{
+			DNS dns = new DNS();
+			IEnumerator records = dns.LookupA("localhost");
+			Assert.True(records.MoveNext());
+			DNS_WRAPPER record = (DNS_WRAPPER)records.Current;
+			Assert.Equal((int)DNS_TYPE.DNS_TYPE_A, record.dnsType);
+			Assert.Equal(0x0100007fu, ((DNS_A_DATA)record.dnsData).IpAddress);
+			// A name without SRV records gives an empty list
+			Assert.False(dns.Lookup("_sip._udp.localhost", (ushort)DNS_TYPE.DNS_TYPE_SRV, (uint)DNS_QUERY.DNS_QUERY_STANDARD).MoveNext());
 		}
 	}
 }
