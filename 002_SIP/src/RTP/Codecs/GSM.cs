@@ -6,7 +6,7 @@ namespace RTP.Codecs
 	/// <summary>
 	/// GSM 06.10 full rate through libgsm: 160 samples (20 ms) to a 33-byte frame.
 	/// </summary>
-	public class GSM : Codec
+	public class GSM : AudioCodec
 	{
 		[DllImport("gsm")]
 		static extern IntPtr gsm_create();
@@ -38,7 +38,7 @@ namespace RTP.Codecs
 				gsm_destroy(decoder);
 		}
 
-		public short[] ToLinear(byte[] data)
+		public override short[] ToLinear(byte[] data)
 		{
 			int frames = data.Length / 33;
 			short[] pcm = new short[frames * 160];
@@ -54,7 +54,7 @@ namespace RTP.Codecs
 			return pcm;
 		}
 
-		public byte[] FromLinear(short[] data)
+		public override byte[] FromLinear(short[] data)
 		{
 			int frames = data.Length / 160;
 			byte[] enc = new byte[frames * 33];
@@ -69,37 +69,14 @@ namespace RTP.Codecs
 			return enc;
 		}
 
-		public byte[] FromLinear(byte[] data)
-		{
-			return FromLinear(Pcm16.Samples(data));
-		}
-
-		public int EncoderFrameSize()
+		public override int EncoderFrameSize()
 		{
 			return 160;
 		}
 
-		/// <summary>
-		/// Samples that len payload bytes decode to.
-		/// </summary>
-		public int ConvertedSize(int len)
+		public override int ConvertedSize(int len)
 		{
 			return len / 33 * 160;
-		}
-
-		public bool Outbound()
-		{
-			return true;
-		}
-
-		public bool Inbound()
-		{
-			return true;
-		}
-
-		public bool Audio()
-		{
-			return true;
 		}
 	}
 }

@@ -3,9 +3,9 @@ namespace RTP.Codecs
 	/// <summary>
 	/// G.711 µ-law, 160 samples (20 ms) a frame.
 	/// </summary>
-	public class PCMU : Codec
+	public class PCMU : AudioCodec
 	{
-		public short[] ToLinear(byte[] data)
+		public override short[] ToLinear(byte[] data)
 		{
 			short[] pcm = new short[data.Length];
 			for (int i = 0; i < data.Length; i++)
@@ -17,7 +17,7 @@ namespace RTP.Codecs
 			return pcm;
 		}
 
-		public byte[] FromLinear(short[] data)
+		public override byte[] FromLinear(short[] data)
 		{
 			byte[] enc = new byte[data.Length];
 			for (int i = 0; i < data.Length; i++)
@@ -40,37 +40,14 @@ namespace RTP.Codecs
 			return enc;
 		}
 
-		public byte[] FromLinear(byte[] data)
-		{
-			return FromLinear(Pcm16.Samples(data));
-		}
-
-		public int EncoderFrameSize()
+		public override int EncoderFrameSize()
 		{
 			return 160;
 		}
 
-		/// <summary>
-		/// Samples that len payload bytes decode to.
-		/// </summary>
-		public int ConvertedSize(int len)
+		public override int ConvertedSize(int len)
 		{
 			return len;
-		}
-
-		public bool Outbound()
-		{
-			return true;
-		}
-
-		public bool Inbound()
-		{
-			return true;
-		}
-
-		public bool Audio()
-		{
-			return true;
 		}
 	}
 }

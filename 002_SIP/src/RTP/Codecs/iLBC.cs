@@ -8,7 +8,7 @@ namespace RTP.Codecs
 	/// library is missing, creating the codec throws DllNotFoundException and UAConfig.AddCodec
 	/// leaves iLBC out of the offer.
 	/// </summary>
-	public class iLBC : Codec
+	public class iLBC : AudioCodec
 	{
 		[DllImport("ilbc")]
 		static extern short WebRtcIlbcfix_EncoderCreate(out IntPtr enc);
@@ -54,7 +54,7 @@ namespace RTP.Codecs
 				WebRtcIlbcfix_DecoderFree(decoder);
 		}
 
-		public short[] ToLinear(byte[] data)
+		public override short[] ToLinear(byte[] data)
 		{
 			short[] pcm = new short[ConvertedSize(data.Length)];
 			short speechType;
@@ -65,44 +65,21 @@ namespace RTP.Codecs
 			return pcm;
 		}
 
-		public byte[] FromLinear(short[] data)
+		public override byte[] FromLinear(short[] data)
 		{
 			byte[] enc = new byte[data.Length / 240 * 50];
 			WebRtcIlbcfix_Encode(encoder, data, new IntPtr(data.Length / 240 * 240), enc);
 			return enc;
 		}
 
-		public byte[] FromLinear(byte[] data)
-		{
-			return FromLinear(Pcm16.Samples(data));
-		}
-
-		public int EncoderFrameSize()
+		public override int EncoderFrameSize()
 		{
 			return 240;
 		}
 
-		/// <summary>
-		/// Samples that len payload bytes decode to.
-		/// </summary>
-		public int ConvertedSize(int len)
+		public override int ConvertedSize(int len)
 		{
 			return len / 50 * 240;
-		}
-
-		public bool Outbound()
-		{
-			return true;
-		}
-
-		public bool Inbound()
-		{
-			return true;
-		}
-
-		public bool Audio()
-		{
-			return true;
 		}
 	}
 }
