@@ -444,7 +444,7 @@ namespace BelbeVo
 			XmlNodeList buttonList = skin.doc.SelectNodes("//s:skin/s:button-list/s:button", skin.nsmgr);
 			foreach(XmlElement node in buttonList)
 			{
-				Button button = new Button(node, skin, actions);
+				BelbeVo.Skin.Button button = new BelbeVo.Skin.Button(node, skin, actions);
                 if (button.Act.Equals(WelvotecRegistrySetting.CallbackState))
                 {
                     button.Active = true;
@@ -1647,6 +1647,7 @@ namespace BelbeVo
 			{
 				this.newVersion =
 					new frmNewVersion(this, serverManifest);
+				this.newVersion.Show();
 				if(settings != null)
 				{
 				settings.statusLabel.Text =
@@ -1681,7 +1682,7 @@ namespace BelbeVo
 
 		private void setGreenTrayIcon(string arg)
 		{
-			trayIcon.Icon = new Icon("green.ico");
+			trayIcon.Icon = new System.Drawing.Icon("green.ico");
 			trayIcon.Text = arg;
 			miAnswere.Visible = true;
 			miHangUp.Visible = true;

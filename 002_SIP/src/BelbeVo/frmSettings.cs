@@ -656,6 +656,7 @@ namespace BelbeVo
 			this.button2.TabIndex = 20;
 			this.button2.Text = "Default values";
 			this.contactToolTip.SetToolTip(this.button2, "Use the default values for the application");
+			this.button2.Click += new System.EventHandler(this.button2_Click);
 			// 
 			// saveSIPButton
 			// 
@@ -666,6 +667,7 @@ namespace BelbeVo
 			this.saveSIPButton.TabIndex = 24;
 			this.saveSIPButton.Text = "Save changes";
 			this.contactToolTip.SetToolTip(this.saveSIPButton, "Save advanced configuration");
+			this.saveSIPButton.Click += new System.EventHandler(this.SaveSIPbutton_Click);
 			// 
 			// RtpPortCheckBox
 			// 
@@ -782,6 +784,7 @@ namespace BelbeVo
 			this.masterVolCheckBox.TabIndex = 3;
 			this.masterVolCheckBox.Text = "Change master volume";
 			this.contactToolTip.SetToolTip(this.masterVolCheckBox, "Change Windows master volume");
+			this.masterVolCheckBox.CheckedChanged += new System.EventHandler(this.masterVolCheckBox_CheckedChanged);
 			// 
 			// outputTrackBar
 			// 
@@ -791,6 +794,7 @@ namespace BelbeVo
 			this.outputTrackBar.Size = new System.Drawing.Size(128, 45);
 			this.outputTrackBar.TabIndex = 2;
 			this.contactToolTip.SetToolTip(this.outputTrackBar, "Change speaker volume");
+			this.outputTrackBar.Scroll += new System.EventHandler(this.outputTrackBar_Scroll);
 			// 
 			// inputTrackBar
 			// 
@@ -800,6 +804,7 @@ namespace BelbeVo
 			this.inputTrackBar.Size = new System.Drawing.Size(128, 45);
 			this.inputTrackBar.TabIndex = 4;
 			this.contactToolTip.SetToolTip(this.inputTrackBar, "Change microphone volume");
+			this.inputTrackBar.Scroll += new System.EventHandler(this.inputTrackBar_Scroll);
 			// 
 			// groupBox1
 			// 
@@ -1141,11 +1146,11 @@ namespace BelbeVo
 		{
 			try 
 			{
-				string [] names = Directory.GetFiles("Skins","*.zip");
+				string [] names = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Skins"),"*.zip");
 				string fileName;
 				foreach (string s in names) 
 				{
-					fileName = s.Substring((s.LastIndexOf(@"\")+1), (s.LastIndexOf(".")-s.LastIndexOf(@"\")-1));
+					fileName = Path.GetFileNameWithoutExtension(s);
 					cmbSkin.Items.Add(fileName);
 					if(RegistrySetting.Skin.Equals(fileName))
 						cmbSkin.SelectedItem = fileName;
