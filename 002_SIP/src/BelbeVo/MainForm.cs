@@ -99,7 +99,8 @@ namespace BelbeVo
 				contactList.refreshOutlookContacts();
 			}
 			
-			// Check for new update
+			// Check for new update (the worker reports through Invoke, which needs the handle)
+			this.CreateHandle();
 			this.checkForUpdate(false);
 
 			// Setup the tray icon and form icon with default values
