@@ -1,6 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using RTP;
 using SIP;
 using Xunit;
 
@@ -117,6 +122,348 @@ namespace BelbeVo.Tests
 			Assert.Contains("m=audio 21000 RTP/AVP 0 3", text);
 			Assert.True(text.IndexOf("Received") < text.IndexOf("SIP/2.0 401 Unauthorized"));
 			Assert.True(text.IndexOf("INVITE") < text.IndexOf("401"));
+		}
+			// The user interface of a test UA: records what the stack reports
+		class TestUI : UICallback
+		{
+			public Call ringing;
+			public ResponseMessage completed;
+			public AutoResetEvent ring = new AutoResetEvent(false);
+			public AutoResetEvent connected = new AutoResetEvent(false);
+			public AutoResetEvent hangup = new AutoResetEvent(false);
+			public AutoResetEvent canceled = new AutoResetEvent(false);
+			public AutoResetEvent done = new AutoResetEvent(false);
+			public void UAOutput(string message) { }
+			public bool Ring(Call call) { ringing = call; ring.Set(); return true; }
+			public void Hangup(Call call) { hangup.Set(); }
+			public void Connected(Call call) { connected.Set(); }
+			public void Canceled(Call call) { canceled.Set(); }
+			public void Authenticate(string realm) { }
+			public void OptionsCompleted(ResponseMessage res) { }
+			public void InboundIM(RequestMessage msg) { }
+			public void SendIMCompleted(ResponseMessage res) { }
+			public void RegisterCompleted(string uri, ResponseMessage res) { }
+			public void RegisterTimeout(string uri) { }
+			public void OutboundProceeding(Call call, ResponseMessage res) { }
+			public void OutboundCompleted(Call call, ResponseMessage res) { completed = res; done.Set(); }
+			public void OutboundConnected(Call call) { connected.Set(); }
+			public void OutboundTimeout(Call call) { }
+			public void OutboundRedirect(Call orig, Call redirect) { }
+		}
+
+		// The sound card of a test UA: keeps every sample played
+		class TestPlayer : RTPCallback
+		{
+			public ArrayList samples = new ArrayList();
+			public int DataDelivery(PlayoutFrame frame, ref long nominal)
+			{
+				lock (samples)
+				{
+					samples.AddRange(frame.Data);
+				}
+				return 0;
+			}
+			public int BufferSize() { return 0; }
+			public int BufferDelay() { return 0; }
+			public bool Playing() { return true; }
+		}
+
+		static UA MakeUA(string user, int port, TestUI ui, params AVP[] codecs)
+		{
+			UAConfig cfg = new UAConfig();
+			cfg.SetAddress("sip:" + user + "@127.0.0.1:" + port);
+			cfg.userAgent = "BelbeVo test";
+			cfg.RtpPortLow = (ushort)(21000 + (port - 15100) * 10);
+			cfg.RtpPortHigh = (ushort)(cfg.RtpPortLow + 8);
+			for (int i = 0; i < codecs.Length; i++)
+			{
+				cfg.AddCodec(codecs[i], i);
+			}
+			UA ua = new UA(cfg, null, ui);
+			ua.AddTransport(new TransportUDP("127.0.0.1", port, ua));
+			ua.Start();
+			return ua;
+		}
+
+		static Call Dial(UA a, string uri)
+		{
+			a.Lock();
+			try
+			{
+				return a.StartCall(uri);
+			}
+			finally
+			{
+				a.Unlock();
+			}
+		}
+
+		// A calls B, B answers: both sides connected
+		static void Connect(UA a, TestUI uiA, UA b, TestUI uiB, string uri, out Call ca, out Call cb)
+		{
+			ca = Dial(a, uri);
+			Assert.True(uiB.ring.WaitOne(5000));
+			cb = uiB.ringing;
+			b.Lock();
+			Assert.True(b.AcceptCall(cb));
+			b.Unlock();
+			Assert.True(uiA.connected.WaitOne(5000));
+			Assert.True(uiB.connected.WaitOne(5000));
+			// The SDP names the host's own address (TransportUDP.DiscoverLocalAddr): keep the media on loopback
+			ca.rtpChannel.UpdateRemote("127.0.0.1", cb.rtpChannel.localPort);
+			cb.rtpChannel.UpdateRemote("127.0.0.1", ca.rtpChannel.localPort);
+		}
+
+		static short[] Tone(int n)
+		{
+			short[] s = new short[n];
+			for (int i = 0; i < n; i++)
+			{
+				s[i] = (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 8000.0));
+			}
+			return s;
+		}
+
+		// Writes the tone into A's out stream as the capture does, 20 ms at a time; returns what B played
+		static short[] Send(Call ca, Call cb, short[] tone)
+		{
+			TestPlayer player = new TestPlayer();
+			cb.rtpChannel.inStream.SetCallback(player);
+			cb.rtpChannel.inStream.Start();
+			for (int i = 0; i < tone.Length; i += 160)
+			{
+				byte[] chunk = new byte[320];
+				Buffer.BlockCopy(tone, i * 2, chunk, 0, 320);
+				ca.rtpChannel.outStream.Write(chunk, 0, chunk.Length);
+				Thread.Sleep(20);
+			}
+			Thread.Sleep(300);
+			lock (player.samples)
+			{
+				return (short[])player.samples.ToArray(typeof(short));
+			}
+		}
+
+		// Signal to error ratio in dB
+		static double Snr(short[] sent, short[] got)
+		{
+			double sig = 0, err = 0;
+			for (int i = 0; i < sent.Length; i++)
+			{
+				sig += (double)sent[i] * sent[i];
+				err += ((double)sent[i] - got[i]) * (sent[i] - got[i]);
+			}
+			return 10 * Math.Log10(sig / Math.Max(err, 1));
+		}
+
+		[Theory]
+		[InlineData("PCMU", 30.0)]
+		[InlineData("GSM", 5.0)]
+		public void CallCarriesAudioAndHangsUp(string codec, double minSnr)
+		{
+			AVP avp = codec == "GSM" ? AVP.GSM : AVP.PCMU;
+			TestUI uiA = new TestUI(), uiB = new TestUI();
+			UA a = MakeUA("alice", 15100, uiA, avp);
+			UA b = MakeUA("bob", 15102, uiB, avp);
+			try
+			{
+				Call ca, cb;
+				Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15102", out ca, out cb);
+				short[] tone = Tone(8000);
+				short[] got = Send(ca, cb, tone);
+				Assert.Equal(tone.Length, got.Length);
+				Assert.True(Snr(tone, got) > minSnr, "SNR " + Snr(tone, got));
+				Assert.Equal(codec, cb.LatestRxCodec);
+
+				a.Lock();
+				a.HangUp(ca);
+				a.Unlock();
+				Assert.True(uiB.hangup.WaitOne(5000));
+				Assert.False(cb.rtpChannel.up);
+			}
+			finally
+			{
+				a.AgressiveStop();
+				b.AgressiveStop();
+			}
+		}
+
+		[Fact]
+		public void RejectAndCancel()
+		{
+			TestUI uiA = new TestUI(), uiB = new TestUI();
+			UA a = MakeUA("alice", 15110, uiA, AVP.PCMU);
+			UA b = MakeUA("bob", 15112, uiB, AVP.PCMU);
+			try
+			{
+				Dial(a, "sip:bob@127.0.0.1:15112");
+				Assert.True(uiB.ring.WaitOne(5000));
+				b.Lock();
+				Assert.True(b.RejectCall(uiB.ringing));
+				b.Unlock();
+				Assert.True(uiA.done.WaitOne(5000));
+				Assert.Equal("603", uiA.completed.status);
+
+				// Cancelled before any answer: the CANCEL waits for the first provisional response
+				Call ca = Dial(a, "sip:bob@127.0.0.1:15112");
+				a.Lock();
+				Assert.True(a.CancelCall(ca));
+				a.Unlock();
+				Assert.True(uiB.canceled.WaitOne(5000));
+				Assert.True(uiB.ringing.canceled);
+			}
+			finally
+			{
+				a.AgressiveStop();
+				b.AgressiveStop();
+			}
+		}
+
+		[Fact]
+		public void CodecNegotiation()
+		{
+			TestUI uiA = new TestUI(), uiB = new TestUI();
+			UA a = MakeUA("alice", 15120, uiA, AVP.PCMU, AVP.PCMA);
+			UA b = MakeUA("bob", 15122, uiB, AVP.PCMA);
+			UA c = MakeUA("carol", 15124, new TestUI(), AVP.GSM);
+			try
+			{
+				Call ca, cb;
+				Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15122", out ca, out cb);
+				Assert.Equal("8", ((SIP.SDP.ItemMedia)ca.remoteSDP.FindItem('m', 1)).fmts);
+				Send(ca, cb, Tone(800));
+				Assert.Equal("PCMA", ca.LatestTxCodec);
+				Assert.Equal("PCMA", cb.LatestRxCodec);
+
+				Dial(a, "sip:carol@127.0.0.1:15124");
+				Assert.True(uiA.done.WaitOne(5000));
+				Assert.Equal("488", uiA.completed.status);
+			}
+			finally
+			{
+				a.AgressiveStop();
+				b.AgressiveStop();
+				c.AgressiveStop();
+			}
+		}
+
+		[Fact]
+		public void DtmfSendsTelephoneEvent()
+		{
+			TestUI uiA = new TestUI(), uiB = new TestUI();
+			UA a = MakeUA("alice", 15130, uiA, AVP.PCMU, AVP.TelephoneEvent);
+			UA b = MakeUA("bob", 15132, uiB, AVP.PCMU, AVP.TelephoneEvent);
+			try
+			{
+				Call ca, cb;
+				Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15132", out ca, out cb);
+				ca.SendDTMF('5', 100);
+				for (int i = 0; i < 50 && cb.LatestRxCodec != "telephone-event"; i++)
+				{
+					Thread.Sleep(20);
+				}
+				Assert.Equal("telephone-event", cb.LatestRxCodec);
+
+				// The key itself, as it goes out on the wire
+				Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				s.Bind(new IPEndPoint(IPAddress.Loopback, 21999));
+				s.ReceiveTimeout = 5000;
+				ca.rtpChannel.UpdateRemote("127.0.0.1", 21999);
+				ca.SendDTMF('#', 100);
+				byte[] buf = new byte[100];
+				int n = s.Receive(buf);
+				s.Close();
+				byte[] data = new byte[n];
+				Array.Copy(buf, data, n);
+				RTPPacket pkt = RTPPacket.Parse(data);
+				Assert.Equal(101u, pkt.type);
+				Assert.Equal(11, pkt.payload[0]);
+				Assert.Equal(800, (pkt.payload[2] << 8) + pkt.payload[3]);
+			}
+			finally
+			{
+				a.AgressiveStop();
+				b.AgressiveStop();
+			}
+		}
+
+		[Fact]
+		public void HostNameAndLocalAddress()
+		{
+			TestUI uiA = new TestUI(), uiB = new TestUI();
+			UA a = MakeUA("alice", 15140, uiA, AVP.PCMU);
+			UA b = MakeUA("bob", 15142, uiB, AVP.PCMU);
+			try
+			{
+				Assert.False(a.ShouldNAT("127.0.0.1", "udp"));
+				Assert.Equal(IPAddress.Loopback, a.SRVLookup("localhost", "udp"));
+				Dial(a, "sip:bob@localhost:15142");
+				Assert.True(uiB.ring.WaitOne(5000));
+			}
+			finally
+			{
+				a.AgressiveStop();
+				b.AgressiveStop();
+			}
+		}
+
+		[Fact]
+		public void RegisterAnswersDigestChallenge()
+		{
+			TestUI ui = new TestUI();
+			UdpClient registrar = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15150));
+			registrar.Client.ReceiveTimeout = 5000;
+			UA a = MakeUA("alice", 15152, ui, AVP.PCMU);
+			try
+			{
+				a.config.AddAuthorization("example.com", "alice", "secret");
+				a.config.proxy = new Proxy("127.0.0.1", 15150);
+				a.config.ForceProxy = true;
+				a.Lock();
+				a.Register("sip:alice@127.0.0.1");
+				a.Unlock();
+
+				IPEndPoint from = null;
+				RequestMessage req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
+				Assert.Null(req.FindHeader(Header.HeaderType.Authorization, 1));
+				ResponseMessage res = new ResponseMessage("SIP/2.0", "401", "Unauthorized");
+				Reply(req, res, "WWW-Authenticate: Digest realm=\"example.com\", nonce=\"4f2a\", algorithm=MD5", registrar, from);
+
+				req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
+				AuthorizationDigestHeader auth = (AuthorizationDigestHeader)req.FindHeader(Header.HeaderType.Authorization, 1);
+				Assert.Equal("alice", auth.username);
+				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":4f2a:" + Md5("REGISTER:" + req.reqURI)), auth.response);
+				Reply(req, new ResponseMessage("SIP/2.0", "200", "OK"), null, registrar, from);
+				for (int i = 0; i < 100 && !a.IsRegistered("sip:alice@127.0.0.1"); i++)
+				{
+					Thread.Sleep(20);
+				}
+				Assert.Equal(1, a.regs.Find("sip:alice@127.0.0.1").state);
+			}
+			finally
+			{
+				a.AgressiveStop();
+				registrar.Close();
+			}
+		}
+
+		static void Reply(RequestMessage req, ResponseMessage res, string extra, UdpClient sock, IPEndPoint to)
+		{
+			foreach (Header.HeaderType t in new Header.HeaderType[] { Header.HeaderType.Via, Header.HeaderType.From, Header.HeaderType.To, Header.HeaderType.CallId, Header.HeaderType.CSeq })
+			{
+				res.AddHeaderLast(req.FindHeader(t, 1));
+			}
+			if (extra != null)
+			{
+				res.AddHeaderLast(Header.Parse(extra));
+			}
+			byte[] data = res.Assemble();
+			sock.Send(data, data.Length, to);
+		}
+
+		static string Md5(string s)
+		{
+			return Util.ToHex(System.Security.Cryptography.MD5.Create().ComputeHash(Encoding.ASCII.GetBytes(s)));
 		}
 	}
 }

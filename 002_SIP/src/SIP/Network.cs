@@ -44,7 +44,7 @@ namespace SIP
 					(((uint)bAddr[2]) << 16) +
 					(((uint)bAddr[3]) << 24);
 
-				MIB_IPADDRROW* pRow = (MIB_IPADDRROW*)(void*)(IntPtr)((int)pIPAddrTable + 4);
+				MIB_IPADDRROW* pRow = (MIB_IPADDRROW*)(void*)(IntPtr)((long)pIPAddrTable + 4);
 
 				while (nEntries-- > 0)
 				{

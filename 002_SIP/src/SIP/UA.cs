@@ -421,7 +421,7 @@ namespace SIP
 	    MD5 md = new MD5CryptoServiceProvider();
 
 	    if (alg != null) {
-		algorithm = alg;
+		algorithm = alg.ToLower();
 	    }
 	    if (algorithm.Equals("md5")) {
 		A1 = auth.username + ":" + auth.realm + ":" + auth.passphrase;
@@ -566,7 +566,7 @@ namespace SIP
 	    MD5 md = new MD5CryptoServiceProvider();
 
 	    if (alg != null) {
-		algorithm = alg;
+		algorithm = alg.ToLower();
 	    }
 	    if (algorithm.Equals("md5")) {
 		A1 = auth.username + ":" + auth.realm + ":" + auth.passphrase;
@@ -828,7 +828,7 @@ namespace SIP
 	public void RemoteHangup(Call call)
 	{
 	    RemoveCall(call);
-	    call.rtpChannel.inStream.Stop();
+	    call.End();
 	    if (running) {
 		uiCallback.Hangup(call);
 	    }

@@ -410,10 +410,10 @@ namespace SIP
 								} else
 										ua.OutboundCompleted (id, res);
 						}
-						if (cancel != null) {
+						if (cancel != null && state == State.Proceeding) {
 								RequestMessage cmsg = cancel;
 								cancel = null;
-								LocalRequest (cmsg);
+								ua.transactions.HandleLocalMessage (cmsg);
 						}
 						break;
 				case State.Proceeding:
