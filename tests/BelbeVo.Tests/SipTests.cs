@@ -142,7 +142,7 @@ namespace BelbeVo.Tests
 			public void OptionsCompleted(ResponseMessage res) { }
 			public void InboundIM(RequestMessage msg) { }
 			public void SendIMCompleted(ResponseMessage res) { }
-			public void RegisterCompleted(string uri, ResponseMessage res) { }
+			public void RegisterCompleted(string uri, ResponseMessage res) { completed = res; done.Set(); }
 			public void RegisterTimeout(string uri) { }
 			public void OutboundProceeding(Call call, ResponseMessage res) { }
 			public void OutboundCompleted(Call call, ResponseMessage res) { completed = res; done.Set(); }
@@ -214,6 +214,15 @@ namespace BelbeVo.Tests
 			cb.rtpChannel.UpdateRemote("127.0.0.1", ca.rtpChannel.localPort);
 		}
 
+		// A ends the call; B sees it (B's own BYE would go to the host address in A's Contact)
+		static void HangUp(UA a, Call ca, TestUI uiB)
+		{
+			a.Lock();
+			a.HangUp(ca);
+			a.Unlock();
+			Assert.True(uiB.hangup.WaitOne(5000));
+		}
+
 		static short[] Tone(int n)
 		{
 			short[] s = new short[n];
@@ -258,7 +267,7 @@ namespace BelbeVo.Tests
 
 		[Theory]
 		[InlineData("PCMU", 30.0)]
-		[InlineData("GSM", 5.0)]
+		[InlineData("GSM", 15.0)]
 		public void CallCarriesAudioAndHangsUp(string codec, double minSnr)
 		{
 			AVP avp = codec == "GSM" ? AVP.GSM : AVP.PCMU;
@@ -275,10 +284,7 @@ namespace BelbeVo.Tests
 				Assert.True(Snr(tone, got) > minSnr, "SNR " + Snr(tone, got));
 				Assert.Equal(codec, cb.LatestRxCodec);
 
-				a.Lock();
-				a.HangUp(ca);
-				a.Unlock();
-				Assert.True(uiB.hangup.WaitOne(5000));
+				HangUp(a, ca, uiB);
 				Assert.False(cb.rtpChannel.up);
 			}
 			finally
@@ -334,6 +340,7 @@ namespace BelbeVo.Tests
 				Send(ca, cb, Tone(800));
 				Assert.Equal("PCMA", ca.LatestTxCodec);
 				Assert.Equal("PCMA", cb.LatestRxCodec);
+				HangUp(a, ca, uiB);
 
 				Dial(a, "sip:carol@127.0.0.1:15124");
 				Assert.True(uiA.done.WaitOne(5000));
@@ -379,6 +386,7 @@ namespace BelbeVo.Tests
 				Assert.Equal(101u, pkt.type);
 				Assert.Equal(11, pkt.payload[0]);
 				Assert.Equal(800, (pkt.payload[2] << 8) + pkt.payload[3]);
+				HangUp(a, ca, uiB);
 			}
 			finally
 			{
@@ -434,10 +442,8 @@ namespace BelbeVo.Tests
 				Assert.Equal("alice", auth.username);
 				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":4f2a:" + Md5("REGISTER:" + req.reqURI)), auth.response);
 				Reply(req, new ResponseMessage("SIP/2.0", "200", "OK"), null, registrar, from);
-				for (int i = 0; i < 100 && !a.IsRegistered("sip:alice@127.0.0.1"); i++)
-				{
-					Thread.Sleep(20);
-				}
+				Assert.True(ui.done.WaitOne(5000));
+				Assert.Equal("200", ui.completed.status);
 				Assert.Equal(1, a.regs.Find("sip:alice@127.0.0.1").state);
 			}
 			finally
