@@ -11,8 +11,23 @@ using Xunit;
 
 namespace BelbeVo.Tests
 {
-	public class SipTests
+	public class SipTests : IDisposable
 	{
+		// The UAs of a test, stopped after it
+		UA a, b, c;
+		TestUI uiA = new TestUI(), uiB = new TestUI();
+
+		public void Dispose()
+		{
+			foreach (UA ua in new UA[] { a, b, c })
+			{
+				if (ua != null)
+				{
+					ua.AgressiveStop();
+				}
+			}
+		}
+
 		const string Sdp = "v=0\r\no=none 0 0 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio 21000 RTP/AVP 0 3\r\na=rtpmap:0 PCMU/8000\r\na=rtpmap:3 GSM/8000\r\n";
 
 		static byte[] Invite()
@@ -53,7 +68,7 @@ namespace BelbeVo.Tests
 
 			// The transport fills rport in; the response returns every Via as it stands
 			via.entries[0].FindParameter("rport").val = "15100";
-			ResponseMessage res = BuildResponse(req);
+			ResponseMessage res = Uas().BuildResponse("200", "OK", req);
 			ResponseMessage back = (ResponseMessage)Message.Parse(res.Assemble());
 			ViaHeader rvia = (ViaHeader)back.FindHeader(Header.HeaderType.Via, 1);
 			Assert.Equal("SIP/2.0/UDP 127.0.0.1:15100;branch=z9hG4bK776asdhds;received=127.0.0.2;rport=15100", rvia.entries[0].ToString());
@@ -61,19 +76,12 @@ namespace BelbeVo.Tests
 			Assert.Equal("200", back.status);
 		}
 
-		static ResponseMessage BuildResponse(RequestMessage req)
+		// The stack's own response builder, of a UA that is not started
+		static UAS Uas()
 		{
-			ResponseMessage res = new ResponseMessage("SIP/2.0", "200", "OK");
-			Header h;
-			for (int i = 1; (h = req.FindHeader(Header.HeaderType.Via, i)) != null; i++)
-			{
-				res.AddHeaderLast(h);
-			}
-			res.AddHeaderLast(req.FindHeader(Header.HeaderType.To, 1));
-			res.AddHeaderLast(req.FindHeader(Header.HeaderType.From, 1));
-			res.AddHeaderLast(req.FindHeader(Header.HeaderType.CallId, 1));
-			res.AddHeaderLast(req.FindHeader(Header.HeaderType.CSeq, 1));
-			return res;
+			UAConfig cfg = new UAConfig();
+			cfg.userAgent = "BelbeVo test";
+			return new UA(cfg, null, new TestUI()).uas;
 		}
 
 		static ResponseMessage Unauthorized()
@@ -188,14 +196,9 @@ namespace BelbeVo.Tests
 		static Call Dial(UA a, string uri)
 		{
 			a.Lock();
-			try
-			{
-				return a.StartCall(uri);
-			}
-			finally
-			{
-				a.Unlock();
-			}
+			Call call = a.StartCall(uri);
+			a.Unlock();
+			return call;
 		}
 
 		// A calls B, B answers: both sides connected
@@ -271,159 +274,111 @@ namespace BelbeVo.Tests
 		public void CallCarriesAudioAndHangsUp(string codec, double minSnr)
 		{
 			AVP avp = codec == "GSM" ? AVP.GSM : AVP.PCMU;
-			TestUI uiA = new TestUI(), uiB = new TestUI();
-			UA a = MakeUA("alice", 15100, uiA, avp);
-			UA b = MakeUA("bob", 15102, uiB, avp);
-			try
-			{
-				Call ca, cb;
-				Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15102", out ca, out cb);
-				short[] tone = Tone(8000);
-				short[] got = Send(ca, cb, tone);
-				Assert.Equal(tone.Length, got.Length);
-				Assert.True(Snr(tone, got) > minSnr, "SNR " + Snr(tone, got));
-				Assert.Equal(codec, cb.LatestRxCodec);
+			a = MakeUA("alice", 15100, uiA, avp);
+			b = MakeUA("bob", 15102, uiB, avp);
+			Call ca, cb;
+			Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15102", out ca, out cb);
+			short[] tone = Tone(8000);
+			short[] got = Send(ca, cb, tone);
+			Assert.Equal(tone.Length, got.Length);
+			Assert.True(Snr(tone, got) > minSnr, "SNR " + Snr(tone, got));
+			Assert.Equal(codec, cb.LatestRxCodec);
 
-				HangUp(a, ca, uiB);
-				Assert.False(cb.rtpChannel.up);
-			}
-			finally
-			{
-				a.AgressiveStop();
-				b.AgressiveStop();
-			}
+			HangUp(a, ca, uiB);
+			Assert.False(cb.rtpChannel.up);
 		}
 
 		[Fact]
 		public void RejectAndCancel()
 		{
-			TestUI uiA = new TestUI(), uiB = new TestUI();
-			UA a = MakeUA("alice", 15110, uiA, AVP.PCMU);
-			UA b = MakeUA("bob", 15112, uiB, AVP.PCMU);
-			try
-			{
-				Dial(a, "sip:bob@127.0.0.1:15112");
-				Assert.True(uiB.ring.WaitOne(5000));
-				b.Lock();
-				Assert.True(b.RejectCall(uiB.ringing));
-				b.Unlock();
-				Assert.True(uiA.done.WaitOne(5000));
-				Assert.Equal("603", uiA.completed.status);
+			a = MakeUA("alice", 15110, uiA, AVP.PCMU);
+			b = MakeUA("bob", 15112, uiB, AVP.PCMU);
+			Dial(a, "sip:bob@127.0.0.1:15112");
+			Assert.True(uiB.ring.WaitOne(5000));
+			b.Lock();
+			Assert.True(b.RejectCall(uiB.ringing));
+			b.Unlock();
+			Assert.True(uiA.done.WaitOne(5000));
+			Assert.Equal("603", uiA.completed.status);
 
-				// Cancelled before any answer: the CANCEL waits for the first provisional response
-				Call ca = Dial(a, "sip:bob@127.0.0.1:15112");
-				a.Lock();
-				Assert.True(a.CancelCall(ca));
-				a.Unlock();
-				Assert.True(uiB.canceled.WaitOne(5000));
-				Assert.True(uiB.ringing.canceled);
-			}
-			finally
-			{
-				a.AgressiveStop();
-				b.AgressiveStop();
-			}
+			// Cancelled before any answer: the CANCEL waits for the first provisional response
+			Call ca = Dial(a, "sip:bob@127.0.0.1:15112");
+			a.Lock();
+			Assert.True(a.CancelCall(ca));
+			a.Unlock();
+			Assert.True(uiB.canceled.WaitOne(5000));
+			Assert.True(uiB.ringing.canceled);
 		}
 
 		[Fact]
 		public void CodecNegotiation()
 		{
-			TestUI uiA = new TestUI(), uiB = new TestUI();
-			UA a = MakeUA("alice", 15120, uiA, AVP.PCMU, AVP.PCMA);
-			UA b = MakeUA("bob", 15122, uiB, AVP.PCMA);
-			UA c = MakeUA("carol", 15124, new TestUI(), AVP.GSM);
-			try
-			{
-				Call ca, cb;
-				Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15122", out ca, out cb);
-				Assert.Equal("8", ((SIP.SDP.ItemMedia)ca.remoteSDP.FindItem('m', 1)).fmts);
-				Send(ca, cb, Tone(800));
-				Assert.Equal("PCMA", ca.LatestTxCodec);
-				Assert.Equal("PCMA", cb.LatestRxCodec);
-				HangUp(a, ca, uiB);
+			a = MakeUA("alice", 15120, uiA, AVP.PCMU, AVP.PCMA);
+			b = MakeUA("bob", 15122, uiB, AVP.PCMA);
+			c = MakeUA("carol", 15124, new TestUI(), AVP.GSM);
+			Call ca, cb;
+			Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15122", out ca, out cb);
+			Assert.Equal("8", ((SIP.SDP.ItemMedia)ca.remoteSDP.FindItem('m', 1)).fmts);
+			Send(ca, cb, Tone(800));
+			Assert.Equal("PCMA", ca.LatestTxCodec);
+			Assert.Equal("PCMA", cb.LatestRxCodec);
+			HangUp(a, ca, uiB);
 
-				Dial(a, "sip:carol@127.0.0.1:15124");
-				Assert.True(uiA.done.WaitOne(5000));
-				Assert.Equal("488", uiA.completed.status);
-			}
-			finally
-			{
-				a.AgressiveStop();
-				b.AgressiveStop();
-				c.AgressiveStop();
-			}
+			Dial(a, "sip:carol@127.0.0.1:15124");
+			Assert.True(uiA.done.WaitOne(5000));
+			Assert.Equal("488", uiA.completed.status);
 		}
 
 		[Fact]
 		public void DtmfSendsTelephoneEvent()
 		{
-			TestUI uiA = new TestUI(), uiB = new TestUI();
-			UA a = MakeUA("alice", 15130, uiA, AVP.PCMU, AVP.TelephoneEvent);
-			UA b = MakeUA("bob", 15132, uiB, AVP.PCMU, AVP.TelephoneEvent);
-			try
+			a = MakeUA("alice", 15130, uiA, AVP.PCMU, AVP.TelephoneEvent);
+			b = MakeUA("bob", 15132, uiB, AVP.PCMU, AVP.TelephoneEvent);
+			Call ca, cb;
+			Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15132", out ca, out cb);
+			ca.SendDTMF('5', 100);
+			for (int i = 0; i < 50 && cb.LatestRxCodec != "telephone-event"; i++)
 			{
-				Call ca, cb;
-				Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15132", out ca, out cb);
-				ca.SendDTMF('5', 100);
-				for (int i = 0; i < 50 && cb.LatestRxCodec != "telephone-event"; i++)
-				{
-					Thread.Sleep(20);
-				}
-				Assert.Equal("telephone-event", cb.LatestRxCodec);
+				Thread.Sleep(20);
+			}
+			Assert.Equal("telephone-event", cb.LatestRxCodec);
 
-				// The key itself, as it goes out on the wire
-				Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-				s.Bind(new IPEndPoint(IPAddress.Loopback, 21999));
-				s.ReceiveTimeout = 5000;
-				ca.rtpChannel.UpdateRemote("127.0.0.1", 21999);
-				ca.SendDTMF('#', 100);
-				byte[] buf = new byte[100];
-				int n = s.Receive(buf);
-				s.Close();
-				byte[] data = new byte[n];
-				Array.Copy(buf, data, n);
-				RTPPacket pkt = RTPPacket.Parse(data);
-				Assert.Equal(101u, pkt.type);
-				Assert.Equal(11, pkt.payload[0]);
-				Assert.Equal(800, (pkt.payload[2] << 8) + pkt.payload[3]);
-				HangUp(a, ca, uiB);
-			}
-			finally
-			{
-				a.AgressiveStop();
-				b.AgressiveStop();
-			}
+			// The key itself, as it goes out on the wire
+			Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+			s.Bind(new IPEndPoint(IPAddress.Loopback, 21999));
+			s.ReceiveTimeout = 5000;
+			ca.rtpChannel.UpdateRemote("127.0.0.1", 21999);
+			ca.SendDTMF('#', 100);
+			byte[] buf = new byte[100];
+			int n = s.Receive(buf);
+			s.Close();
+			byte[] data = new byte[n];
+			Array.Copy(buf, data, n);
+			RTPPacket pkt = RTPPacket.Parse(data);
+			Assert.Equal(101u, pkt.type);
+			Assert.Equal(11, pkt.payload[0]);
+			Assert.Equal(800, (pkt.payload[2] << 8) + pkt.payload[3]);
+			HangUp(a, ca, uiB);
 		}
 
 		[Fact]
 		public void HostNameAndLocalAddress()
 		{
-			TestUI uiA = new TestUI(), uiB = new TestUI();
-			UA a = MakeUA("alice", 15140, uiA, AVP.PCMU);
-			UA b = MakeUA("bob", 15142, uiB, AVP.PCMU);
-			try
-			{
-				Assert.False(a.ShouldNAT("127.0.0.1", "udp"));
-				Assert.Equal(IPAddress.Loopback, a.SRVLookup("localhost", "udp"));
-				Dial(a, "sip:bob@localhost:15142");
-				Assert.True(uiB.ring.WaitOne(5000));
-			}
-			finally
-			{
-				a.AgressiveStop();
-				b.AgressiveStop();
-			}
+			a = MakeUA("alice", 15140, uiA, AVP.PCMU);
+			b = MakeUA("bob", 15142, uiB, AVP.PCMU);
+			Assert.False(a.ShouldNAT("127.0.0.1", "udp"));
+			Assert.Equal(IPAddress.Loopback, a.SRVLookup("localhost", "udp"));
+			Dial(a, "sip:bob@localhost:15142");
+			Assert.True(uiB.ring.WaitOne(5000));
 		}
 
 		[Fact]
 		public void RegisterAnswersDigestChallenge()
 		{
-			TestUI ui = new TestUI();
-			UdpClient registrar = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15150));
-			registrar.Client.ReceiveTimeout = 5000;
-			UA a = MakeUA("alice", 15152, ui, AVP.PCMU);
-			try
+			using (UdpClient registrar = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15150)))
 			{
+				registrar.Client.ReceiveTimeout = 5000;
+				a = MakeUA("alice", 15152, uiA, AVP.PCMU);
 				a.config.AddAuthorization("example.com", "alice", "secret");
 				a.config.proxy = new Proxy("127.0.0.1", 15150);
 				a.config.ForceProxy = true;
@@ -434,31 +389,22 @@ namespace BelbeVo.Tests
 				IPEndPoint from = null;
 				RequestMessage req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
 				Assert.Null(req.FindHeader(Header.HeaderType.Authorization, 1));
-				ResponseMessage res = new ResponseMessage("SIP/2.0", "401", "Unauthorized");
-				Reply(req, res, "WWW-Authenticate: Digest realm=\"example.com\", nonce=\"4f2a\", algorithm=MD5", registrar, from);
+				UAS uas = Uas();
+				Reply(uas.BuildResponse("401", "Unauthorized", req), "WWW-Authenticate: Digest realm=\"example.com\", nonce=\"4f2a\", algorithm=MD5", registrar, from);
 
 				req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
 				AuthorizationDigestHeader auth = (AuthorizationDigestHeader)req.FindHeader(Header.HeaderType.Authorization, 1);
 				Assert.Equal("alice", auth.username);
 				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":4f2a:" + Md5("REGISTER:" + req.reqURI)), auth.response);
-				Reply(req, new ResponseMessage("SIP/2.0", "200", "OK"), null, registrar, from);
-				Assert.True(ui.done.WaitOne(5000));
-				Assert.Equal("200", ui.completed.status);
+				Reply(uas.BuildResponse("200", "OK", req), null, registrar, from);
+				Assert.True(uiA.done.WaitOne(5000));
+				Assert.Equal("200", uiA.completed.status);
 				Assert.Equal(1, a.regs.Find("sip:alice@127.0.0.1").state);
-			}
-			finally
-			{
-				a.AgressiveStop();
-				registrar.Close();
 			}
 		}
 
-		static void Reply(RequestMessage req, ResponseMessage res, string extra, UdpClient sock, IPEndPoint to)
+		static void Reply(ResponseMessage res, string extra, UdpClient sock, IPEndPoint to)
 		{
-			foreach (Header.HeaderType t in new Header.HeaderType[] { Header.HeaderType.Via, Header.HeaderType.From, Header.HeaderType.To, Header.HeaderType.CallId, Header.HeaderType.CSeq })
-			{
-				res.AddHeaderLast(req.FindHeader(t, 1));
-			}
 			if (extra != null)
 			{
 				res.AddHeaderLast(Header.Parse(extra));
