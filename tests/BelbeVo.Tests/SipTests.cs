@@ -131,7 +131,8 @@ namespace BelbeVo.Tests
 			Assert.True(text.IndexOf("Received") < text.IndexOf("SIP/2.0 401 Unauthorized"));
 			Assert.True(text.IndexOf("INVITE") < text.IndexOf("401"));
 		}
-			// The user interface of a test UA: records what the stack reports
+
+		// The user interface of a test UA: records what the stack reports
 		class TestUI : UICallback
 		{
 			public Call ringing;
@@ -202,7 +203,7 @@ namespace BelbeVo.Tests
 		}
 
 		// A calls B, B answers: both sides connected
-		static void Connect(UA a, TestUI uiA, UA b, TestUI uiB, string uri, out Call ca, out Call cb)
+		void Connect(string uri, out Call ca, out Call cb)
 		{
 			ca = Dial(a, uri);
 			Assert.True(uiB.ring.WaitOne(5000));
@@ -218,7 +219,7 @@ namespace BelbeVo.Tests
 		}
 
 		// A ends the call; B sees it (B's own BYE would go to the host address in A's Contact)
-		static void HangUp(UA a, Call ca, TestUI uiB)
+		void HangUp(Call ca)
 		{
 			a.Lock();
 			a.HangUp(ca);
@@ -277,14 +278,14 @@ namespace BelbeVo.Tests
 			a = MakeUA("alice", 15100, uiA, avp);
 			b = MakeUA("bob", 15102, uiB, avp);
 			Call ca, cb;
-			Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15102", out ca, out cb);
+			Connect("sip:bob@127.0.0.1:15102", out ca, out cb);
 			short[] tone = Tone(8000);
 			short[] got = Send(ca, cb, tone);
 			Assert.Equal(tone.Length, got.Length);
 			Assert.True(Snr(tone, got) > minSnr, "SNR " + Snr(tone, got));
 			Assert.Equal(codec, cb.LatestRxCodec);
 
-			HangUp(a, ca, uiB);
+			HangUp(ca);
 			Assert.False(cb.rtpChannel.up);
 		}
 
@@ -317,12 +318,12 @@ namespace BelbeVo.Tests
 			b = MakeUA("bob", 15122, uiB, AVP.PCMA);
 			c = MakeUA("carol", 15124, new TestUI(), AVP.GSM);
 			Call ca, cb;
-			Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15122", out ca, out cb);
+			Connect("sip:bob@127.0.0.1:15122", out ca, out cb);
 			Assert.Equal("8", ((SIP.SDP.ItemMedia)ca.remoteSDP.FindItem('m', 1)).fmts);
 			Send(ca, cb, Tone(800));
 			Assert.Equal("PCMA", ca.LatestTxCodec);
 			Assert.Equal("PCMA", cb.LatestRxCodec);
-			HangUp(a, ca, uiB);
+			HangUp(ca);
 
 			Dial(a, "sip:carol@127.0.0.1:15124");
 			Assert.True(uiA.done.WaitOne(5000));
@@ -335,7 +336,7 @@ namespace BelbeVo.Tests
 			a = MakeUA("alice", 15130, uiA, AVP.PCMU, AVP.TelephoneEvent);
 			b = MakeUA("bob", 15132, uiB, AVP.PCMU, AVP.TelephoneEvent);
 			Call ca, cb;
-			Connect(a, uiA, b, uiB, "sip:bob@127.0.0.1:15132", out ca, out cb);
+			Connect("sip:bob@127.0.0.1:15132", out ca, out cb);
 			ca.SendDTMF('5', 100);
 			for (int i = 0; i < 50 && cb.LatestRxCodec != "telephone-event"; i++)
 			{
@@ -344,21 +345,19 @@ namespace BelbeVo.Tests
 			Assert.Equal("telephone-event", cb.LatestRxCodec);
 
 			// The key itself, as it goes out on the wire
-			Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			s.Bind(new IPEndPoint(IPAddress.Loopback, 21999));
-			s.ReceiveTimeout = 5000;
-			ca.rtpChannel.UpdateRemote("127.0.0.1", 21999);
-			ca.SendDTMF('#', 100);
-			byte[] buf = new byte[100];
-			int n = s.Receive(buf);
-			s.Close();
-			byte[] data = new byte[n];
-			Array.Copy(buf, data, n);
-			RTPPacket pkt = RTPPacket.Parse(data);
+			RTPPacket pkt;
+			using (UdpClient wire = new UdpClient(new IPEndPoint(IPAddress.Loopback, 21999)))
+			{
+				wire.Client.ReceiveTimeout = 5000;
+				ca.rtpChannel.UpdateRemote("127.0.0.1", 21999);
+				ca.SendDTMF('#', 100);
+				IPEndPoint from = null;
+				pkt = RTPPacket.Parse(wire.Receive(ref from));
+			}
 			Assert.Equal(101u, pkt.type);
 			Assert.Equal(11, pkt.payload[0]);
 			Assert.Equal(800, (pkt.payload[2] << 8) + pkt.payload[3]);
-			HangUp(a, ca, uiB);
+			HangUp(ca);
 		}
 
 		[Fact]
