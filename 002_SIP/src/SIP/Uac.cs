@@ -139,8 +139,8 @@ namespace SIP
 				return false;
 			}
 			
-			// While the INVITE is still being retransmitted, the CANCEL is attached to that
-			// transaction instead of opening a new one.
+			// While the INVITE is still being retransmitted, the CANCEL waits on that transaction
+			// for the first provisional response, then goes out in a transaction of its own.
 			if (t.state == UACTrans.State.Calling) {
 				t.cancel = req;
 				t.CancelRetransmit();
