@@ -51,14 +51,21 @@ namespace BelbeVo
 			{
 				port = Int32.Parse(RegistrySetting.SipPort);
 			}
+			// Another softphone on the port: exclusive, since Mono would share it otherwise.
+			Socket probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+			probe.ExclusiveAddressUse = true;
 			try
 			{
-				new UdpClient(port).Close();
+				probe.Bind(new IPEndPoint(IPAddress.Any, port));
 			}
 			catch (SocketException)
 			{
 				D.Write("SIP port " + port + " is taken");
 				return -1;
+			}
+			finally
+			{
+				probe.Close();
 			}
 
 			AccountInfo accountInfo = AccountInfo.GetInstance();
@@ -108,8 +115,8 @@ namespace BelbeVo
 			{
 				Audio = new AudioDevice(form);
 				if (!Audio.SetDevice(
-					DeviceGuid(RegistrySetting.OutputDev, Audio.GetPlaybackDevices()),
-					DeviceGuid(RegistrySetting.InputDev, Audio.GetCaptureDevices()),
+					DeviceGuid(RegistrySetting.OutputDev),
+					DeviceGuid(RegistrySetting.InputDev),
 					RegistrySetting.EchoCanceling))
 				{
 					return -2;
@@ -131,19 +138,11 @@ namespace BelbeVo
 		}
 
 		/// <summary>
-		/// The saved device, else the first one listed.
+		/// The saved device; no GUID opens the default device.
 		/// </summary>
-		private static Guid DeviceGuid(string saved, ArrayList devices)
+		private static Guid DeviceGuid(string saved)
 		{
-			if (saved != string.Empty)
-			{
-				return new Guid(saved);
-			}
-			if (devices.Count == 0)
-			{
-				return Guid.Empty;
-			}
-			return ((AudioDeviceInfo)devices[0]).GUID;
+			return saved == string.Empty ? Guid.Empty : new Guid(saved);
 		}
 
 		public void TellStateChange(string message)
@@ -201,6 +200,15 @@ namespace BelbeVo
 			call.rtpChannel.inStream.Start();
 		}
 
+		/// <summary>
+		/// The caller's number (user part), by which the main window finds the contact.
+		/// </summary>
+		private static string Caller(SIP.Call call)
+		{
+			Address from = Address.Parse(call.remoteAddr);
+			return from.user != null ? from.user : call.remoteAddr;
+		}
+
 		// UICallback
 
 		public void UAOutput(string message)
@@ -224,9 +232,8 @@ namespace BelbeVo
 				SipUA.AcceptCall(call);
 				return true;
 			}
-			Address from = Address.Parse(call.remoteAddr);
 			InbRing.Ring();
-			TellStateChange("Incoming call: " + (from.user != null ? from.user : call.remoteAddr) + " Answer?");
+			TellStateChange("Incoming call: " + Caller(call) + " Answer?");
 			return true;
 		}
 
@@ -255,9 +262,9 @@ namespace BelbeVo
 			{
 				return;
 			}
-			Address from = Address.Parse(call.remoteAddr);
-			MissedCallList.Add(new MissedSIPCall(from.displayName, call.remoteAddr));
-			TellStateChange("Missed call from " + (from.user != null ? from.user : call.remoteAddr), true);
+			FromHeader from = (FromHeader)call.invite.FindHeader(Header.HeaderType.From, 1);
+			MissedCallList.Add(new MissedSIPCall(from.from.displayName, call.remoteAddr));
+			TellStateChange("Missed call from " + Caller(call), true);
 		}
 
 		public void Authenticate(string realm)
