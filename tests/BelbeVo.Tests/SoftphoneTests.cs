@@ -26,8 +26,7 @@ namespace BelbeVo.Tests
 		{
 			public UA ua;
 			public Call call;
-			public bool answer;
-			public AutoResetEvent ringing = new AutoResetEvent(false);
+			public bool answer, busy;
 			public AutoResetEvent connected = new AutoResetEvent(false);
 			public ManualResetEvent heard = new ManualResetEvent(false);
 			public string completed;
@@ -53,7 +52,7 @@ namespace BelbeVo.Tests
 				ua.Unlock();
 			}
 
-			public bool Ring(Call c) { call = c; ringing.Set(); if (answer) ua.AcceptCall(c); return true; }
+			public bool Ring(Call c) { call = c; if (answer) ua.AcceptCall(c); return !busy; }
 			public void Connected(Call c) { c.rtpChannel.inStream.SetCallback(this); c.rtpChannel.inStream.Start(); connected.Set(); }
 			public void OutboundConnected(Call c) { Connected(c); }
 			public int DataDelivery(PlayoutFrame frame, ref long nominal) { if (frame.MaxAmplitude > 2000) heard.Set(); return 0; }
@@ -100,6 +99,14 @@ namespace BelbeVo.Tests
 			sp.StateChange += new SIPStateChangeHandler(this.sp_StateChange);
 			toStop.Add(sp);
 			return sp;
+		}
+
+		// As MainForm dials.
+		private static void Dial(Softphone sp, string to)
+		{
+			sp.SipUA.Lock();
+			sp.Call = sp.SipUA.StartCall(to);
+			sp.SipUA.Unlock();
 		}
 
 		private void sp_StateChange(object sender, SIPStateChangeEventArg arg)
@@ -151,7 +158,7 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
-		public void OutgoingCallCarriesSoundAndEndsOnRemoteHangup()
+		public void OutgoingCallsBusyOrCarryingSoundUntilRemoteHangup()
 		{
 			// A 1 kHz tone as the microphone.
 			string mic = Path.GetFullPath("softphone-mic.pcm");
@@ -168,11 +175,14 @@ namespace BelbeVo.Tests
 			Softphone sp = StartSoftphone(15200);
 			FarEnd far = new FarEnd(15202);
 			toStop.Add(far);
+			far.busy = true;
+			Dial(sp, "sip:far@127.0.0.1:15202");
+			Assert.True(WaitState("486 Busy Here").Hangup);
+			Assert.Null(sp.Call);
+
+			far.busy = false;
 			far.answer = true;
-			sp.SipUA.Lock();
-			sp.Call = sp.SipUA.StartCall("sip:far@127.0.0.1:15202");
-			sp.SipUA.Unlock();
-			Assert.True(far.ringing.WaitOne(5000));
+			Dial(sp, "sip:far@127.0.0.1:15202");
 			WaitState("Connected");
 			Assert.True(far.heard.WaitOne(5000), "the far end hears the microphone");
 
