@@ -70,7 +70,8 @@ namespace BelbeVo
 
 			AccountInfo accountInfo = AccountInfo.GetInstance();
 			UAConfig config = new UAConfig();
-			config.SetAddress("sip:" + accountInfo.RegisterAddress);
+			// Without the account (service out of reach) the UA goes by this computer's name.
+			config.SetAddress("sip:" + (accountInfo.RegisterAddress != string.Empty ? accountInfo.RegisterAddress : Dns.GetHostName()));
 			config.userAgent = "EltaRex/" + version;
 			if (RegistrySetting.RtpPortLow != string.Empty && RegistrySetting.RtpPortHigh != string.Empty)
 			{
