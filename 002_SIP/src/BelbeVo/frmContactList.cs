@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using BelbeVo.Entities;
 using BelbeVo.Settings;
 using BelbeVo.Skin;
+using Button = System.Windows.Forms.Button;
 
 
 namespace BelbeVo
