@@ -59,9 +59,9 @@ namespace BelbeVo.Tests
 			return null;
 		}
 
-		private static Welvotec.Contact held(WelvotecServer server, string name)
+		private static StoredContact held(WelvotecServer server, string name)
 		{
-			foreach (Welvotec.Contact c in ((Account)server.Accounts["1234"]).Contacts)
+			foreach (StoredContact c in ((Account)server.Accounts["1234"]).Contacts)
 				if (c.Name == name) return c;
 			return null;
 		}
