@@ -1,14 +1,113 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using BelbeVo.Entities;
+using RTP;
+using SIP;
+using SIP.Filters;
 using Xunit;
 
 namespace BelbeVo.Tests
 {
 	public class AudioTests
 	{
+		[Fact]
+		public void CaptureFileReachesTheStreamThroughTheGainFilter()
+		{
+			short[] samples = new short[4000];
+			byte[] pcm = new byte[samples.Length * 2];
+			for (int i = 0; i < samples.Length; i++)
+			{
+				samples[i] = (short)(i % 2000 - 1000);
+				BitConverter.GetBytes(samples[i]).CopyTo(pcm, i * 2);
+			}
+			File.WriteAllBytes("capture.pcm", pcm);
+			Environment.SetEnvironmentVariable("DIRECTSOUND_CAPTURE_FILE", Path.GetFullPath("capture.pcm"));
+			try
+			{
+				AudioDevice audio = new AudioDevice(null);
+				AudioDeviceInfo output = (AudioDeviceInfo)Assert.Single(audio.GetPlaybackDevices());
+				AudioDeviceInfo input = (AudioDeviceInfo)Assert.Single(audio.GetCaptureDevices());
+				Assert.NotEqual(output.GUID, input.GUID);
+				Assert.True(audio.SetDevice(output.GUID, input.GUID, false));
+				audio.AddCaptureFilter(new Gain(2.0));
+				MemoryStream captured = new MemoryStream();
+				audio.Start(captured);
+				Thread.Sleep(1000);
+				audio.Stop();
+				byte[] got = captured.ToArray();
+				Assert.True(got.Length > pcm.Length);
+				for (int i = 0; i < got.Length / 2; i++)
+				{
+					Assert.Equal(i < samples.Length ? samples[i] * 2 : 0, BitConverter.ToInt16(got, i * 2));
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("DIRECTSOUND_CAPTURE_FILE", null);
+			}
+		}
+
+		[Fact]
+		public void PlayedFramesComeOutInOrderWithSilenceAround()
+		{
+			File.Delete("playback.pcm");
+			Environment.SetEnvironmentVariable("DIRECTSOUND_PLAYBACK_FILE", Path.GetFullPath("playback.pcm"));
+			try
+			{
+				AudioDevice audio = new AudioDevice(null);
+				Assert.True(audio.SetDevice(Guid.Empty, Guid.Empty, false));
+				long nominal = 0;
+				// Two frames with the stream's own silence between them.
+				PlayoutFrame[] frames = { Frame(1000), new PlayoutFrame(0, 160, 8000), Frame(2000) };
+				foreach (PlayoutFrame frame in frames)
+				{
+					audio.Playback.DataDelivery(frame, ref nominal);
+				}
+				Assert.True(audio.Playback.Playing());
+				Thread.Sleep(500);
+				audio.Stop();
+				byte[] played = File.ReadAllBytes("playback.pcm");
+				Assert.True(played.Length > 4000);
+				// 1920 bytes of delay, less the first frame, are silence; then the frames.
+				for (int i = 0; i < played.Length / 2; i++)
+				{
+					int frame = (i - 800) / 160;
+					short expected = (short)(i >= 800 && frame < 3 ? frames[frame].Data[0] : 0);
+					Assert.Equal(expected, BitConverter.ToInt16(played, i * 2));
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("DIRECTSOUND_PLAYBACK_FILE", null);
+			}
+		}
+
+		private static PlayoutFrame Frame(short value)
+		{
+			short[] data = new short[160];
+			for (int i = 0; i < data.Length; i++)
+			{
+				data[i] = value;
+			}
+			return new PlayoutFrame(data, 0);
+		}
+
+		[Fact]
+		public void EchoCancellationFallsBackAndUnknownDevicesFail()
+		{
+			AudioDevice audio = new AudioDevice(null);
+			// The device has no echo canceller: it opens on the retry without one.
+			Assert.True(audio.SetDevice(Guid.Empty, Guid.Empty, true));
+			Assert.False(audio.EchoCancellation);
+			Assert.Equal(unchecked((int)0x887800B0), audio.LastSoundErrorCode);
+			Assert.False(audio.SetDevice(Guid.NewGuid(), Guid.Empty, true));
+			Assert.False(audio.SetDevice(Guid.Empty, Guid.NewGuid(), false));
+		}
+
 		[Fact]
 		public void DXLoaderListsDevicesAndMapsDescriptionsToGuids()
 		{
