@@ -93,7 +93,7 @@ namespace BelbeVo.Tests
 				}
 			};
 			timer.Start();
-			((Button)find(form, button)).PerformClick();
+			((System.Windows.Forms.Button)find(form, button)).PerformClick();
 			timer.Stop();
 			Application.DoEvents();
 			return message;
@@ -105,7 +105,7 @@ namespace BelbeVo.Tests
 		{
 			find(dialog, "nameTextBox").Text = name;
 			find(dialog, "mobileTextBox").Text = mobile;
-			((Button)find(dialog, "okButton")).PerformClick();
+			((System.Windows.Forms.Button)find(dialog, "okButton")).PerformClick();
 		}
 
 		[Fact]

@@ -1,6 +1,3 @@
-// XmlSkin's constructor takes MainForm: these tests compile once MainForm is in the build
-// (BelbeVo.csproj, area skin: the ItemGroup on WithMainForm; and the #if below).
-#if WITH_MAINFORM
 using System;
 using System.Collections;
 using System.Drawing;
@@ -163,4 +160,3 @@ namespace BelbeVo.Tests
 		}
 	}
 }
-#endif

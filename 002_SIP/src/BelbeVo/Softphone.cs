@@ -73,6 +73,8 @@ namespace BelbeVo
 			// Without the account (service out of reach) the UA goes by this computer's name.
 			config.SetAddress("sip:" + (accountInfo.RegisterAddress != string.Empty ? accountInfo.RegisterAddress : Dns.GetHostName()));
 			config.userAgent = "EltaRex/" + version;
+			// DTMF goes out as telephone-event packets (RTPOutStream.SendDTMF), so that is offered too.
+			config.AddCodec(RTP.AVP.TelephoneEvent, 100);
 			if (RegistrySetting.RtpPortLow != string.Empty && RegistrySetting.RtpPortHigh != string.Empty)
 			{
 				config.RtpPortLow = UInt16.Parse(RegistrySetting.RtpPortLow);
