@@ -31,7 +31,7 @@ export http_proxy=http://127.0.0.1:$PORT/
 # Windows paths (backslashes, any case) in the program's code
 export MONO_IOMAP=all
 # DownloadWorker saves the update package in the folder named by "temp"
-export temp=$ROOT/temp
+export temp=$ROOT/bin/temp
 mkdir -p "$temp"
 # The DirectSound stand-in: capture from a raw 16-bit 8 kHz mono file (silence when unset),
 # playback appended to one

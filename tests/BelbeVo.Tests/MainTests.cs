@@ -590,7 +590,9 @@ namespace BelbeVo.Tests
 			Assert.Equal("Could not launch browser, enter http://www.welvotec.example/helpa.htm manually.", boxes[1]);
 			Assert.Equal("Could not launch browser, enter https://www.welvotec.example/login_check.php?login=test@welvotec.example&password=secret manually.", boxes[2]);
 			Assert.Equal("Could not launch browser, enter http://www.welvotec.example/ manually.", boxes[3]);
+			// Help hands the help file to Mono's help viewer, which says when there is none
 			((MenuItem)field(form, "menuItem5")).PerformClick();
+			Assert.Contains("welvotec.chm", (string)boxes[4]);
 		}
 
 		[Fact]
