@@ -459,6 +459,9 @@ namespace BelbeVo.Tests
 				((TextBox)field(settings, "DisplayNameTextBox")).Text = "Tess User";
 				click(settings, "updateAccount");
 				Assert.Equal("Tess User", account.DisplayName);
+				// AccountInfo keeps what it read for the process: back to the seed's name
+				((TextBox)field(settings, "DisplayNameTextBox")).Text = "Test User";
+				click(settings, "updateAccount");
 				((TextBox)field(settings, "passwordTextbox")).Text = "secret";
 				((TextBox)field(settings, "newPasswordTextBox")).Text = "secret2";
 				((TextBox)field(settings, "newPasswordRetypeTextbox")).Text = "secret2";
