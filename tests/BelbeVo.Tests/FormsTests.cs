@@ -38,12 +38,19 @@ namespace BelbeVo.Tests
 		[Fact]
 		public void NotifierShowsTextHidesByItselfAndRaisesContentClick()
 		{
+			using (Form main = new Form())
 			using (TaskbarNotifier notifier = new TaskbarNotifier())
 			{
+				TextBox keys = new TextBox();
+				main.Controls.Add(keys);
+				main.Show();
+				keys.Focus();
 				int contentClicks = 0;
 				notifier.ContentClick += delegate { contentClicks++; };
 				notifier.Show("EltaRex", "Incoming call from: Alice", 300);
 				Assert.True(notifier.Visible);
+				// The popup leaves the keyboard with the window that had it.
+				Assert.True(keys.Focused);
 				Control content = notifier.Controls["contentLabel"];
 				Assert.Equal("Incoming call from: Alice", content.Text);
 

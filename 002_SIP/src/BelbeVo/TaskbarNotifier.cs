@@ -38,7 +38,11 @@ namespace BelbeVo
 			hideTimer.Stop();
 			hideTimer.Interval = timeToStay;
 			hideTimer.Start();
+			// Mono's Form.Show hands the keyboard focus to the shown form even without activation,
+			// and nothing gives it back while the main form stays active; a disabled form can't take it.
+			this.Enabled = false;
 			this.Show();
+			this.Enabled = true;
 		}
 
 		protected override bool ShowWithoutActivation
