@@ -1345,7 +1345,7 @@ namespace BelbeVo
 		private void echoCancellationCheckBox_CheckedChanged(object sender, System.EventArgs e)
 		{
 			RegistrySetting.EchoCanceling = echoCancellationCheckBox.Checked;
-			echoCancelingChangedHandler.Invoke(dxLoader.getSoundDevGuids(cmbSoundDevice.SelectedText,cmbCaptureDevice.SelectedText), e);
+			echoCancelingChangedHandler.Invoke(dxLoader.getSoundDevGuids((String)cmbSoundDevice.SelectedItem,(String)cmbCaptureDevice.SelectedItem), e);
 		}
 
 		public bool toggleEchoCancellingFeature(bool on)
