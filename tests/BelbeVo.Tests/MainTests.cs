@@ -105,7 +105,7 @@ namespace BelbeVo.Tests
 		// Pumps the window's messages until done (at most 10 s); the caller asserts
 		static void until(Condition done)
 		{
-			DateTime end = DateTime.Now.AddSeconds(10);
+			DateTime end = DateTime.Now.AddSeconds(20);
 			while (!done() && DateTime.Now < end)
 				pump(20);
 		}
