@@ -242,8 +242,8 @@ namespace BelbeVo
 
 		public void Hangup(SIP.Call call)
 		{
+			// UA.RemoteHangup has ended the call's RTP already
 			Audio.Stop();
-			call.End();
 			Call = null;
 			TellStateChange("Call ended", true);
 		}
