@@ -216,13 +216,11 @@ namespace BelbeVo.Tests
 		}
 
 		// A SIP phone on the loopback address that answers as it is told
-		class Peer : UICallback
+		class Peer : SipTests.TestUI
 		{
 			public UA ua;
 			public Call call;
 			public bool answer;
-			public ResponseMessage completed;
-			public AutoResetEvent ring = new AutoResetEvent(false), connected = new AutoResetEvent(false), done = new AutoResetEvent(false);
 
 			public Peer()
 			{
@@ -244,10 +242,10 @@ namespace BelbeVo.Tests
 				finally { ua.Unlock(); }
 			}
 
-			public bool Ring(Call c)
+			public override bool Ring(Call c)
 			{
 				call = c;
-				ring.Set();
+				base.Ring(c);
 				if (answer)
 				{
 					ua.Lock();
@@ -256,21 +254,6 @@ namespace BelbeVo.Tests
 				}
 				return true;
 			}
-			public void UAOutput(string message) { }
-			public void Hangup(Call c) { done.Set(); }
-			public void Connected(Call c) { connected.Set(); }
-			public void Canceled(Call c) { }
-			public void Authenticate(string realm) { }
-			public void OptionsCompleted(ResponseMessage res) { }
-			public void InboundIM(RequestMessage msg) { }
-			public void SendIMCompleted(ResponseMessage res) { }
-			public void RegisterCompleted(string uri, ResponseMessage res) { }
-			public void RegisterTimeout(string uri) { }
-			public void OutboundProceeding(Call c, ResponseMessage res) { }
-			public void OutboundCompleted(Call c, ResponseMessage res) { completed = res; done.Set(); }
-			public void OutboundConnected(Call c) { connected.Set(); }
-			public void OutboundTimeout(Call c) { }
-			public void OutboundRedirect(Call orig, Call redirect) { }
 		}
 
 		// PC mode: the address typed goes out as INVITE; the peer answers

@@ -132,8 +132,8 @@ namespace BelbeVo.Tests
 			Assert.True(text.IndexOf("INVITE") < text.IndexOf("401"));
 		}
 
-		// The user interface of a test UA: records what the stack reports
-		class TestUI : UICallback
+		// The user interface of a test UA: records what the stack reports (MainTests and SoftphoneTests derive from it)
+		internal class TestUI : UICallback
 		{
 			public Call ringing;
 			public ResponseMessage completed;
@@ -143,9 +143,9 @@ namespace BelbeVo.Tests
 			public AutoResetEvent canceled = new AutoResetEvent(false);
 			public AutoResetEvent done = new AutoResetEvent(false);
 			public void UAOutput(string message) { }
-			public bool Ring(Call call) { ringing = call; ring.Set(); return true; }
+			public virtual bool Ring(Call call) { ringing = call; ring.Set(); return true; }
 			public void Hangup(Call call) { hangup.Set(); }
-			public void Connected(Call call) { connected.Set(); }
+			public virtual void Connected(Call call) { connected.Set(); }
 			public void Canceled(Call call) { canceled.Set(); }
 			public void Authenticate(string realm) { }
 			public void OptionsCompleted(ResponseMessage res) { }
@@ -155,7 +155,7 @@ namespace BelbeVo.Tests
 			public void RegisterTimeout(string uri) { }
 			public void OutboundProceeding(Call call, ResponseMessage res) { }
 			public void OutboundCompleted(Call call, ResponseMessage res) { completed = res; done.Set(); }
-			public void OutboundConnected(Call call) { connected.Set(); }
+			public void OutboundConnected(Call call) { Connected(call); }
 			public void OutboundTimeout(Call call) { }
 			public void OutboundRedirect(Call orig, Call redirect) { }
 		}

@@ -22,14 +22,12 @@ namespace BelbeVo.Tests
 	public class SoftphoneTests : IDisposable
 	{
 		// The far end: answers when told to, and listens to what the call brings.
-		class FarEnd : UICallback, RTPCallback
+		class FarEnd : SipTests.TestUI, RTPCallback
 		{
 			public UA ua;
 			public Call call;
 			public bool answer, busy;
-			public AutoResetEvent connected = new AutoResetEvent(false);
 			public ManualResetEvent heard = new ManualResetEvent(false);
-			public string completed;
 
 			public FarEnd(int port)
 			{
@@ -52,26 +50,12 @@ namespace BelbeVo.Tests
 				ua.Unlock();
 			}
 
-			public bool Ring(Call c) { call = c; if (answer) ua.AcceptCall(c); return !busy; }
-			public void Connected(Call c) { c.rtpChannel.inStream.SetCallback(this); c.rtpChannel.inStream.Start(); connected.Set(); }
-			public void OutboundConnected(Call c) { Connected(c); }
+			public override bool Ring(Call c) { call = c; if (answer) ua.AcceptCall(c); return !busy; }
+			public override void Connected(Call c) { c.rtpChannel.inStream.SetCallback(this); c.rtpChannel.inStream.Start(); connected.Set(); }
 			public int DataDelivery(PlayoutFrame frame, ref long nominal) { if (frame.MaxAmplitude > 2000) heard.Set(); return 0; }
 			public int BufferSize() { return 0; }
 			public int BufferDelay() { return 0; }
 			public bool Playing() { return true; }
-			public void UAOutput(string message) { }
-			public void Hangup(Call c) { c.End(); }
-			public void Canceled(Call c) { }
-			public void Authenticate(string realm) { }
-			public void OptionsCompleted(ResponseMessage res) { }
-			public void InboundIM(RequestMessage msg) { }
-			public void SendIMCompleted(ResponseMessage res) { }
-			public void RegisterCompleted(string uri, ResponseMessage res) { }
-			public void RegisterTimeout(string uri) { }
-			public void OutboundProceeding(Call c, ResponseMessage res) { }
-			public void OutboundCompleted(Call c, ResponseMessage res) { completed = res.status; }
-			public void OutboundTimeout(Call c) { }
-			public void OutboundRedirect(Call orig, Call redirect) { }
 		}
 
 		private ArrayList states = new ArrayList();
@@ -212,7 +196,7 @@ namespace BelbeVo.Tests
 			Call first = far.call;
 			far.Do("call", "sip:me@127.0.0.1:15210");
 			for (int i = 0; i < 50 && far.completed == null; i++) Thread.Sleep(100);
-			Assert.Equal("486", far.completed);
+			Assert.Equal("486", far.completed.status);
 			far.call = first;
 			far.Do("hangup", null);
 			WaitState("Call ended");
