@@ -124,7 +124,9 @@ namespace Welvotec
 				return;	// stopped
 			}
 			HttpListenerResponse response = context.Response;
+			// One connection a request; Mono's client reads the header for a proxy from Proxy-Connection
 			response.KeepAlive = false;
+			response.Headers["Proxy-Connection"] = "close";
 			try
 			{
 				if (context.Request.HttpMethod == "POST") Soap(context);

@@ -22,11 +22,13 @@ namespace BelbeVo.Tests
 	/// </summary>
 	public class MainTests : IDisposable
 	{
-		const int WebPort = 18160, PeerPort = 15390;
-		// A port of its own for each test's softphone: a stopping UA may hold its port a while
+		const int PeerPort = 15390;
+		// Ports of its own for each test's softphone and stand-in: a stopping UA may hold its port
+		// a while, and requests still open when a stand-in stops spoil the next one on that port
 		static int tests = 0;
+		int webPort = 18160 + tests % 20;
 		int sipPort = 15300 + tests++ % 50;
-		WelvotecServer server = new WelvotecServer(WebPort);
+		WelvotecServer server;
 		MainForm form;
 		ArrayList boxes = new ArrayList();	// texts of the message boxes shown (each closed at once)
 		System.Windows.Forms.Timer boxCloser = new System.Windows.Forms.Timer();
@@ -34,8 +36,7 @@ namespace BelbeVo.Tests
 
 		public MainTests()
 		{
-			server.Start();
-			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + WebPort);
+			startServer(webPort, new WelvotecServer(webPort));
 			RegistrySetting.SipPort = sipPort.ToString();
 			RegistrySetting.RtpPortLow = "23000";
 			RegistrySetting.RtpPortHigh = "23019";
@@ -67,6 +68,13 @@ namespace BelbeVo.Tests
 			boxCloser.Dispose();
 			server.Stop();
 			Environment.SetEnvironmentVariable("PATH", path);
+		}
+
+		void startServer(int port, WelvotecServer s)
+		{
+			server = s;
+			server.Start();
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
 		}
 
 		void closeBoxes(object sender, EventArgs e)
@@ -102,7 +110,7 @@ namespace BelbeVo.Tests
 
 		delegate bool Condition();
 
-		// Pumps the window's messages until done (at most 10 s); the caller asserts
+		// Pumps the window's messages until done (at most 20 s); the caller asserts
 		static void until(Condition done)
 		{
 			DateTime end = DateTime.Now.AddSeconds(20);
@@ -546,8 +554,7 @@ namespace BelbeVo.Tests
 			Directory.CreateDirectory(Path.Combine(www, "update.softphone.example/client"));
 			File.WriteAllText(Path.Combine(www, "update.softphone.example/client/UpdateVersion.xml"), "<UpdateVersion><AvailableVersion>" + form.getCurrentBuildVersion()
 				+ "</AvailableVersion><ApplicationUrl>http://update.example/softphone/BelbeVoSetup.zip</ApplicationUrl></UpdateVersion>");
-			server = new WelvotecServer(WebPort, Path.Combine(WelvotecServer.Folder, "seed.txt"), www);
-			server.Start();
+			startServer(webPort + 20, new WelvotecServer(webPort + 20, Path.Combine(WelvotecServer.Folder, "seed.txt"), www));
 			click(settings, "Update");
 			until(delegate { return settings.statusLabel.Text == "No new version available"; });
 			Assert.Equal("No new version available", settings.statusLabel.Text);
