@@ -444,13 +444,17 @@ namespace BelbeVo.Tests
 			try
 			{
 				start("1234", "secret");
+				// A stored location that is none of the countries stays
+				BelbeVo.Entities.AccountInfo.GetInstance().Location = "XX";
 				frmSettings settings = openSettings();
 				Account account = (Account)server.Accounts["1234"];
 
 				((TextBox)field(settings, "DisplayNameTextBox")).Text = "Tess User";
 				click(settings, "updateAccount");
 				Assert.Equal("Tess User", account.DisplayName);
-				// AccountInfo keeps what it read for the process: back to the seed's name
+				Assert.Equal("XX", account.Location);
+				// AccountInfo keeps what it read for the process: back to the seed's name and location
+				BelbeVo.Entities.AccountInfo.GetInstance().Location = "SE";
 				((TextBox)field(settings, "DisplayNameTextBox")).Text = "Test User";
 				click(settings, "updateAccount");
 				((TextBox)field(settings, "passwordTextbox")).Text = "secret";

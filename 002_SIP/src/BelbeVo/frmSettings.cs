@@ -1512,7 +1512,8 @@ namespace BelbeVo
 			accountInfo.DisplayName = DisplayNameTextBox.Text;
 			accountInfo.Mobile = mobileTextBox.Text;
 			accountInfo.Email = emailtextBox.Text;
-			accountInfo.Location = ((Country)cmbLocation.SelectedItem).CountryCode;
+			if (cmbLocation.SelectedItem != null)
+				accountInfo.Location = ((Country)cmbLocation.SelectedItem).CountryCode;
 
 			try
 			{
