@@ -140,6 +140,11 @@ namespace BelbeVo.Tests
 			frmContactList form = open(out tree);
 			ContactFormEventArg called = null;
 			form.SelectedNumber += delegate(object sender, ContactFormEventArg arg) { called = arg; };
+			// Enter on a contact's name dials nothing
+			tree.SelectedNode = node(tree, "Alice Andersson");
+			typeof(ContactTree).GetMethod("ContactTree_KeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(tree, new object[] { tree, new KeyPressEventArgs((char)13) });
+			Assert.Null(called);
 			tree.SelectedNode = node(tree, "Alice Andersson").Nodes[1];
 			typeof(ContactTree).GetMethod("ContactTree_KeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(tree, new object[] { tree, new KeyPressEventArgs((char)13) });

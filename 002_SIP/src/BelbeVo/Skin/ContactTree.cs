@@ -449,7 +449,7 @@ public class ContactTree : System.Windows.Forms.TreeView
 			switch(e.KeyChar)
 			{
 				case (char) 13:
-					if (this.SelectedNode != null)
+					if (this.SelectedNode != null && this.SelectedNode.Parent != null)
 						call(this.SelectedNode.Text);
 					break;
 			}
