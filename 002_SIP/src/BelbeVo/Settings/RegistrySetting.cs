@@ -674,9 +674,9 @@ namespace BelbeVo.Settings
 				try 
 				{
 					string value2 = value? true.ToString(): false.ToString();
-					echoCanceling = value.ToString();
 					registry.SetValue("ec", crypter.Encrypt(value2));
 					registry.Flush();
+					echoCanceling = value.ToString();
 				} 
 				catch (ArgumentNullException) 
 				{
@@ -836,9 +836,9 @@ namespace BelbeVo.Settings
 				try 
 				{
 					string value2 = value? true.ToString(): false.ToString();
-					useOutlook = value.ToString();
 					registry.SetValue("ol", crypter.Encrypt(value2));
 					registry.Flush();
+					useOutlook = value.ToString();
 				} 
 				catch (ArgumentNullException) 
 				{
