@@ -1499,7 +1499,7 @@ namespace BelbeVo
 		{
 			D.Write("show help");
 			
-            Help.ShowHelp(this, ".\\welvotec.chm"); 
+            Help.ShowHelp(this, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "welvotec.chm")); 
         }
 
 		private void display_Load(object sender, System.EventArgs e)

@@ -49,7 +49,7 @@ namespace BelbeVo
             InitializeComponent();
             this.contactList = Settings.ContactList.getInstance();
             clock.Text = DateTime.Now.ToShortTimeString();
-            timer = new System.Windows.Forms.Timer();
+            timer = new System.Windows.Forms.Timer(this.components);
             timer.Interval = 1000; // 1 sec
             // Ticks run on the UI thread only while the message loop runs, so attaching the
             // handler after Start misses no tick. The clock shows minutes, so a one-second
@@ -391,9 +391,8 @@ namespace BelbeVo
 
         private void help_Click(object sender, EventArgs e)
         {
-            // The relative path is resolved against the current working directory, not the
-            // executable folder.
-            Help.ShowHelp(this, ".\\welvotec.chm");
+            // The help file beside the program, whatever the working directory.
+            Help.ShowHelp(this, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "welvotec.chm"));
         }
         #endregion
 

@@ -53,6 +53,7 @@ public class ContactTree : System.Windows.Forms.TreeView
 				{
 					components.Dispose();
 				}
+				contactList.ContactsUpdated -= new EventHandler(this.loadContacts);
 			}
 			base.Dispose(disposing);
 		}
