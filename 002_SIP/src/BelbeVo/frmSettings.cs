@@ -1074,10 +1074,10 @@ namespace BelbeVo
 		#endregion
 		#region event listeners
 
-		// disable the X function on the from
+		// disable the X function on the from while the main window lives
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
-			e.Cancel = true;
+			e.Cancel = !form.IsDisposed;
 			base.OnClosing(e);
 			this.Hide();
 		}
