@@ -290,6 +290,26 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void ChannelSendsASliceAndPlaysItOut()
+		{
+			// A channel that sends to itself; the middle 20 ms of three are written
+			RTPChannel chan = new RTPChannel(21990, 0, "127.0.0.1", 21990);
+			chan.AddCodec(new RTPCodec("PCMU", 0, 0, AVP.GetCodec(0), "PCMU", 8000, 1));
+			Assert.True(chan.Start());
+			byte[] pcm = new byte[960];
+			for (int i = 321; i < 640; i += 2)
+			{
+				pcm[i] = 0x10;
+			}
+			chan.outStream.Write(pcm, 320, 320);
+			Thread.Sleep(200);
+			PlayoutFrame frame = chan.inStream.GetFrame();
+			chan.Stop();
+			Assert.NotNull(frame);
+			Assert.InRange(frame.Data[0], 3900, 4300);
+		}
+
+		[Fact]
 		public void RejectAndCancel()
 		{
 			a = MakeUA("alice", 15110, uiA, AVP.PCMU);

@@ -204,7 +204,10 @@ namespace RTP
 			if (listener == null)
 			{
 				listener = new Participant(chan, pkt.ssrc);
-				participants.Add(listener);
+				// A new list, so that enumerations of the old one go on undisturbed
+				ArrayList list = new ArrayList(participants);
+				list.Add(listener);
+				participants = list;
 			}
 
 			mutex.WaitOne();
@@ -234,7 +237,7 @@ namespace RTP
 		{	// Check first active participant
 
 			foreach (Participant guy in participants)
-				return guy.GetFrame((uint)(DateTime.Now.Ticks / 10000));
+				return guy.GetFrame(DateTime.Now.Ticks / 10000);
 			return null;
 		}
 

@@ -156,13 +156,13 @@ namespace RTP
 			return San;
 		}
 
-		private void Push(byte[] data)
+		private void Push(byte[] data, int offset, int length)
 		{
 		int i;
 
 			lock( this )
 			{
-				for( i = 0; i < data.Length; ++i )
+				for( i = offset; i < offset + length; ++i )
 				{
 					// When the ring is full, the oldest byte is discarded so the newest audio is
 					// kept.
@@ -194,7 +194,7 @@ namespace RTP
 				}
 				return;
 			}
-			Push(buffer);
+			Push(buffer, offset, count);
 
 		int size;
 			lock(this)
@@ -250,6 +250,8 @@ namespace RTP
 						// A start packet is sent first, then the same event is repeated with the
 						// end bit (0x80) set alongside the volume field.
 						rtp.seq = (ushort) seq++;
+						txPackets++;
+						txBytes += rtp.payload.Length;
 						chan.SendRTP(rtp.Assemble());
 
 						// Repeat start packet
@@ -257,6 +259,7 @@ namespace RTP
 						rtp.seq = (ushort) seq++;
 						rtp.payload[1] = 0xa0;	// Volume : -32 db, End: true
 						txPackets++;
+						txBytes += rtp.payload.Length;
 						chan.SendRTP(rtp.Assemble());
 						SIP.Logger.Debug("DTMF packet sent");
 					}
