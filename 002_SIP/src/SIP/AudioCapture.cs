@@ -128,9 +128,9 @@ namespace SIP
 					(short)(((data[i * 2 + 1] << 8) & 0xFF00) +
 					data[i * 2]);
 
-				if (Math.Abs(sample) > max)
+				if (Math.Abs((int)sample) > max)
 				{
-					max = Math.Abs(sample);
+					max = Math.Abs((int)sample);
 				}
 			}
 			// Math.Abs(-32768) is 32768, the only value that takes this branch.
@@ -249,6 +249,8 @@ namespace SIP
 				{
 					buffer.Dispose();
 					buffer = null;
+					// A new buffer captures from its start
+					capturePos = 0;
 				}
 			}
 		}
