@@ -1,8 +1,9 @@
 /*
  * Stands in for the Windows system DLLs the program calls by DllImport (mapped to this library
  * by <dllmap> in the program's config): iphlpapi GetIpAddrTable (from getifaddrs), dnsapi
- * DnsQuery_A (the system resolver) and winmm waveOutSetVolume / waveOutGetVolume (a plain
- * device stand-in keeping the level). Each takes its arguments as the program's C# passes them.
+ * DnsQuery_A (the system resolver) and DnsRecordListFree, and winmm waveOutSetVolume /
+ * waveOutGetVolume (a plain device stand-in keeping the level). Each takes its arguments as the
+ * program's C# passes them.
  */
 #define _GNU_SOURCE
 #include <arpa/nameser.h>
@@ -10,12 +11,11 @@
 #include <net/if.h>
 #include <netdb.h>
 #include <netinet/in.h>
-#include <pthread.h>
 #include <resolv.h>
 #include <stdint.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
-#include <sys/mman.h>
 
 #define ERROR_INSUFFICIENT_BUFFER 122
 #define DNS_ERROR_RCODE_SERVER_FAILURE 9002
@@ -77,42 +77,20 @@ typedef struct record
 	union
 	{
 		uint32_t a;
-		char *name;	/* CNAME */
+		char *name;	/* CNAME, PTR */
 		struct { char *pNameTarget; uint16_t wPriority, wWeight, wPort, Pad; } srv;
 	} data;
 	char owner[NS_MAXDNAME];
 	char target[NS_MAXDNAME];
 } record;
 
-/*
- * The program keeps the record pointer in 32 bits (DNS.cs: uint pDnsRecord, ToInt32), so the
- * records live below 2 GB. Like Windows without DnsRecordListFree (which the program never
- * calls), they stay allocated.
- */
-static record *low_alloc(int count)
+/* A query's records are one block, freed by the program with DnsRecordListFree */
+void DnsRecordListFree(record *list, int type)
 {
-	static uintptr_t hint = 0x10000000;
-	static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-	size_t size = (count * sizeof(record) + 0xffff) & ~(size_t)0xffff;
-	void *p = NULL;
-
-	pthread_mutex_lock(&lock);
-	for (; hint + size <= 0x80000000UL; hint += 0x10000)
-	{
-		p = mmap((void *)hint, size, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS | MAP_FIXED_NOREPLACE, -1, 0);
-		if (p == (void *)hint)
-			break;
-		if (p != MAP_FAILED)
-			munmap(p, size);
-		p = NULL;
-	}
-	if (p)
-		hint += size;
-	pthread_mutex_unlock(&lock);
-	return p;
+	free(list);
 }
 
-static void link_records(record *r, int n, uint32_t *result)
+static void link_records(record *r, int n, record **result)
 {
 	int i;
 
@@ -122,11 +100,11 @@ static void link_records(record *r, int n, uint32_t *result)
 		r[i].pName = r[i].owner;
 		r[i].flags = 1 | (3 << 3);	/* answer section, ANSI names */
 	}
-	*result = (uint32_t)(uintptr_t)r;
+	*result = r;
 }
 
 /* A records: hosts file first, then DNS, as Windows does */
-static uint32_t query_a(const char *name, uint32_t *result)
+static uint32_t query_a(const char *name, record **result)
 {
 	struct addrinfo hints, *list, *ai;
 	record *r;
@@ -139,7 +117,7 @@ static uint32_t query_a(const char *name, uint32_t *result)
 		return DNS_ERROR_RCODE_NAME_ERROR;
 	for (ai = list; ai; ai = ai->ai_next)
 		n++;
-	if ((r = low_alloc(n)) == NULL)
+	if ((r = calloc(n, sizeof(record))) == NULL)
 	{
 		freeaddrinfo(list);
 		return DNS_ERROR_RCODE_SERVER_FAILURE;
@@ -156,7 +134,7 @@ static uint32_t query_a(const char *name, uint32_t *result)
 	return 0;
 }
 
-uint32_t DnsQuery_A(const char *name, uint16_t type, uint32_t options, uint32_t extra, uint32_t *result, uint32_t reserved)
+uint32_t DnsQuery_A(const char *name, uint16_t type, uint32_t options, uint32_t extra, record **result, uint32_t reserved)
 {
 	unsigned char answer[NS_PACKETSZ * 4];
 	ns_msg msg;
@@ -164,7 +142,7 @@ uint32_t DnsQuery_A(const char *name, uint16_t type, uint32_t options, uint32_t 
 	record *r;
 	int len, i, n;
 
-	*result = 0;
+	*result = NULL;
 	if (type == ns_t_a)
 		return query_a(name, result);
 	len = res_query(name, ns_c_in, type, answer, sizeof(answer));
@@ -175,7 +153,7 @@ uint32_t DnsQuery_A(const char *name, uint16_t type, uint32_t options, uint32_t 
 		return DNS_ERROR_RCODE_SERVER_FAILURE;
 	if (ns_msg_count(msg, ns_s_an) == 0)
 		return DNS_INFO_NO_RECORDS;
-	if ((r = low_alloc(ns_msg_count(msg, ns_s_an))) == NULL)
+	if ((r = calloc(ns_msg_count(msg, ns_s_an), sizeof(record))) == NULL)
 		return DNS_ERROR_RCODE_SERVER_FAILURE;
 	for (i = n = 0; i < ns_msg_count(msg, ns_s_an); i++)
 	{
@@ -194,6 +172,7 @@ uint32_t DnsQuery_A(const char *name, uint16_t type, uint32_t options, uint32_t 
 			memcpy(&r[n].data.a, rd, 4);
 			break;
 		case ns_t_cname:
+		case ns_t_ptr:
 			r[n].wDataLength = sizeof(char *);
 			dn_expand(ns_msg_base(msg), ns_msg_end(msg), rd, r[n].target, NS_MAXDNAME);
 			r[n].data.name = r[n].target;

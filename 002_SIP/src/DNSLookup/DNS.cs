@@ -330,8 +330,11 @@ namespace DNSLookup
 			[MarshalAs(UnmanagedType.U2)] UInt16 wType, 
 			[MarshalAs(UnmanagedType.U4)] UInt32 fOptions, 
 			[MarshalAs(UnmanagedType.U4)] UInt32 t1, 
-			ref UInt32 prr, 
+			ref IntPtr prr, 
 			[MarshalAs(UnmanagedType.U4)] UInt32 t3);
+
+		[DllImport("dnsapi.dll")]
+		private static extern void DnsRecordListFree(IntPtr pRecordList, int FreeType);
 
 		#endregion
 
@@ -433,9 +436,8 @@ namespace DNSLookup
 			// partial list and never throws.
 			DNS_RECORD dnsrec;
 			DNS_WRAPPER dnswrap;
-			// Receives the address of the first native record. Storing it as a 32-bit value fits
-			// only 32-bit pointers.
-			uint pDnsRecord = 0;
+			// Receives the address of the first native record.
+			IntPtr pDnsRecord = IntPtr.Zero;
 			object myobj = new object();
 			ArrayList arrayList = new ArrayList();
 			
@@ -444,7 +446,7 @@ namespace DNSLookup
 				// Zero is success; any other status leaves the list empty.
 				if ( ((uint)(DnsQuery(strDomain,dnstype,querytype,(UInt32)(0),ref pDnsRecord,(UInt32)(0)))) == 0 )
 				{
-					IntPtr t1 = new IntPtr((long)pDnsRecord);
+					IntPtr t1 = pDnsRecord;
 
 					do 
 					{
@@ -452,7 +454,7 @@ namespace DNSLookup
 						dnsrec = (DNS_RECORD)Marshal.PtrToStructure(t1,typeof(DNS_RECORD));
 						
 						// based on the type get the actual data record
-						GetData(t1.ToInt32(),ref dnsrec,ref myobj);
+						GetData(t1.ToInt64(),ref dnsrec,ref myobj);
 
 						// build a wrapper structure
 						dnswrap = new DNS_WRAPPER();
@@ -465,11 +467,17 @@ namespace DNSLookup
 						// move to the next position and keep looping until there are no records
 						t1 = dnsrec.pNext;
 					} 
-					while (t1.ToInt32() != 0);
+					while (t1 != IntPtr.Zero);
 				}
 			}
 			catch
 			{
+			}
+			finally
+			{
+				// DnsFreeRecordList (1): the records and their strings
+				if (pDnsRecord != IntPtr.Zero)
+					DnsRecordListFree(pDnsRecord, 1);
 			}
 
 			return arrayList.GetEnumerator();
@@ -482,7 +490,7 @@ namespace DNSLookup
 		/// <param name="ptr">Pointer to start of record.</param>
 		/// <param name="dnsrec">The server DNS_RECORD.</param>
 		/// <param name="Data">The data structure holding the DNS record.</param>
-		private void GetData(int ptr,ref DNS_RECORD dnsrec, ref object Data)
+		private void GetData(long ptr,ref DNS_RECORD dnsrec, ref object Data)
 		{
 			// find the start of the data structure - after the DNS_RECORD struct header
 			ptr += Marshal.SizeOf(dnsrec);
