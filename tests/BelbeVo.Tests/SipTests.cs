@@ -372,6 +372,32 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void ResolverAsksItsServer()
+		{
+			using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 53)))
+			{
+				// The server returns the query as a reply without answers
+				new Thread(delegate()
+				{
+					try
+					{
+						IPEndPoint from = null;
+						byte[] query = server.Receive(ref from);
+						query[2] |= 0x80;
+						server.Send(query, query.Length, from);
+					}
+					catch (Exception) { }
+				}).Start();
+				SIP.DNS.Request req = new SIP.DNS.Request(7);
+				req.question = new SIP.DNS.Question("example.com", SIP.DNS.Question.Type.A, SIP.DNS.Question.Class.IN);
+				req.header.qdcount = 1;
+				SIP.DNS.Response res = new SIP.DNS.Resolver("127.0.0.1").Query(req);
+				Assert.False(res.header.query);
+				Assert.Equal(new string[] { "example", "com" }, ((SIP.DNS.Question)res.questions[0]).qname);
+			}
+		}
+
+		[Fact]
 		public void RegisterAnswersDigestChallenge()
 		{
 			using (UdpClient registrar = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15150)))

@@ -24,6 +24,9 @@ namespace SIP.DNS {
     
     #region Public Constructors
     public Resolver(string resolver) {
+      this.resolver = resolver;
+      if (resolver != null)
+	resolverEP = new IPEndPoint(IPAddress.Parse(resolver), 53);
       dns = new DNSLookup.DNS();
     }
 
@@ -160,7 +163,12 @@ namespace SIP.DNS {
       s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
       s.Bind(new IPEndPoint(IPAddress.Parse("0.0.0.0"), 0));
       
-      s.SendTo(request.Build(), resolverEP);
+      try {
+	s.SendTo(request.Build(), resolverEP);
+      } catch {
+	s.Close();
+	throw;
+      }
       
       from = resolverEP;
       // Waits one second for the reply. A timeout or socket error gives null, and so does a reply
@@ -214,8 +222,9 @@ namespace SIP.DNS {
 
     public string ResolvePTR(string ip) {
       IEnumerator enumerator;
+      byte[] b = IPAddress.Parse(ip).GetAddressBytes();
 
-      enumerator = dns.Lookup("_sip._udp.telia.com", (ushort)DNSLookup.DNS_TYPE.DNS_TYPE_SRV, (uint)DNSLookup.DNS_QUERY.DNS_QUERY_STANDARD);
+      enumerator = dns.Lookup(b[3] + "." + b[2] + "." + b[1] + "." + b[0] + ".in-addr.arpa", (ushort)DNSLookup.DNS_TYPE.DNS_TYPE_PTR, (uint)DNSLookup.DNS_QUERY.DNS_QUERY_STANDARD);
       
       while (enumerator.MoveNext()) {
 	DNSLookup.DNS_WRAPPER wrapper;

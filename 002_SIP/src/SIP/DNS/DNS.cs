@@ -106,7 +106,7 @@ namespace SIP.DNS {
 	flags += 0x100;
 
       if (recAvail)
-	flags += 0x8000;
+	flags += 0x80;
 
       // Rcode fills the low four bits of the flags word; all defined values are 0 to 5.
       flags += (ushort)rcode;
@@ -142,9 +142,7 @@ namespace SIP.DNS {
       
       h = new Header();
       
-      // This check rejects a buffer of exactly 12 bytes too, so a reply made of only a header is
-      // refused.
-      if (offset + 12 >= len)
+      if (offset + 12 > len)
 	throw new DNSException("Invalid DNS response: No room for header");
 
       h.id = (ushort)((data[offset] << 8) + data[offset+1]);
@@ -155,7 +153,7 @@ namespace SIP.DNS {
       
       // In the first flags byte, a clear top bit means a query.
       h.query = (data[offset+2] & 0x80) == 0;
-      h.opcode = (Opcode)((data[offset+2] & 0x78) >> 1);
+      h.opcode = (Opcode)((data[offset+2] & 0x78) >> 3);
       h.aa = (data[offset+2] & 0x04) != 0;
       h.truncated = (data[offset+2] & 0x02) != 0;
       h.recDesired = (data[offset+2] & 0x01) != 0;
@@ -299,7 +297,7 @@ namespace SIP.DNS {
       Console.WriteLine("current: {0}", current);
            
       // Four bytes for type and class must follow the root byte.
-      if (current + 4 >= len)
+      if (current + 4 > len)
         throw new DNSException("Not enough data for question");
       
       // C# evaluates the arguments from left to right, so each current++ reads the high byte
