@@ -11,7 +11,7 @@ namespace SIP
 
 		public int dwIndex;
 
-		public int dwMask;
+		public uint dwMask;
 
 		public int dwBCastAddr;
 
