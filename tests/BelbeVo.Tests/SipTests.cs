@@ -65,6 +65,11 @@ namespace BelbeVo.Tests
 			Assert.Equal("sip:alice@127.0.0.1:15100", ((ContactHeader)req.FindHeader(Header.HeaderType.Contact, 1)).contacts[0].contact.uri);
 			Assert.Equal("INVITE", ((CSeqHeader)req.FindHeader(Header.HeaderType.CSeq, 1)).method);
 			Assert.Equal("21000", ((SIP.SDP.ItemMedia)req.sdp.FindItem('m', 1)).port);
+			// An origin line short of fields is skipped
+			Assert.Equal(2, SIP.SDP.Message.Parse("v=0\r\no=- 0\r\ns=-").items.Count);
+			// A parsed request goes out with one Content-Length
+			string sent = Encoding.ASCII.GetString(req.Assemble());
+			Assert.Equal(sent.IndexOf("Content-Length"), sent.LastIndexOf("Content-Length"));
 
 			// The transport fills rport in; the response returns every Via as it stands
 			via.entries[0].FindParameter("rport").val = "15100";
@@ -74,6 +79,16 @@ namespace BelbeVo.Tests
 			Assert.Equal("SIP/2.0/UDP 127.0.0.1:15100;branch=z9hG4bK776asdhds;received=127.0.0.2;rport=15100", rvia.entries[0].ToString());
 			Assert.Equal("[::1]", ((ViaHeader)back.FindHeader(Header.HeaderType.Via, 2)).entries[1].host);
 			Assert.Equal("200", back.status);
+		}
+
+		[Fact]
+		public void AddressesParse()
+		{
+			Address addr = Address.Parse("sip:bob:secret@127.0.0.1:15101");
+			Assert.Equal("bob:secret", addr.user);
+			Assert.Equal(15101, addr.port);
+			Assert.Equal(15102, Address.Parse("sip:bob@[::1]:15102").port);
+			Assert.Equal("A", Address.Parse("\"A\" <sip:bob@127.0.0.1>").displayName);
 		}
 
 		// The stack's own response builder, of a UA that is not started
@@ -105,6 +120,8 @@ namespace BelbeVo.Tests
 			Assert.Equal("ea9c8e88df84f1cec4341ae6cbe5a359", auth.nonce);
 			Assert.Equal("auth", auth.qop);
 			Assert.Equal("MD5", auth.algorithm);
+			string sent = Encoding.ASCII.GetString(Unauthorized().Assemble());
+			Assert.Equal(sent.IndexOf("Content-Length"), sent.LastIndexOf("Content-Length"));
 		}
 
 		[Fact]

@@ -100,6 +100,7 @@ namespace SIP
 			{
 				transport = "udp";
 				intern = null;
+				s = s.TrimEnd(';');
 			}
 			else
 			{
@@ -113,17 +114,20 @@ namespace SIP
 			}
 			// got empaddr
 
-			int pcolon = s.IndexOf(':');
+			// The port's colon follows the user part (which may hold user:password) and any [IPv6] host.
+			int pcolon = s.IndexOf(':', Math.Max(s.IndexOf('@'), s.IndexOf(']')) + 1);
 			// i is the ';' position in the string before it was cut, and -1 when there was no ';'.
 			if (pcolon >= 0 && (i < 0 || pcolon + 1 < i))
 			{
 				try
 				{
-					// int.Parse can also throw OverflowException, which is not turned into an
-					// AddressException.
 					port = int.Parse(s.Substring(pcolon + 1));
 				}
 				catch (FormatException)
+				{
+					throw new AddressException("Invalid URI port specification");
+				}
+				catch (OverflowException)
 				{
 					throw new AddressException("Invalid URI port specification");
 				}
@@ -172,7 +176,7 @@ namespace SIP
 		private static void ValidateHost(string host)
 		{
 			if (!Parsing.IsHostName(host) && !Parsing.IsIPv4(host) &&
-				!Parsing.IsIPv6(host))
+				!Parsing.IsIPv6(host) && !Parsing.IsIPv6Reference(host))
 			{
 				throw new AddressException("Invalid host");
 			}
@@ -279,7 +283,7 @@ namespace SIP
 			// extract the data
 			Address addr = new Address();
 			addr.original = data;
-			if (qend > qstart)
+			if (qend >= qstart && qend >= 0)
 			{
 				addr.displayName = data.Substring(qstart, qend - qstart + 1);
 			}

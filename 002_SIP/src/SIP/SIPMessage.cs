@@ -433,8 +433,8 @@ namespace SIP
 		}
 		
 		/// <summary>
-		/// Null entries are skipped. Each header line ends in a CRLF, and the blank line is added
-		/// by the caller.
+		/// Null entries and Content-Length are skipped: the caller adds the body's own length. Each
+		/// header line ends in a CRLF, and the blank line is added by the caller.
 		/// </summary>
 		public string AssembleHeaders()
 		{
@@ -446,7 +446,7 @@ namespace SIP
 			// Encode and process headers
 			for (i = 0; i < headers.Count; i++)
 			{
-				if (headers[i] != null)
+				if (headers[i] != null && ((Header)headers[i]).type != Header.HeaderType.ContentLength)
 				{
 					head = head + headers[i].ToString() + "\r\n";
 				}
@@ -570,8 +570,7 @@ namespace SIP
 				bodyLen = body.Length;
 			}
 	
-			// Any Content-Length header already in the list is sent as well, since this one is
-			// appended after AssembleHeaders.
+			// AssembleHeaders leaves out any parsed Content-Length header; this one counts the body.
 			smsg = method + " " + reqURI + " " + sipVer + "\r\n" + AssembleHeaders();
 			smsg = smsg + "Content-Length: " + bodyLen + "\r\n" + "\r\n";
 			

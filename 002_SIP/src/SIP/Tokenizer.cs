@@ -52,7 +52,7 @@ namespace SIP {
 		/// </summary>
 		public string Next(char sep, bool stripWs) {
 		    string res = Next(sep);
-		    if (stripWs) {
+		    if (stripWs && res != null) {
 			return res.Trim();
 		    }
 		    return res;
