@@ -12,7 +12,7 @@ namespace SIP
 		*/
 		public class TimestampHeader : Header {
 			public int second = -1;
-			public int fraction = -1;
+			public string fraction = null;
 			public int delay = -1;
 
 			/** 
@@ -36,20 +36,24 @@ namespace SIP
 					if (i == 0) {
 						throw new HeaderException("Invalid Timpstamp value");
 					} else if (i > 0) {
-						fraction = int.Parse(data.Substring(i+1));
+						// Kept as text so leading zeros stay; digits only
+						fraction = data.Substring(i+1);
+						int.Parse(fraction);
 						data = data.Substring(0,i);
 					}
-					// Seconds must fit in an int; -1 in any field means it was absent and it is
-					// then not written back.
+					// Seconds must fit in an int; -1 (a null fraction) in any field means it was
+					// absent and it is then not written back.
 					second = int.Parse(data);
 				} catch (System.FormatException) {
+					throw new HeaderException("Invalid Timestamp value");
+				} catch (System.OverflowException) {
 					throw new HeaderException("Invalid Timestamp value");
 				}
 			}
 
 			public override string ToString() {
 				string str = "Timestamp: " + second;
-				if (fraction >= 0) str += "." + fraction;
+				if (fraction != null) str += "." + fraction;
 				if (delay >= 0) str += " " + delay;
 				return str;
 			}

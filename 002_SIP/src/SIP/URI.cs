@@ -474,6 +474,9 @@ namespace SIP
 						catch	(FormatException) {
 							throw new URIException("Invalid port number: " + pstr);
 						}
+						catch	(OverflowException) {
+							throw new URIException("Invalid port number: " + pstr);
+						}
 					}
 
 					if (ue >= 0)

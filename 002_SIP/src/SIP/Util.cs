@@ -141,11 +141,11 @@ namespace SIP
 			if (host == null) return null;
 
 			RegistryKey rk = Registry.LocalMachine;
-			RegistryKey ipKey = rk.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces");
+			using (RegistryKey ipKey = rk.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces"))
 			if (ipKey != null) {
 				string [] ifaces = ipKey.GetSubKeyNames();
 				foreach (string ifaceName in ifaces) {
-					RegistryKey iface = ipKey.OpenSubKey(ifaceName);
+					using (RegistryKey iface = ipKey.OpenSubKey(ifaceName))
 					if (iface != null) {
 						object ob = iface.GetValue("IPAddress");
 						if (ob != null && ob is string[]) {

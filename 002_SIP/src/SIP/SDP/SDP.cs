@@ -68,11 +68,13 @@ namespace SIP.SDP
 			type = 'v';
 			try
 			{
-				// int.Parse also throws OverflowException, which is not caught and escapes as that
-				// type rather than SDPException.
 				version = int.Parse(data);
 			}
 			catch (FormatException)
+			{
+				throw new SDPException("Invalid v item data: '" + data + "'");
+			}
+			catch (OverflowException)
 			{
 				throw new SDPException("Invalid v item data: '" + data + "'");
 			}
@@ -92,8 +94,7 @@ namespace SIP.SDP
 		{
 			type = 'o';
 			Tokenizer tok = new Tokenizer(data);
-			// The true argument appears to make Next return null when the separator is missing,
-			// which the null check below relies on.
+			// Next returns null once the text is used up, which the null check below relies on.
 			username = tok.Next(' ', true);
 			sessionId = tok.Next(' ', true);
 			version = tok.Next(' ', true);
