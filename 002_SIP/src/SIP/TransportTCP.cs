@@ -107,13 +107,10 @@ namespace SIP {
 			AsyncTCPListenSocket @async;
 			AsyncTCPConnSocket asynConn;
 			Socket connSocket;
-			byte[] send;
 
 			@async = (AsyncTCPListenSocket) ar.AsyncState;
 			try {
 				connSocket = @async.sock.EndAccept(ar);
-				send = System.Text.Encoding.UTF8.GetBytes("test\n");
-				connSocket.Send(send);
 
 				asynConn = new AsyncTCPConnSocket();
 				asynConn.sock = connSocket;
@@ -127,6 +124,7 @@ namespace SIP {
 				AsyncAcceptStart();
 			} catch(SocketException se) {
 				Console.WriteLine("Socket exception: " + se);
+				AsyncAcceptStart();
 			}
 		}
 
@@ -194,7 +192,12 @@ namespace SIP {
 								msg = Message.ParseHeaders(data, datalen, ref parsed);
 								msg.ParseBody(data, datalen, parsed);
 
+								if (msg.body != null) {
+									parsed += msg.body.Length;
+								}
 								datalen -= parsed;
+								// the next message moves to the buffer's start
+								Buffer.BlockCopy(data, parsed, data, 0, datalen);
 								// Direct TCP-connection, add nat params
 								if (msg is RequestMessage && !AddNATParams(sock, (RequestMessage) msg)) {
 									return false;
@@ -212,11 +215,14 @@ namespace SIP {
 							} catch(InvalidMessageException) {
 								Console.WriteLine("Invalid SIP message");
 								datalen -= parsed;
+								Buffer.BlockCopy(data, parsed, data, 0, datalen);
 								return false;
 							} catch(IncompleteMessageException) {
 								Console.WriteLine("Incomplete SIP message");
 								return false;
 							}
+							// a further message in the same read
+							HandleMessage(sock, data, ref datalen);
 							return true;
 						}
 						seenl = true;
@@ -242,6 +248,7 @@ namespace SIP {
 				read = @async.sock.EndReceive(ar);
 				if (read == 0) {
 					Logger.Debug("Remote closed connection");
+					pool.RemoveConnection(@async.sock);
 					@async.sock.Close();
 					this.Unlock();
 					return;

@@ -8,7 +8,7 @@ namespace SIP {
 	private ArrayList connections;
 	
 	public TransportTCPPool() {
-	    connections = new ArrayList();
+	    connections = ArrayList.Synchronized(new ArrayList());
 	}
 
 	/// <summary>
@@ -16,7 +16,7 @@ namespace SIP {
 	/// writes it. Sockets without an IP endpoint are skipped.
 	/// </summary>
 	public Socket FindConnection(string ip, int port) {
-		foreach(Socket sock in connections) {
+		foreach(Socket sock in connections.ToArray()) {
 			if(sock.RemoteEndPoint is IPEndPoint) {
 				
 				IPEndPoint ep = (IPEndPoint) sock.RemoteEndPoint;
