@@ -74,6 +74,11 @@ namespace BelbeVo.Tests
 			Assert.Equal("SIP/2.0/UDP 127.0.0.1:15100;branch=z9hG4bK776asdhds;received=127.0.0.2;rport=15100", rvia.entries[0].ToString());
 			Assert.Equal("[::1]", ((ViaHeader)back.FindHeader(Header.HeaderType.Via, 2)).entries[1].host);
 			Assert.Equal("200", back.status);
+
+			// A local response whose branch, copied from the request, is short
+			RequestMessage old = (RequestMessage)Message.Parse(Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(Invite()).Replace("z9hG4bK776asdhds", "z9")));
+			UA ua = new UA(new UAConfig(), null, new TestUI());
+			ua.transactions.HandleLocalMessage(ua.uas.BuildResponse("200", "OK", old));
 		}
 
 		// The stack's own response builder, of a UA that is not started
@@ -400,6 +405,124 @@ namespace BelbeVo.Tests
 				Assert.Equal("200", uiA.completed.status);
 				Assert.Equal(1, a.regs.Find("sip:alice@127.0.0.1").state);
 			}
+		}
+
+		[Fact]
+		public void AckFollowsEveryRecordRoute()
+		{
+			using (UdpClient proxy = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15170)))
+			{
+				proxy.Client.ReceiveTimeout = 5000;
+				a = MakeUA("alice", 15172, uiA, AVP.PCMU);
+				UACTrans t = new UACTrans(a);
+				t.initReq = (RequestMessage)Message.Parse(Invite());
+				ResponseMessage res = Uas().BuildResponse("200", "OK", t.initReq);
+				res.AddHeaderLast(Header.Parse("Record-Route: <sip:127.0.0.1:15174;lr>"));
+				res.AddHeaderLast(Header.Parse("Record-Route: <sip:127.0.0.1:15170;lr>"));
+				Assert.True(t.SendAck(res));
+
+				// The route set is the Record-Route headers reversed: the nearest proxy gets the ACK
+				IPEndPoint from = null;
+				RequestMessage ack = (RequestMessage)Message.Parse(proxy.Receive(ref from));
+				Assert.Equal(15170, ((URI)((RouteHeader)ack.FindHeader(Header.HeaderType.Route, 1)).routes[0]).Port);
+				Assert.Equal(15174, ((URI)((RouteHeader)ack.FindHeader(Header.HeaderType.Route, 2)).routes[0]).Port);
+			}
+		}
+
+		[Fact]
+		public void NonInviteGetsItsFinalResponseAfterAProvisionalOne()
+		{
+			a = MakeUA("alice", 15182, uiA, AVP.PCMU);
+			RequestMessage reg = (RequestMessage)Message.Parse(Encoding.ASCII.GetBytes("REGISTER sip:127.0.0.1 SIP/2.0\r\n"
+				+ "Via: SIP/2.0/UDP 127.0.0.1:15180;branch=z9hG4bKr1\r\nFrom: <sip:bob@127.0.0.1>;tag=1\r\n"
+				+ "To: <sip:bob@127.0.0.1>\r\nCall-ID: r1\r\nCSeq: 1 REGISTER\r\nContent-Length: 0\r\n\r\n"));
+			UASTrans t = new UASTrans(a);
+			a.Lock();
+			t.RemoteRequest(reg);
+			Assert.True(t.LocalResponse(a.uas.BuildResponse("100", "Trying", reg)));
+			Assert.True(t.LocalResponse(a.uas.BuildResponse("200", "OK", reg)));
+			a.Unlock();
+		}
+
+		[Fact]
+		public void FailedInviteLeavesNoCallBehind()
+		{
+			a = MakeUA("alice", 15190, uiA, AVP.PCMU);
+			// A proxy on port 0: the transport can send nothing there
+			a.config.proxy = new Proxy("127.0.0.1", 0);
+			a.config.ForceProxy = true;
+			a.Lock();
+			Assert.Throws<TransportException>(delegate { a.StartCall("sip:bob@127.0.0.1:15192"); });
+			a.Unlock();
+			Assert.Null(a.FindCallByTransaction(0));
+			Assert.Equal("Server transactions: 0\nClient transactions: 0\n", a.transactions.Status);
+		}
+
+		// A scheduled event: fires, and throws when it should fail
+		class Event : SchedCallback
+		{
+			public bool fail;
+			public AutoResetEvent fired = new AutoResetEvent(false);
+			public void Callback(object arg, Scheduler scheduler) { fired.Set(); if (fail) throw new InvalidOperationException("test"); }
+		}
+
+		[Fact]
+		public void SchedulerGoesOnAfterAFailedEvent()
+		{
+			a = MakeUA("alice", 15194, uiA, AVP.PCMU);
+			Event failing = new Event(), next = new Event();
+			failing.fail = true;
+			a.sched.ScheduleEvent(DateTime.Now, failing, null);
+			a.sched.ScheduleEvent(DateTime.Now.AddMilliseconds(100), next, null);
+			Assert.True(next.fired.WaitOne(5000));
+		}
+
+		static string Options(int port, string callId)
+		{
+			return "OPTIONS sip:alice@127.0.0.1:15160 SIP/2.0\r\nVia: SIP/2.0/TCP 127.0.0.1:" + port + ";branch=z9hG4bK" + callId
+				+ "\r\nFrom: <sip:bob@127.0.0.1>;tag=1\r\nTo: <sip:alice@127.0.0.1>\r\nCall-ID: " + callId
+				+ "\r\nCSeq: 1 OPTIONS\r\nContent-Length: 0\r\n\r\n";
+		}
+
+		// Sends the requests over a new TCP connection; returns what comes back up to the last Call-ID
+		static string OverTcp(string[] callIds)
+		{
+			using (TcpClient peer = new TcpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+			{
+				peer.Client.ReceiveTimeout = 5000;
+				peer.Connect(IPAddress.Loopback, 15160);
+				string req = "", got = "";
+				foreach (string id in callIds)
+				{
+					req += Options(((IPEndPoint)peer.Client.LocalEndPoint).Port, id);
+				}
+				peer.GetStream().Write(Encoding.ASCII.GetBytes(req), 0, req.Length);
+				byte[] buf = new byte[4096];
+				int n = 1;
+				while (n > 0 && got.IndexOf("Call-ID: " + callIds[callIds.Length - 1]) < 0)
+				{
+					n = peer.GetStream().Read(buf, 0, buf.Length);
+					got += Encoding.ASCII.GetString(buf, 0, n);
+				}
+				return got;
+			}
+		}
+
+		[Fact]
+		public void TcpAnswersBackToBackRequestsAndNewConnections()
+		{
+			UAConfig cfg = new UAConfig();
+			cfg.SetAddress("sip:alice@127.0.0.1:15160");
+			a = new UA(cfg, null, uiA);
+			a.AddTransport(new TransportTCP("127.0.0.1", 15160, a));
+			a.Start();
+			// Two requests in one write: both answered, and nothing but SIP on the stream
+			string got = OverTcp(new string[] { "t1", "t2" });
+			Assert.StartsWith("SIP/2.0 200", got);
+			Assert.Contains("Call-ID: t1", got);
+			// After that connection closed, a new one is answered
+			Thread.Sleep(300);
+			Assert.Contains("Call-ID: t3", OverTcp(new string[] { "t3" }));
 		}
 
 		static void Reply(ResponseMessage res, string extra, UdpClient sock, IPEndPoint to)

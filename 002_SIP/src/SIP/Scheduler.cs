@@ -200,7 +200,15 @@ namespace SIP
 						// opposite order.
 						Unlock();
 						ua.Lock();
-						ev.callback.Callback(ev.arg, this);
+						try
+						{
+							ev.callback.Callback(ev.arg, this);
+						}
+						catch (Exception e)
+						{
+							// a failed event must not stop the scheduler nor keep the ua locked
+							Logger.Log(LogLevel.ERROR, "Scheduled event failed: " + e);
+						}
 						ua.Unlock();
 						Lock();
 					}

@@ -226,7 +226,7 @@ namespace SIP
 		        int j = 2;
 		        // Record-Route entries are prepended, so the resulting Route list is the reverse
 		        // of the order in the response. For Record-Route A, B the header becomes
-		        // "<B>,<A>".
+		        // "<B>,<A>"; each further Record-Route header gives a Route header in front.
 		        while (mr != null) {
 		                foreach (URI u in mr.routes) {
 		                        string comma = "";
@@ -240,7 +240,9 @@ namespace SIP
 		                }
 
 		                ack.AddHeaderFirst (Header.Parse ("Route: " + route));
-		                mr = (RecordRouteHeader)res.FindHeader (Header.HeaderType.Route, j++);
+		                route = "";
+		                first = true;
+		                mr = (RecordRouteHeader)res.FindHeader (Header.HeaderType.RecordRoute, j++);
 		        }
 
 		        ack.AddHeaderLast (via);

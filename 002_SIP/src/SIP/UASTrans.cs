@@ -472,11 +472,15 @@ namespace SIP
                     break;
 
                 case State.Proceeding:
-                    // anything but an invite --> something wrong
+                    // a non-invite's final response completes it, as in Trying
                     if (!invite)
                     {
-                        Logger.Debug("In Proceeding state on non-invite transaction");
-                        return false;
+                        if (res.status[0] != '1')
+                        {
+                            state = State.Completed;
+                            ScheduleTerminate(Timer.T1*64);
+                        }
+                        return SendMessage(res);
                     }
 
                     // we're in proceeding for provisional as well as re-invite,

@@ -114,8 +114,12 @@ namespace SIP
 			
 			// Send
 		
-			if (!t.LocalRequest(req))
+			if (!t.LocalRequest(req)) {
+				c.End();
+				ua.RemoveCall(c);
+				ua.transactions.Remove(t);
 				throw new TransportException("Transport Failure");
+			}
 
 			return c;
 		}
@@ -212,8 +216,10 @@ namespace SIP
 			
 			// Send
 			
-			if (!t.LocalRequest(req))
+			if (!t.LocalRequest(req)) {
+				ua.transactions.Remove(t);
 				throw new TransportException("Transport Failure");
+			}
 				
 			return true;
 		}			

@@ -248,7 +248,8 @@ namespace SIP {
 		ViaHeader via = (ViaHeader)msg.FindHeader(Header.HeaderType.Via, 1);
 		HeaderParam param = via.entries[0].FindParameter("branch");
 		bool compliant = false;
-		if (param != null && param.val[0] == 'z' &&
+		if (param != null && param.val != null && param.val.Length >= 7 &&
+		    param.val[0] == 'z' &&
 		    param.val[1] == '9' &&
 		    param.val[2] == 'h' &&
 		    param.val[3] == 'G' &&
