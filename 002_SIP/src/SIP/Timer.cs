@@ -38,7 +38,7 @@ namespace SIP {
 	    get {
 		DateTime next = DateTime.Now.AddMilliseconds(current);
 		if (current < roof) {
-		    current *= 2;
+		    current = Math.Min(current * 2, roof);
 		}
 		else {
 		    current = roof;

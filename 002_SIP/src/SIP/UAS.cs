@@ -210,7 +210,8 @@ namespace SIP
                     call.contact = contact.contacts[0].contact.uri;
                 }
 
-                bool nat = ua.ShouldNAT(contact.contacts[0].contact.host,
+                bool nat = contact == null || contact.contacts.Length == 0 ||
+                           ua.ShouldNAT(contact.contacts[0].contact.host,
                                         contact.contacts[0].contact.transport);
 
                 res = BuildResponse("200", "OK", req);
@@ -516,11 +517,6 @@ namespace SIP
             ResponseMessage     res = BuildResponse(status, reason, req);
 
             res.AddHeaderLast(Header.Parse(ua.AllowHeader));
-
-            if (status.Equals("405"))
-            {
-                res.AddHeaderLast(Header.Parse(ua.AllowHeader));
-            }
 
             trans.LocalResponse(res);
         }

@@ -162,7 +162,15 @@ namespace SIP
 
             if (via.entries[0].hostPort != null)
             {
-                port = Int32.Parse(via.entries[0].hostPort);
+                try
+                {
+                    port = Int32.Parse(via.entries[0].hostPort);
+                }
+                catch (FormatException)
+                {
+                    Logger.Log(LogLevel.NOTICE, "Invalid Via port "+via.entries[0].hostPort);
+                    return false;
+                }
             }
 
             lastRes = msg;
@@ -196,7 +204,15 @@ namespace SIP
             HeaderParam rport = via.entries[0].FindParameter("rport");
             if (rport != null && rport.val != null)
             {
-                port = Int32.Parse(rport.val);
+                try
+                {
+                    port = Int32.Parse(rport.val);
+                }
+                catch (FormatException)
+                {
+                    Logger.Log(LogLevel.NOTICE, "Invalid rport "+rport.val);
+                    return false;
+                }
             }
 
             // NOTE initial responses are to the SOURCE of the request, not the via,
