@@ -162,7 +162,15 @@ namespace SIP
 
             if (via.entries[0].hostPort != null)
             {
-                port = Int32.Parse(via.entries[0].hostPort);
+                try
+                {
+                    port = Int32.Parse(via.entries[0].hostPort);
+                }
+                catch (FormatException)
+                {
+                    Logger.Log(LogLevel.NOTICE, "Invalid Via port "+via.entries[0].hostPort);
+                    return false;
+                }
             }
 
             lastRes = msg;
@@ -196,7 +204,15 @@ namespace SIP
             HeaderParam rport = via.entries[0].FindParameter("rport");
             if (rport != null && rport.val != null)
             {
-                port = Int32.Parse(rport.val);
+                try
+                {
+                    port = Int32.Parse(rport.val);
+                }
+                catch (FormatException)
+                {
+                    Logger.Log(LogLevel.NOTICE, "Invalid rport "+rport.val);
+                    return false;
+                }
             }
 
             // NOTE initial responses are to the SOURCE of the request, not the via,
@@ -472,11 +488,15 @@ namespace SIP
                     break;
 
                 case State.Proceeding:
-                    // anything but an invite --> something wrong
+                    // a non-invite's final response completes it, as in Trying
                     if (!invite)
                     {
-                        Logger.Debug("In Proceeding state on non-invite transaction");
-                        return false;
+                        if (res.status[0] != '1')
+                        {
+                            state = State.Completed;
+                            ScheduleTerminate(Timer.T1*64);
+                        }
+                        return SendMessage(res);
                     }
 
                     // we're in proceeding for provisional as well as re-invite,
