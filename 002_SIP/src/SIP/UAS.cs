@@ -518,6 +518,11 @@ namespace SIP
 
             res.AddHeaderLast(Header.Parse(ua.AllowHeader));
 
+            if (status.Equals("405"))
+            {
+                res.AddHeaderLast(Header.Parse(ua.AllowHeader));
+            }
+
             trans.LocalResponse(res);
         }
 
