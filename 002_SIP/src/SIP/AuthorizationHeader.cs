@@ -14,7 +14,9 @@ namespace SIP
 		}
 		public AuthorizationHeader(string data)
 		{
+			type = HeaderType.Authorization;
 			authType = Type.Unknown;
+			orig = data;
 		}
 		public static AuthorizationHeader ParseHeader(string data)
 		{

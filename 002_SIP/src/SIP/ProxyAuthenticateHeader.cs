@@ -14,7 +14,9 @@ namespace SIP
 		}
 		public ProxyAuthenticateHeader(string data)
 		{
+			type = HeaderType.ProxyAuthenticate;
 			authType = Type.Unknown;
+			orig = data;
 		}
 		public static ProxyAuthenticateHeader ParseHeader(string data)
 		{

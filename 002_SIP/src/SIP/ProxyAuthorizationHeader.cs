@@ -14,7 +14,9 @@ namespace SIP
 		}
 		public ProxyAuthorizationHeader(string data)
 		{
+			type = HeaderType.ProxyAuthorization;
 			authType = Type.Unknown;
+			orig = data;
 		}
 		public static ProxyAuthorizationHeader ParseHeader(string data)
 		{
