@@ -108,6 +108,19 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void DigestHeadersKeepQuotedCommasAndQuoteWhatTheyWrite()
+		{
+			ProxyAuthenticateDigestHeader ch = (ProxyAuthenticateDigestHeader)Header.Parse("Proxy-Authenticate: Digest realm=\"example.com\", qop=\"auth,auth-int\", nonce=\"4f2a\"");
+			Assert.Equal("auth,auth-int", ch.qop);
+			Assert.Equal("4f2a", ch.nonce);
+			ProxyAuthorizationDigestHeader cred = (ProxyAuthorizationDigestHeader)Header.Parse("Proxy-Authorization: Digest username=\"Smith, J\", realm=\"example.com\", nonce=\"4f2a\", uri=\"sip:bob@127.0.0.1\", response=\"0a\", qop=auth, nc=00000001, cnonce=\"c1\"");
+			Assert.Equal("Smith, J", cred.username);
+			Assert.Contains("cnonce=\"c1\", qop=auth, nc=00000001", cred.ToString());
+			AuthorizationDigestHeader a = (AuthorizationDigestHeader)Header.Parse("Authorization: Digest username=\"alice\", realm=\"example.com\", nonce=\"4f2a\", uri=\"sip:bob@127.0.0.1\", response=\"0a\"");
+			Assert.Contains("nonce=\"4f2a\"", a.ToString());
+		}
+
+		[Fact]
 		public void LoggersWriteTheirFiles()
 		{
 			string log = Path.GetFullPath("sip-test.log");

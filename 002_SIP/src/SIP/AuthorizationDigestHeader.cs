@@ -17,7 +17,6 @@ namespace SIP
 		{
 			int idx;
 			string auth, val, paramValue;
-            Tokenizer tok = new Tokenizer(data);
 
             type = HeaderType.Authorization;
 			orig = data;
@@ -25,7 +24,6 @@ namespace SIP
 			while (auth != null)
 			{
 				val = Util.NextQuotedOrNot(auth, out auth);                
-				val = tok.Next(',');
 				idx = val.IndexOf('=');
 				if (idx >= 0)
 				{
@@ -111,7 +109,7 @@ namespace SIP
 			result = "Authorization: Digest";
 			result += " username=\"" + username + "\"";
 			result += ", realm=\"" + realm + "\"";
-			result += ", nonce=" + nonce;
+			result += ", nonce=\"" + nonce + "\"";
 			result += ", uri=\"" + uri + "\"";
 			result += ", response=\"" + response + "\"";
 			if (algorithm != null)
@@ -120,7 +118,7 @@ namespace SIP
 			}
 			if (cnonce != null)
 			{
-				result += ", cnonce=" + cnonce;
+				result += ", cnonce=\"" + cnonce + "\"";
 			}
 			if (opaque != null)
 			{
@@ -128,7 +126,7 @@ namespace SIP
 			}
 			if (qop != null)
 			{
-				result += ", qop=\"" + qop + "\"";
+				result += ", qop=" + qop;
 			}
 			if (nonceCount != null)
 			{

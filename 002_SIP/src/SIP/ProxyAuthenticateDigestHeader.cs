@@ -15,7 +15,6 @@ namespace SIP
 		{
             int idx;
 			string auth, val, paramValue;
-            Tokenizer tok = new Tokenizer(data);
 
             type = HeaderType.ProxyAuthenticate;
 			authType = Type.Digest;
@@ -24,7 +23,6 @@ namespace SIP
 			while (auth != null)
 			{
 				val = Util.NextQuotedOrNot(auth, out auth);
-				val = tok.Next(',');
 				idx = val.IndexOf('=');
 
 				if (idx >= 0)
@@ -99,7 +97,7 @@ namespace SIP
 			}
 			if (nonce != null)
 			{
-				res += ", nonce=" + nonce;
+				res += ", nonce=\"" + nonce + "\"";
 			}
 			if (opaque != null)
 			{
@@ -115,7 +113,7 @@ namespace SIP
 			}
 			if (qop != null)
 			{
-				res += ", qop=" + qop;
+				res += ", qop=\"" + qop + "\"";
 			}
 			return res;
 		}

@@ -86,12 +86,7 @@ namespace SIP
 						left = data.Substring(i+1);
 						return data.Substring(0, i);
 					} else {
-						comp = data.IndexOf(",", i);
-						i = data.IndexOf("\"", i);
-						if (comp >= 0)
-							if (comp < i || i<0) {
-								i = comp;
-							}
+						i = data.IndexOf("\"", i+1);
 						if (i<0) {
 							break;
 						}
