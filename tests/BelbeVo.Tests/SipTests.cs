@@ -402,12 +402,17 @@ namespace BelbeVo.Tests
 				RequestMessage req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
 				Assert.Null(req.FindHeader(Header.HeaderType.Authorization, 1));
 				UAS uas = Uas();
-				Reply(uas.BuildResponse("401", "Unauthorized", req), "WWW-Authenticate: Digest realm=\"example.com\", nonce=\"4f2a\", algorithm=MD5", registrar, from);
+				Reply(uas.BuildResponse("401", "Unauthorized", req), "WWW-Authenticate: Digest realm=\"example.com\", nonce=\"4f2a\", qop=\"auth\", algorithm=MD5", registrar, from);
 
 				req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
 				AuthorizationDigestHeader auth = (AuthorizationDigestHeader)req.FindHeader(Header.HeaderType.Authorization, 1);
 				Assert.Equal("alice", auth.username);
-				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":4f2a:" + Md5("REGISTER:" + req.reqURI)), auth.response);
+				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":4f2a:" + auth.nonceCount + ":" + auth.cnonce + ":" + auth.qop + ":" + Md5("REGISTER:" + req.reqURI)), auth.response);
+				// A proxy on the way challenges as well
+				Reply(uas.BuildResponse("407", "Proxy Authentication Required", req), "Proxy-Authenticate: Digest realm=\"example.com\", nonce=\"5e1b\", qop=\"auth,auth-int\", algorithm=MD5", registrar, from);
+				req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
+				ProxyAuthorizationDigestHeader pauth = (ProxyAuthorizationDigestHeader)req.FindHeader(Header.HeaderType.ProxyAuthorization, 1);
+				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":5e1b:" + pauth.nonceCount + ":" + pauth.cnonce + ":" + pauth.qop + ":" + Md5("REGISTER:" + req.reqURI)), pauth.response);
 				Reply(uas.BuildResponse("200", "OK", req), null, registrar, from);
 				Assert.True(uiA.done.WaitOne(5000));
 				Assert.Equal("200", uiA.completed.status);

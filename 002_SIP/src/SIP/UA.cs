@@ -418,6 +418,7 @@ namespace SIP
 	    string A2 = "";
 	    string response = "";
 	    string qopvalue = "auth";
+	    string cnonce = Util.GenerateGUID(nonce);
 	    MD5 md = new MD5CryptoServiceProvider();
 
 	    if (alg != null) {
@@ -433,7 +434,7 @@ namespace SIP
 	    if (qop != null) {
 		qopvalue = qop.ToLower();
 	    }
-	    if (qopvalue.Equals("auth")) {
+	    if (("," + qopvalue.Replace(" ", "") + ",").IndexOf(",auth,") >= 0) {
 		A2 = method + ":" + requestUri;
 	    } else if (qopvalue.Equals("auth-int")) {
 		Logger.Debug("No support for auth-int");
@@ -443,19 +444,22 @@ namespace SIP
 	    }
 	    if (algorithm.Equals("md5")) {
 		string KD = Util.ToHex(md.ComputeHash(Encoding.ASCII.GetBytes(A1))) + ":" + nonce
+		    + (qop != null ? ":00000001:" + cnonce + ":auth" : "")
 		    + ":" + Util.ToHex(md.ComputeHash(Encoding.ASCII.GetBytes(A2)));
 		byte[] hash = md.ComputeHash(Encoding.ASCII.GetBytes(KD));
 		response = Util.ToHex(hash);
 	    }
 
-	    // The header carries no qop, nc or cnonce, matching the response hash above, which does
-	    // not include them.
+	    // Under a qop challenge the header carries qop, nc and cnonce, as the response hash does.
 	    String authentication = "Proxy-Authorization: Digest";
 	    authentication = authentication + " username=\"" + auth.username + "\"";
 	    authentication = authentication + ", realm=\"" + auth.realm + "\"";
 	    authentication = authentication + ", nonce=\"" + nonce + "\"";
 	    authentication = authentication + ", uri=\"" + requestUri + "\"";
 	    authentication = authentication + ", response=" + response;
+	    if (qop != null) {
+		authentication = authentication + ", qop=auth, nc=00000001, cnonce=\"" + cnonce + "\"";
+	    }
 
 	    return ((ProxyAuthorizationHeader)Header.Parse(authentication));
 	}
@@ -563,6 +567,7 @@ namespace SIP
 	    string A2 = "";
 	    string response = "";
 	    string qopvalue = "auth";
+	    string cnonce = Util.GenerateGUID(nonce);
 	    MD5 md = new MD5CryptoServiceProvider();
 
 	    if (alg != null) {
@@ -579,7 +584,7 @@ namespace SIP
 	    if (qop != null) {
 		qopvalue = qop.ToLower();
 	    }
-	    if (qopvalue.Equals("auth")) {
+	    if (("," + qopvalue.Replace(" ", "") + ",").IndexOf(",auth,") >= 0) {
 		A2 = method + ":" + requestUri;
 	    } else if (qopvalue.Equals("auth-int")) {
 		Logger.Log(LogLevel.NOTICE, "No support for auth-int authentication");
@@ -589,6 +594,7 @@ namespace SIP
 	    }
 	    if (algorithm.Equals("md5")) {
 		string KD = Util.ToHex(md.ComputeHash(Encoding.ASCII.GetBytes(A1))) + ":" + nonce
+		    + (qop != null ? ":00000001:" + cnonce + ":auth" : "")
 		    + ":" + Util.ToHex(md.ComputeHash(Encoding.ASCII.GetBytes(A2)));
 		byte[] hash = md.ComputeHash(Encoding.ASCII.GetBytes(KD));
 		response = Util.ToHex(hash);
@@ -600,6 +606,9 @@ namespace SIP
 	    authentication = authentication + ", nonce=\"" + nonce + "\"";
 	    authentication = authentication + ", uri=\"" + requestUri + "\"";
 	    authentication = authentication + ", response=" + response;
+	    if (qop != null) {
+		authentication = authentication + ", qop=auth, nc=00000001, cnonce=\"" + cnonce + "\"";
+	    }
 
 	    return ((AuthorizationHeader)Header.Parse(authentication));
 	}
