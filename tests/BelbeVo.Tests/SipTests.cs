@@ -130,6 +130,19 @@ namespace BelbeVo.Tests
 		}
 
 		[Fact]
+		public void DigestHeadersKeepQuotedCommasAndQuoteWhatTheyWrite()
+		{
+			ProxyAuthenticateDigestHeader ch = (ProxyAuthenticateDigestHeader)Header.Parse("Proxy-Authenticate: Digest realm=\"example.com\", qop=\"auth,auth-int\", nonce=\"4f2a\"");
+			Assert.Equal("auth,auth-int", ch.qop);
+			Assert.Equal("4f2a", ch.nonce);
+			ProxyAuthorizationDigestHeader cred = (ProxyAuthorizationDigestHeader)Header.Parse("Proxy-Authorization: Digest username=\"Smith, J\", realm=\"example.com\", nonce=\"4f2a\", uri=\"sip:bob@127.0.0.1\", response=\"0a\", qop=auth, nc=00000001, cnonce=\"c1\"");
+			Assert.Equal("Smith, J", cred.username);
+			Assert.Contains("cnonce=\"c1\", qop=auth, nc=00000001", cred.ToString());
+			AuthorizationDigestHeader a = (AuthorizationDigestHeader)Header.Parse("Authorization: Digest username=\"alice\", realm=\"example.com\", nonce=\"4f2a\", uri=\"sip:bob@127.0.0.1\", response=\"0a\"");
+			Assert.Contains("nonce=\"4f2a\"", a.ToString());
+		}
+
+		[Fact]
 		public void LoggersWriteTheirFiles()
 		{
 			string log = Path.GetFullPath("sip-test.log");
@@ -457,12 +470,17 @@ namespace BelbeVo.Tests
 				RequestMessage req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
 				Assert.Null(req.FindHeader(Header.HeaderType.Authorization, 1));
 				UAS uas = Uas();
-				Reply(uas.BuildResponse("401", "Unauthorized", req), "WWW-Authenticate: Digest realm=\"example.com\", nonce=\"4f2a\", algorithm=MD5", registrar, from);
+				Reply(uas.BuildResponse("401", "Unauthorized", req), "WWW-Authenticate: Digest realm=\"example.com\", nonce=\"4f2a\", qop=\"auth\", algorithm=MD5", registrar, from);
 
 				req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
 				AuthorizationDigestHeader auth = (AuthorizationDigestHeader)req.FindHeader(Header.HeaderType.Authorization, 1);
 				Assert.Equal("alice", auth.username);
-				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":4f2a:" + Md5("REGISTER:" + req.reqURI)), auth.response);
+				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":4f2a:" + auth.nonceCount + ":" + auth.cnonce + ":" + auth.qop + ":" + Md5("REGISTER:" + req.reqURI)), auth.response);
+				// A proxy on the way challenges as well
+				Reply(uas.BuildResponse("407", "Proxy Authentication Required", req), "Proxy-Authenticate: Digest realm=\"example.com\", nonce=\"5e1b\", qop=\"auth,auth-int\", algorithm=MD5", registrar, from);
+				req = (RequestMessage)Message.Parse(registrar.Receive(ref from));
+				ProxyAuthorizationDigestHeader pauth = (ProxyAuthorizationDigestHeader)req.FindHeader(Header.HeaderType.ProxyAuthorization, 1);
+				Assert.Equal(Md5(Md5("alice:example.com:secret") + ":5e1b:" + pauth.nonceCount + ":" + pauth.cnonce + ":" + pauth.qop + ":" + Md5("REGISTER:" + req.reqURI)), pauth.response);
 				Reply(uas.BuildResponse("200", "OK", req), null, registrar, from);
 				Assert.True(uiA.done.WaitOne(5000));
 				Assert.Equal("200", uiA.completed.status);
