@@ -34,7 +34,7 @@ namespace BelbeVo.Settings
         }
 
         /// <summary>
-        /// Service fault codes not listed here map to an empty string.
+        /// Service fault codes not listed here map to a general failure text.
         /// </summary>
         private string parseSoapException(string message)
         {
@@ -63,7 +63,7 @@ namespace BelbeVo.Settings
                 case "com.welvotec.InvalidInput":
                     return "You have entered some invalid data.";
             }
-            return string.Empty;
+            return "Service error: " + message;
         }
 
         public bool Login(string pin,string password,ref string status)
