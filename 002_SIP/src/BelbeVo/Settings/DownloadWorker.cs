@@ -119,9 +119,10 @@ namespace BelbeVo.Settings
 
                 CopyStreamToDisk(responseStream, filePath, streamLength);
 
-                DateTime lastMod = Convert.ToDateTime(
-                    response.GetResponseHeader( "Last-Modified" ) );
-                File.SetLastWriteTime(filePath, lastMod);
+                // A server may send no Last-Modified: the file keeps its own time then.
+                string lastMod = response.GetResponseHeader( "Last-Modified" );
+                if (lastMod != string.Empty)
+                    File.SetLastWriteTime(filePath, Convert.ToDateTime(lastMod));
             }
             catch (Exception)
             {

@@ -27,9 +27,10 @@ namespace BelbeVo.Settings
             {
                 MyDebug.GetInstance().Write("Unable to dowload server manifest" + excep.Message);
             }
-            manifest.Load(url);
+            manifest.Load(filePath);
             String currentVersion = form.getCurrentBuildVersion();
-            int verCompResult = currentVersion.CompareTo(manifest.AvailableVersion);
+            // Compared number by number (1.10 is newer than 1.9); a manifest that could not be read offers nothing.
+            int verCompResult = manifest.AvailableVersion == String.Empty ? 0 : new Version(currentVersion).CompareTo(new Version(manifest.AvailableVersion));
 
             if (verCompResult < 0) //Update is available
             {
@@ -98,8 +99,10 @@ namespace BelbeVo.Settings
 
                 CopyStreamToDisk(responseStream, filePath, streamLength);
 
-                DateTime WebFileLastModified = Convert.ToDateTime(response.GetResponseHeader("Last-Modified"));
-                File.SetLastWriteTime(filePath, WebFileLastModified);
+                // A server may send no Last-Modified: the file keeps its own time then.
+                String WebFileLastModified = response.GetResponseHeader("Last-Modified");
+                if (WebFileLastModified != String.Empty)
+                    File.SetLastWriteTime(filePath, Convert.ToDateTime(WebFileLastModified));
             }
             catch (Exception)
             {
