@@ -66,6 +66,7 @@ namespace BelbeVo.Tests
 				form.Dispose();
 			}
 			boxCloser.Dispose();
+			Control.CheckForIllegalCrossThreadCalls = false;
 			server.Stop();
 			Environment.SetEnvironmentVariable("PATH", path);
 		}
@@ -206,6 +207,18 @@ namespace BelbeVo.Tests
 			press("call");
 			Assert.Equal("1234M +468765432", ((Dial)server.Dials[1]).Pin + " " + ((Dial)server.Dials[1]).Number);
 			Assert.Equal("Calling: +468765432", message);
+
+			// PC mode while another softphone holds the SIP port: nothing is dialled
+			form.Close();
+			UdpClient other = new UdpClient(sipPort);
+			WelvotecRegistrySetting.CallbackState = "usepc";
+			start("1234", "secret");
+			other.Close();
+			Assert.Null(sp);
+			type("+4687654321");
+			press("call");
+			Assert.Equal(2, server.Dials.Count);
+			Assert.Equal("VoIP features are not enabled.", message);
 		}
 
 		[Fact]
@@ -380,6 +393,8 @@ namespace BelbeVo.Tests
 		[Fact]
 		public void BalanceShowsInTheChosenCurrency()
 		{
+			// The display is written on the window's thread only
+			Control.CheckForIllegalCrossThreadCalls = true;
 			start("1234", "secret");
 			until(delegate { return field(display, "saldo") != null; });
 			Assert.Equal("$ 3.82", field(display, "saldo"));
@@ -532,6 +547,7 @@ namespace BelbeVo.Tests
 			string temp = Path.GetFullPath("update-temp");
 			Directory.CreateDirectory(temp);
 			Environment.SetEnvironmentVariable("temp", temp);
+			File.Delete("UpdateVersion.xml");	// the manifest kept by an earlier run's check
 			start("1234", "secret");
 			frmSettings settings = openSettings();
 			((TabControl)field(settings, "tabControl1")).SelectedIndex = 1;
@@ -581,7 +597,7 @@ namespace BelbeVo.Tests
 			press("account");
 			press("url");
 			Assert.Equal("Could not launch browser, enter http://www.welvotec.example/helpa.htm manually.", boxes[1]);
-			Assert.Equal("Could not launch browser, enter https://www.welvotec.example/login_check.php?login=test@welvotec.example&password=secret manually.", boxes[2]);
+			Assert.Equal("Could not launch browser, enter https://www.welvotec.example/login_check.php?login=test%40welvotec.example&password= manually.", boxes[2]);
 			Assert.Equal("Could not launch browser, enter http://www.welvotec.example/ manually.", boxes[3]);
 			// Help hands the help file to Mono's help viewer, which says when there is none
 			((MenuItem)field(form, "menuItem5")).PerformClick();

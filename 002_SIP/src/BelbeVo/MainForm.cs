@@ -608,6 +608,7 @@ namespace BelbeVo
 						break;
 					case "usepc":
 						type = "SIP disabled";
+						message = "VoIP features are not enabled.";
 						break;
 					case "usemobile":
 						type = "M";
@@ -904,13 +905,19 @@ namespace BelbeVo
 		}
 		
 		/// <summary>
-		/// This runs on the callback thread of the asynchronous web call. The exchange rate is
-		/// fetched synchronously here, and a negative value means it is unavailable, shown as "?".
+		/// The callback thread of the asynchronous web call hands this to the window's thread,
+		/// which writes the display. The exchange rate is fetched synchronously here, and a
+		/// negative value means it is unavailable, shown as "?".
 		/// </summary>
 		private void BalanceCallback(IAsyncResult ar)
 		{
 			try
 			{
+				if (this.InvokeRequired)
+				{
+					this.BeginInvoke(new AsyncCallback(this.BalanceCallback), new object[] {ar});
+					return;
+				}
 				com.welvotec.www.ServiceService ws = 
 					(com.welvotec.www.ServiceService)ar.AsyncState;
 				WebServiceHandler wsHandler = WebServiceHandler.GetInstance();
@@ -956,8 +963,8 @@ namespace BelbeVo
 						default:
 							break;
 					}
-					display.Saldo = tmp;
 				}
+				display.Saldo = tmp;
 				
 				if (lowcredits)
 					display.Message = "Please refill telecom credits.";
@@ -1012,13 +1019,13 @@ namespace BelbeVo
 
 		private void miHomePage_Click(object sender, EventArgs e)
 		{
-			// The login and password travel in the query string of the URL handed to the default
-			// browser.
-			string url = "https://www.welvotec.example/login_check.php?login=" + this.accountInfo.Email + "&password=" + this.accountInfo.Password;
+			// The login and password travel, encoded, in the query string of the URL handed to the
+			// default browser; the messages name it without the password.
+			string url = "https://www.welvotec.example/login_check.php?login=" + Uri.EscapeDataString(this.accountInfo.Email) + "&password=";
 			
 			try
 			{
-				Process.Start(url);
+				Process.Start(url + Uri.EscapeDataString(this.accountInfo.Password));
 			}
 			catch (System.ComponentModel.Win32Exception noBrowser)
 			{
@@ -1121,6 +1128,7 @@ namespace BelbeVo
 							{
 								sp.InbRing.StopRing();
 								sp.BusyRing.StopRing();
+								sp.SipUA.Unlock();
 							}
 						}
 						else if(!sp.Call.inbound)
@@ -1133,9 +1141,9 @@ namespace BelbeVo
 							{
 								sp.OutbRing.StopRing();
 								sp.BusyRing.StopRing();
+								sp.SipUA.Unlock();
 							}
 						}
-						sp.SipUA.Unlock();
 						sp.Call = null;
 						display.Message = "VoIP call hangup";
 					}
