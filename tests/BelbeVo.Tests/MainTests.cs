@@ -24,10 +24,11 @@ namespace BelbeVo.Tests
 	{
 		const int PeerPort = 15390;
 		// Ports of its own for each test's softphone and stand-in: a stopping UA may hold its port
-		// a while, and requests still open when a stand-in stops spoil the next one on that port
+		// a while, and requests still open when a stand-in stops spoil the next one on that port.
+		// TransportUDP takes even SIP ports only.
 		static int tests = 0;
 		int webPort = 18160 + tests % 20;
-		int sipPort = 15300 + tests++ % 50;
+		int sipPort = 15300 + tests++ % 40 * 2;
 		WelvotecServer server;
 		MainForm form;
 		ArrayList boxes = new ArrayList();	// texts of the message boxes shown (each closed at once)
