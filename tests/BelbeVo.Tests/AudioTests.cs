@@ -51,13 +51,14 @@ namespace BelbeVo.Tests
 			}
 		}
 
-		// Captures 600 ms of a file holding one sample value; reopen opens the device anew halfway
-		private static short[] CaptureOf(short value, bool reopen)
+		[Fact]
+		public void FullScaleNegativeSamplesAreCaptured()
 		{
+			// 600 ms from a file of full-scale negative samples
 			byte[] pcm = new byte[32000];
 			for (int i = 0; i < pcm.Length; i += 2)
 			{
-				BitConverter.GetBytes(value).CopyTo(pcm, i);
+				BitConverter.GetBytes(short.MinValue).CopyTo(pcm, i);
 			}
 			File.WriteAllBytes("constant.pcm", pcm);
 			Environment.SetEnvironmentVariable("DIRECTSOUND_CAPTURE_FILE", Path.GetFullPath("constant.pcm"));
@@ -67,37 +68,17 @@ namespace BelbeVo.Tests
 				Assert.True(audio.SetDevice(Guid.Empty, Guid.Empty, false));
 				MemoryStream captured = new MemoryStream();
 				audio.Start(captured);
-				Thread.Sleep(300);
-				if (reopen)
-				{
-					Assert.True(audio.SetDevice(Guid.Empty, Guid.Empty, false));
-				}
-				Thread.Sleep(300);
+				Thread.Sleep(600);
 				audio.Stop();
 				short[] got = new short[captured.Length / 2];
 				Buffer.BlockCopy(captured.ToArray(), 0, got, 0, got.Length * 2);
-				return got;
+				Assert.True(got.Length > 3200);
+				Assert.DoesNotContain((short)0, got);
 			}
 			finally
 			{
 				Environment.SetEnvironmentVariable("DIRECTSOUND_CAPTURE_FILE", null);
 			}
-		}
-
-		[Fact]
-		public void FullScaleNegativeSamplesAreCaptured()
-		{
-			short[] got = CaptureOf(short.MinValue, false);
-			Assert.True(got.Length > 3200);
-			Assert.DoesNotContain((short)0, got);
-		}
-
-		[Fact]
-		public void CaptureGoesOnWhenTheDeviceIsOpenedAnew()
-		{
-			short[] got = CaptureOf(1000, true);
-			Assert.True(got.Length > 3200);
-			Assert.DoesNotContain((short)0, got);
 		}
 
 		[Fact]

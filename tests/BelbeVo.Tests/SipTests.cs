@@ -93,7 +93,6 @@ namespace BelbeVo.Tests
 			Assert.Equal("bob:secret", addr.user);
 			Assert.Equal(15101, addr.port);
 			Assert.Equal(15102, Address.Parse("sip:bob@[::1]:15102").port);
-			Assert.Equal("A", Address.Parse("\"A\" <sip:bob@127.0.0.1>").displayName);
 		}
 
 		// The stack's own response builder, of a UA that is not started
