@@ -488,15 +488,10 @@ namespace SIP
                     break;
 
                 case State.Proceeding:
-                    // a non-invite's final response completes it, as in Trying
+                    // a non-invite's responses go as in Trying: a final one completes it
                     if (!invite)
                     {
-                        if (res.status[0] != '1')
-                        {
-                            state = State.Completed;
-                            ScheduleTerminate(Timer.T1*64);
-                        }
-                        return SendMessage(res);
+                        goto case State.Trying;
                     }
 
                     // we're in proceeding for provisional as well as re-invite,
