@@ -11,7 +11,7 @@ PORT=${WELVOTEC_PORT:-18100}
 OUT=bin/Debug/net48
 STUB=stubs/Welvotec/bin/Debug/net48/Welvotec.exe
 
-if [ ! -f $OUT/BelbeVo.exe ] || [ -n "$(find src 002_SIP stubs/DirectSound stubs/SoundProxy stubs/Outlook stubs/win32 BelbeVo.csproj App.config -newer $OUT/BelbeVo.exe -not -path '*/bin/*' -not -path '*/obj/*' -print -quit 2>/dev/null)" ]; then
+if [ ! -f $OUT/BelbeVo.exe ] || [ -n "$(find src Skins stubs/DirectSound stubs/SoundProxy stubs/Outlook stubs/win32 BelbeVo.csproj App.config -newer $OUT/BelbeVo.exe -not -path '*/bin/*' -not -path '*/obj/*' -print -quit 2>/dev/null)" ]; then
 	dotnet build BelbeVo.csproj
 fi
 if [ ! -f $STUB ] || [ -n "$(find stubs/Welvotec -newer $STUB -not -path '*/bin/*' -not -path '*/obj/*' -print -quit)" ]; then
