@@ -64,12 +64,12 @@ namespace BelbeVo.Tests
 			Contact carl = new Contact("Carl", "+4611", "+4622", "", -1, false, DateTime.Now);
 			int id = ws.addWelvotecContact("1234", "secret", carl);
 			Assert.True(id > 0);
-			Assert.Equal(id, carl.O4kID);
+			Assert.Equal(id, carl.ServerID);
 			carl.Landline = "+4633";
 			ws.updateWelvotecContact("1234", "secret", carl);
 			Contact stored = null;
 			foreach (Contact c in ws.getAccountContacts("1234", "secret"))
-				if (c.O4kID == id) stored = c;
+				if (c.ServerID == id) stored = c;
 			Assert.Equal("Carl +4633 +4622", stored.Name + " " + stored.Landline + " " + stored.Mobile);
 			ws.deleteWelvotecContact("1234", "secret", carl);
 			ArrayList left = ws.getAccountContacts("1234", "secret");

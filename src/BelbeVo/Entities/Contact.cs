@@ -14,7 +14,7 @@ namespace BelbeVo.Entities
         private string mobile;
         private string ipNumber;
         private int visualIndex = -1;
-        public int o4kID = -1;
+        public int serverID = -1;
         public bool importedFromOutlook = false;
         private DateTime lastModified;
 
@@ -122,13 +122,13 @@ namespace BelbeVo.Entities
 
             }
         }
-        public int O4kID
+        public int ServerID
         {
             get{
-            return this.o4kID;
+            return this.serverID;
                 }
                 set{
-                this.o4kID = value;
+                this.serverID = value;
             }
         }
       
@@ -137,14 +137,14 @@ namespace BelbeVo.Entities
         /// The column texts are copied into the row once, here. The property setters later change
         /// only the fields, not the displayed columns.
         /// </summary>
-        public Contact(string n, string hn, string mn, string sn, int o4kid, bool importedFromOutlook)
-            : base(new string[] { n, hn, mn, sn })
+        public Contact(string name, string landline, string mobile, string ipNumber, int serverID, bool importedFromOutlook)
+            : base(new string[] { name, landline, mobile, ipNumber })
         {
-            this.name = n;
-            this.landline = hn;
-            this.mobile = mn;
-            this.ipNumber = sn;
-            this.o4kID = o4kid;
+            this.name = name;
+            this.landline = landline;
+            this.mobile = mobile;
+            this.ipNumber = ipNumber;
+            this.serverID = serverID;
             this.importedFromOutlook = importedFromOutlook;
             // Outlook contacts are green and all others firebrick; the other constructor uses
             // black instead.
@@ -157,15 +157,15 @@ namespace BelbeVo.Entities
                 this.ForeColor = Color.Firebrick;
             }
         }
-        public Contact(string n, string hn, string mn, string sn, int o4kid, bool importedFromOutlook, DateTime lastModified)
-            : base(new string[] { n, hn, mn, sn })
+        public Contact(string name, string landline, string mobile, string ipNumber, int serverID, bool importedFromOutlook, DateTime lastModified)
+            : base(new string[] { name, landline, mobile, ipNumber })
         {
             // Only this constructor trims the name, and a null name throws here.
-            this.name = n.Trim();
-            this.landline = hn;
-            this.mobile = mn;
-            this.ipNumber = sn;
-            this.o4kID = o4kid;
+            this.name = name.Trim();
+            this.landline = landline;
+            this.mobile = mobile;
+            this.ipNumber = ipNumber;
+            this.serverID = serverID;
             this.importedFromOutlook = importedFromOutlook;
             if (lastModified.Equals(null))
                 this.lastModified = DateTime.Now;

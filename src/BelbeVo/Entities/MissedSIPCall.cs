@@ -9,9 +9,9 @@ namespace BelbeVo.Entities
         private string displayName;
         private string address;
         private DateTime when;
-        public MissedSIPCall(string dn,string ad){
-            this.displayName=dn;
-            this.address=ad;
+        public MissedSIPCall(string displayName,string address){
+            this.displayName=displayName;
+            this.address=address;
             // Local time, so it follows the machine's clock and time zone.
             this.when=DateTime.Now;
         }

@@ -233,7 +233,7 @@ namespace BelbeVo.Settings
             }
             catch (WebException){}
             catch (SoapException){}
-            contact.O4kID = ret;
+            contact.ServerID = ret;
             return ret;
         }
 
@@ -246,7 +246,7 @@ namespace BelbeVo.Settings
             c.number3 = contact.IPNumber;
             c.modified = contact.LastModified;
             // The server record is found by this id, which addWelvotecContact sets.
-            c.id = contact.O4kID;
+            c.id = contact.ServerID;
             try
             {
                 welvotec.updateWelvotecContact(pin, pw, c);
@@ -257,7 +257,7 @@ namespace BelbeVo.Settings
         
         public void deleteWelvotecContact(string pin, string pw, Contact contact)
         {
-            int id = contact.O4kID;
+            int id = contact.ServerID;
             try
             {
                 welvotec.deleteAccountContact(pin, pw, id);
