@@ -257,10 +257,9 @@ namespace BelbeVo.Settings
         
         public void deleteWelvotecContact(string pin, string pw, Contact contact)
         {
-            int id = contact.ServerID;
             try
             {
-                welvotec.deleteAccountContact(pin, pw, id);
+                welvotec.deleteAccountContact(pin, pw, contact.ServerID);
             }
             catch (WebException){}
             catch (SoapException){}
@@ -295,9 +294,8 @@ namespace BelbeVo.Settings
         /// </summary>
         public IAsyncResult AsyncDial(string number, AsyncCallback callback)
         {
-            IAsyncResult asr = welvotec.Begindial(WelvotecRegistrySetting.Pin, WelvotecRegistrySetting.Password,number,
+            return welvotec.Begindial(WelvotecRegistrySetting.Pin, WelvotecRegistrySetting.Password,number,
                 callback, welvotec);
-            return asr;
         }
 
         /// <summary>
@@ -308,9 +306,8 @@ namespace BelbeVo.Settings
         {
             try
             {
-                IAsyncResult asr = welvotec.BegingetCredits(pin, password,
+                return welvotec.BegingetCredits(pin, password,
                     callback, welvotec);
-                return asr;
             }
             catch (WebException){ }
             catch (SoapException){ }
@@ -331,9 +328,8 @@ namespace BelbeVo.Settings
 
         public IAsyncResult AsyncGetExchangeRate(string pin, string password, string currency, AsyncCallback callback)
         {
-            IAsyncResult asr = welvotec.BegingetExchangeRate(pin, password, currency,
+            return welvotec.BegingetExchangeRate(pin, password, currency,
                 callback, welvotec);
-            return asr;
         }
 
         /// <summary>
