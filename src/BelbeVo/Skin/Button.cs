@@ -41,20 +41,20 @@ namespace BelbeVo.Skin
             XmlElement position = (XmlElement)em.SelectSingleNode("s:position/s:point", skin.nsmgr);
             Location = new Point(Int32.Parse(position.GetAttribute("x")), Int32.Parse(position.GetAttribute("y")));
 
-            String vari;
+            String pictureRef;
             foreach (XmlElement el in em.SelectNodes("s:image", skin.nsmgr))
             {
-                vari = ((XmlElement)el.SelectSingleNode("s:picture", skin.nsmgr)).GetAttribute("ref");
+                pictureRef = ((XmlElement)el.SelectSingleNode("s:picture", skin.nsmgr)).GetAttribute("ref");
                 switch (el.GetAttribute("which"))
                 {
                     case "normal":
-                        imgNormal = (Bitmap)skin.pictures[vari];
+                        imgNormal = (Bitmap)skin.pictures[pictureRef];
                         break;
                     case "click":
-                        imgClick = (Bitmap)skin.pictures[vari];
+                        imgClick = (Bitmap)skin.pictures[pictureRef];
                         break;
                     case "hoover":
-                        imgHoover = (Bitmap)skin.pictures[vari];
+                        imgHoover = (Bitmap)skin.pictures[pictureRef];
                         break;
                     default: break;
                 }
@@ -132,10 +132,10 @@ namespace BelbeVo.Skin
             }
 
             // mutexgroup
-            String refr = em.GetAttribute("mutexgroup");
-            if (refr.Length > 0)
+            String groupName = em.GetAttribute("mutexgroup");
+            if (groupName.Length > 0)
             {
-                mutexgroup = skin.getMutexGroup(refr);
+                mutexgroup = skin.getMutexGroup(groupName);
                 mutexgroup.Add(this);
                 keepstate_mode = true;
                 if (mutexgroup.Count == 1) active = true;
