@@ -205,8 +205,7 @@ namespace BelbeVo.Skin
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            Graphics g = e.Graphics;
-            Draw(g);
+            Draw(e.Graphics);
         }
 
         protected override void OnMouseEnter(EventArgs e)
