@@ -131,8 +131,7 @@ namespace BelbeVo
 
             // Pixels outside the path are neither painted nor hit-tested, so controls placed
             // outside it cannot be seen or clicked.
-            Region hrgn = new Region(gp);
-            this.Region = hrgn;
+            this.Region = new Region(gp);
 
             // The tree exists only after Load has run initForm. Any handler that uses contactTree
             // before then would dereference null.
