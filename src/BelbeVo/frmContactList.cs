@@ -126,8 +126,8 @@ namespace BelbeVo
 
             // The window size is taken from the path bounds, so it follows the background image
             // and overrides the designer ClientSize.
-            RectangleF oPosition = gp.GetBounds();
-            this.Size = new Size((int)oPosition.Width, (int)oPosition.Height);
+            RectangleF bounds = gp.GetBounds();
+            this.Size = new Size((int)bounds.Width, (int)bounds.Height);
 
             // Pixels outside the path are neither painted nor hit-tested, so controls placed
             // outside it cannot be seen or clicked.
