@@ -440,8 +440,7 @@ namespace BelbeVo
                 return;
             }
             
-            ContactEventArg ev = new ContactEventArg(contact);
-            edit(sender, ev);
+            edit(sender, new ContactEventArg(contact));
         }
 
         private void exitButton_Click(object sender, System.EventArgs e)
@@ -486,8 +485,7 @@ namespace BelbeVo
         private void deleteButton_Click(object sender, EventArgs e)
         {
             Contact contact = contactTree.getSelectedContact();
-            ContactEventArg ev = new ContactEventArg(contact);
-            delete(sender, ev);
+            delete(sender, new ContactEventArg(contact));
         }
 
         private void editContact_updateContact(Contact contact)

@@ -391,14 +391,12 @@ public class ContactTree : System.Windows.Forms.TreeView
 
         private void editMenuItem_Click(object sender, EventArgs e)
         {
-            ContactEventArg evt = new ContactEventArg(ctxContact);
-            EditContact(sender,evt);
+            EditContact(sender, new ContactEventArg(ctxContact));
         }
 
 		private void deleteMenuItem_Click(object sender, System.EventArgs e)
 		{
-			ContactEventArg evt = new ContactEventArg(ctxContact);
-			DeleteContact(sender, evt);
+			DeleteContact(sender, new ContactEventArg(ctxContact));
 		}
 
         private BeginLoadContacts beginLoadContacts;
@@ -458,8 +456,7 @@ public class ContactTree : System.Windows.Forms.TreeView
 
         private void outlookMenuItem_Click(object sender, EventArgs e)
         {
-            ContactEventArg evt = new ContactEventArg(ctxContact);
-            AddContact(sender, evt);
+            AddContact(sender, new ContactEventArg(ctxContact));
         }
 
         protected override void OnPaint(PaintEventArgs e)
