@@ -126,13 +126,12 @@ namespace BelbeVo
 
             // The window size is taken from the path bounds, so it follows the background image
             // and overrides the designer ClientSize.
-            RectangleF oPosition = gp.GetBounds();
-            this.Size = new Size((int)oPosition.Width, (int)oPosition.Height);
+            RectangleF bounds = gp.GetBounds();
+            this.Size = new Size((int)bounds.Width, (int)bounds.Height);
 
             // Pixels outside the path are neither painted nor hit-tested, so controls placed
             // outside it cannot be seen or clicked.
-            Region hrgn = new Region(gp);
-            this.Region = hrgn;
+            this.Region = new Region(gp);
 
             // The tree exists only after Load has run initForm. Any handler that uses contactTree
             // before then would dereference null.
@@ -441,8 +440,7 @@ namespace BelbeVo
                 return;
             }
             
-            ContactEventArg ev = new ContactEventArg(contact);
-            edit(sender, ev);
+            edit(sender, new ContactEventArg(contact));
         }
 
         private void exitButton_Click(object sender, System.EventArgs e)
@@ -487,8 +485,7 @@ namespace BelbeVo
         private void deleteButton_Click(object sender, EventArgs e)
         {
             Contact contact = contactTree.getSelectedContact();
-            ContactEventArg ev = new ContactEventArg(contact);
-            delete(sender, ev);
+            delete(sender, new ContactEventArg(contact));
         }
 
         private void editContact_updateContact(Contact contact)
