@@ -87,7 +87,7 @@ namespace SIP
 			{
 				if (((SchedEvent)events[i]).id == schedId)
 				{
-					events.Remove(((SchedEvent)events[i]));
+					events.Remove(events[i]);
 					Unlock();
 					return true;
 				}

@@ -769,8 +769,8 @@ namespace SIP
 			if (avp != null) {
 			    // The payload number written is our configured one, not the number the remote used
 			    // for that encoding.
-			    sdp += " " + (int)avp.type;
-			    attributes += "a=rtpmap:" + (int)avp.type + " " + avp.name + "/" + avp.freq + "\r\n";
+			    sdp += " " + avp.type;
+			    attributes += "a=rtpmap:" + avp.type + " " + avp.name + "/" + avp.freq + "\r\n";
 			}
 			config.Unlock();
 		    } else {
@@ -778,8 +778,8 @@ namespace SIP
 			try {
 			    RTP.AVP avp = config.FindAVP(Int32.Parse(fmt));
 			    if (avp != null) {
-				sdp += " " + (int)avp.type;
-				attributes += "a=rtpmap:" + (int)avp.type + " " + avp.name + "/" + avp.freq + "\r\n";
+				sdp += " " + avp.type;
+				attributes += "a=rtpmap:" + avp.type + " " + avp.name + "/" + avp.freq + "\r\n";
 			    }
 			} catch (FormatException) {
 			    Logger.Log(LogLevel.NOTICE, "Invalid RTP/AVP codec: " + fmt);

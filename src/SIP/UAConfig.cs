@@ -180,7 +180,7 @@ namespace SIP
 
 		public AVP FindAVP(int codec) {
 			foreach(UAConfigCodec c in codecs) {
-				if ((int)c.codec.type == codec)
+				if (c.codec.type == codec)
 					return c.codec;
 			}
 			return null;
@@ -196,7 +196,7 @@ namespace SIP
 			for (int i = 0; i < codecs.Count; i++) {
 				if (i>0)
 					str = str + " ";
-				str = str + (int)((UAConfigCodec)codecs[i]).codec.type;
+				str = str + ((UAConfigCodec)codecs[i]).codec.type;
 			}
 			return str;
 		}

@@ -179,7 +179,7 @@ namespace SIP
             while (toks.HasMore)
             {
                 string str = toks.Next(' ');
-                ItemAttribute.AttrRtpmap rtpmap = (ItemAttribute.AttrRtpmap)sdp.FindMediaRTPMapAttr(audio, str);
+                ItemAttribute.AttrRtpmap rtpmap = sdp.FindMediaRTPMapAttr(audio, str);
 
                 if (rtpmap != null)
                 {
@@ -239,7 +239,7 @@ namespace SIP
                 while (iter.MoveNext())
                 {
                     avp = ((UAConfigCodec) iter.Current).codec;
-                    codec = new RTPCodec(avp.name, (int)avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
+                    codec = new RTPCodec(avp.name, avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
                     call.rtpChannel.AddCodec(codec);
                 }
 
@@ -572,7 +572,7 @@ namespace SIP
             while (iter.MoveNext())
             {
                 avp = ((UAConfigCodec) iter.Current).codec;
-                codec = new RTPCodec(avp.name, (int)avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
+                codec = new RTPCodec(avp.name, avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
                 call.rtpChannel.AddCodec(codec);
             }
 

@@ -91,7 +91,7 @@ namespace SIP
 			while (e.MoveNext()) {
 				RTP.AVP avp = ((UAConfigCodec)e.Current).codec;
 				// Codecs are offered in config priority order, lowest priority number first.
-				RTP.RTPCodec enc = new RTP.RTPCodec(avp.name,(int)avp.type,-1,RTP.AVP.GetCodec(avp.type),avp.name,avp.freq,avp.channels);
+				RTP.RTPCodec enc = new RTP.RTPCodec(avp.name,avp.type,-1,RTP.AVP.GetCodec(avp.type),avp.name,avp.freq,avp.channels);
 				c.rtpChannel.AddCodec(enc);
 			}
 
