@@ -39,8 +39,7 @@ namespace SIP
 		// Make sure we aren't interrupted at an inopportune time...
 		public bool Lock()
 		{
-			bool result = mutex.WaitOne();
-			return result;
+			return mutex.WaitOne();
 		}
 		
 		public void Unlock()

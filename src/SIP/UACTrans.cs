@@ -336,9 +336,6 @@ namespace SIP
 
 		public bool RemoteResponse (ResponseMessage res)
 		{
-		        CSeqHeader hd = (CSeqHeader)res.FindHeader (Header.HeaderType.CSeq, 1);
-		        int rCSeq = hd.seq;
-
 		        switch (state) {
 				case State.Start:
 						Logger.Debug ("Response in UAC start state, should not happen");

@@ -252,7 +252,6 @@ namespace SIP
             res = BuildResponse("100", "Trying", req);
             if (timestamp != null)
             {
-                DateTime now = DateTime.Now;
                 TimeSpan diff;
     
                 diff = DateTime.Now.Subtract(req.received);

@@ -250,7 +250,6 @@ namespace SIP
 			string tag;
 			uint seq;
 			RequestMessage req;
-			bool b;
 
 			Address addr;
 			try {
@@ -273,8 +272,7 @@ namespace SIP
 	
 			// Create registration request
 			
-			string callid = reg.callId;
-			req = BuildRegister(addr.original, callid, tag, seq, expires, doNAT);
+			req = BuildRegister(addr.original, reg.callId, tag, seq, expires, doNAT);
 
 			if (req == null) {
 				Logger.Debug("Failed to build REGISTER packet");
@@ -284,9 +282,7 @@ namespace SIP
 				return -1;
 			}
 
-			b = t.LocalRequest(req);;
-
-			if (!b) {
+			if (!t.LocalRequest(req)) {
 				Logger.Debug("Failed to process local REGISTER request");
 				ua.transactions.Remove(t);
 				return -1;
@@ -300,7 +296,6 @@ namespace SIP
 			string tag;
 			int seq;
 			RequestMessage req;
-			bool b;
 
 			Address remote;
 			try {
@@ -328,9 +323,7 @@ namespace SIP
 				return false;
 			}
 
-			b = t.LocalRequest(req);;
-
-			if (!b) {
+			if (!t.LocalRequest(req)) {
 				ua.transactions.Remove(t);
 				return false;
 			}
