@@ -402,7 +402,7 @@ namespace SIP
 		{
 			// CANCEL must repeat the INVITE's Via branch, Call-ID, From and CSeq number so the
 			// server matches it to the pending INVITE.
-			CSeqHeader bye_seq = (CSeqHeader)call.invite.FindHeader(Header.HeaderType.CSeq,1);
+			CSeqHeader invite_seq = (CSeqHeader)call.invite.FindHeader(Header.HeaderType.CSeq,1);
 			ViaHeader invite_via = (ViaHeader)call.invite.FindHeader(Header.HeaderType.Via,1);
 			ToHeader invite_to = (ToHeader)call.invite.FindHeader(Header.HeaderType.To,1);
 			// Writing the remote tag changes the To header object taken from the stored INVITE.
@@ -415,7 +415,7 @@ namespace SIP
 			req.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.CallId,1));
 			req.AddHeaderLast(invite_to);
 			// The CSeq number is the INVITE's, with the method changed to CANCEL.
-			req.AddHeaderLast(Header.Parse("CSeq: " + bye_seq.seq + " CANCEL"));
+			req.AddHeaderLast(Header.Parse("CSeq: " + invite_seq.seq + " CANCEL"));
 			req.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.From,1));
 			req.AddHeaderLast(Header.Parse("Max-Forwards: 70"));
 			req.AddHeaderLast(Header.Parse("Contact: <" + ua.BuildContact(ua.config.address, call.doNAT, false) + ">"));
