@@ -211,7 +211,7 @@ namespace SIP
 		        bool nat = ua.ShouldNAT (contact.host, contact.transport);
 
 		        CSeqHeader cseq = (CSeqHeader)initReq.FindHeader (Header.HeaderType.CSeq, 1);
-		        CallIdHeader call = (CallIdHeader)initReq.FindHeader (Header.HeaderType.CallId, 1);
+		        CallIdHeader callId = (CallIdHeader)initReq.FindHeader (Header.HeaderType.CallId, 1);
 		        FromHeader from = (FromHeader)initReq.FindHeader (Header.HeaderType.From, 1);
 		        // The To header is taken from the response rather than the original request
 		        // because the response's To carries the remote side's tag.
@@ -249,7 +249,7 @@ namespace SIP
 		        // The ACK keeps the INVITE's sequence number and changes only the method, which is
 		        // what Matches relies on to pair the two.
 		        ack.AddHeaderLast (Header.Parse ("CSeq: " + cseq.seq + " ACK"));
-		        ack.AddHeaderLast (call);
+		        ack.AddHeaderLast (callId);
 		        ack.AddHeaderLast (from);
 		        ack.AddHeaderLast (to);
 
