@@ -14,7 +14,7 @@ namespace SIP {
 	public abstract bool Reliable { get; }
 	public abstract bool Start();
 	public abstract bool Stop();
-	public abstract bool Send(IPAddress ip, int port, Message res);
+	public abstract bool Send(IPAddress ip, int port, Message msg);
 	public abstract bool HandlesPort(int port);
 
 	public Transport() {

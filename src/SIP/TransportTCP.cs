@@ -396,15 +396,15 @@ namespace SIP {
 		/// </summary>
 		/// <param name="ip">The address to send to.</param>
 		/// <param name="port">The port to send to.</param>
-		/// <param name="res">The SIP message.</param>
-		public override bool Send(IPAddress ip, int port, Message res) {
+		/// <param name="msg">The SIP message.</param>
+		public override bool Send(IPAddress ip, int port, Message msg) {
 			Socket sock;
 			byte[] data;
 			
 			Console.WriteLine("Looking for: " + ip.ToString());
 			sock = pool.FindConnection(ip.ToString(), port);
 			if (sock != null) {
-				data = res.Assemble();
+				data = msg.Assemble();
 				try {
 					sock.Send(data, 0, data.Length, SocketFlags.None);
 				} catch (SocketException e) {
@@ -422,7 +422,7 @@ namespace SIP {
 					remote = new IPEndPoint(ip, port);
 
 					sock.Connect(remote);
-					hello = res.Assemble();
+					hello = msg.Assemble();
 					
 					sock.Send(hello, 0, hello.Length, SocketFlags.None);
 
