@@ -626,17 +626,17 @@ namespace SIP
 		config.Unlock();
 		return;
 	    }
-	    AuthorizationHeader proxAuth;
+	    AuthorizationHeader authHeader;
 	    // As with the proxy case, an ACK copies the INVITE's Authorization header.
 	    if (req.method.Equals("ACK")) {
-		proxAuth = (AuthorizationHeader)call.invite.FindHeader(Header.HeaderType.Authorization, 1);
+		authHeader = (AuthorizationHeader)call.invite.FindHeader(Header.HeaderType.Authorization, 1);
 	    } else {
-		proxAuth = BuildAuthorizationHeader(auth, call.srvAlg,
+		authHeader = BuildAuthorizationHeader(auth, call.srvAlg,
 		    call.srvQop, call.srvNonce, req.method, req.reqURI);
 	    }
 	    config.Unlock();
-	    if (proxAuth != null) {
-		req.AddHeaderLast(proxAuth);
+	    if (authHeader != null) {
+		req.AddHeaderLast(authHeader);
 	    }
 	}
 
@@ -680,10 +680,10 @@ namespace SIP
 		config.Unlock();
 		return false;
 	    }
-	    AuthorizationHeader proxAuth = BuildAuthorizationHeader(auth,
+	    AuthorizationHeader authHeader = BuildAuthorizationHeader(auth,
 		    algorithm, qop, nonce, trans.initReq.method, trans.initReq.reqURI);
 	    config.Unlock();
-	    if (proxAuth == null) {
+	    if (authHeader == null) {
 		return false;
 	    }
 	    if (call != null) {
@@ -696,7 +696,7 @@ namespace SIP
 		cseq.seq = call.IncLocalSeq();
 	    }
 	    trans.Reset();
-	    trans.initReq.AddHeaderLast(proxAuth);
+	    trans.initReq.AddHeaderLast(authHeader);
 	    trans.LocalRequest(trans.initReq);
 	    return true;
 	}
