@@ -35,7 +35,7 @@ namespace SIP
 	{
 	    this.config = config;
 	    this.uiCallback = uiCallback;
-	    uas = new UAS(this);;
+	    uas = new UAS(this);
 	    uac = new UAC(this);
 	    transports = new ArrayList();
 	    transactions = new Transactions(this);
