@@ -39,8 +39,7 @@ namespace SIP
 		// Make sure we aren't interrupted at an inopportune time...
 		public bool Lock()
 		{
-			bool result = mutex.WaitOne();
-			return result;
+			return mutex.WaitOne();
 		}
 		
 		public void Unlock()
@@ -87,7 +86,7 @@ namespace SIP
 			{
 				if (((SchedEvent)events[i]).id == schedId)
 				{
-					events.Remove(((SchedEvent)events[i]));
+					events.Remove(events[i]);
 					Unlock();
 					return true;
 				}

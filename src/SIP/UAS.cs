@@ -179,7 +179,7 @@ namespace SIP
             while (toks.HasMore)
             {
                 string str = toks.Next(' ');
-                ItemAttribute.AttrRtpmap rtpmap = (ItemAttribute.AttrRtpmap)sdp.FindMediaRTPMapAttr(audio, str);
+                ItemAttribute.AttrRtpmap rtpmap = sdp.FindMediaRTPMapAttr(audio, str);
 
                 if (rtpmap != null)
                 {
@@ -239,7 +239,7 @@ namespace SIP
                 while (iter.MoveNext())
                 {
                     avp = ((UAConfigCodec) iter.Current).codec;
-                    codec = new RTPCodec(avp.name, (int)avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
+                    codec = new RTPCodec(avp.name, avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
                     call.rtpChannel.AddCodec(codec);
                 }
 
@@ -252,7 +252,6 @@ namespace SIP
             res = BuildResponse("100", "Trying", req);
             if (timestamp != null)
             {
-                DateTime now = DateTime.Now;
                 TimeSpan diff;
     
                 diff = DateTime.Now.Subtract(req.received);
@@ -572,7 +571,7 @@ namespace SIP
             while (iter.MoveNext())
             {
                 avp = ((UAConfigCodec) iter.Current).codec;
-                codec = new RTPCodec(avp.name, (int)avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
+                codec = new RTPCodec(avp.name, avp.type, -1, AVP.GetCodec(avp.type), avp.name, avp.freq, avp.channels);
                 call.rtpChannel.AddCodec(codec);
             }
 

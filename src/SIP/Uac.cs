@@ -91,7 +91,7 @@ namespace SIP
 			while (e.MoveNext()) {
 				RTP.AVP avp = ((UAConfigCodec)e.Current).codec;
 				// Codecs are offered in config priority order, lowest priority number first.
-				RTP.RTPCodec enc = new RTP.RTPCodec(avp.name,(int)avp.type,-1,RTP.AVP.GetCodec(avp.type),avp.name,avp.freq,avp.channels);
+				RTP.RTPCodec enc = new RTP.RTPCodec(avp.name,avp.type,-1,RTP.AVP.GetCodec(avp.type),avp.name,avp.freq,avp.channels);
 				c.rtpChannel.AddCodec(enc);
 			}
 
@@ -250,7 +250,6 @@ namespace SIP
 			string tag;
 			uint seq;
 			RequestMessage req;
-			bool b;
 
 			Address addr;
 			try {
@@ -273,8 +272,7 @@ namespace SIP
 	
 			// Create registration request
 			
-			string callid = reg.callId;
-			req = BuildRegister(addr.original, callid, tag, seq, expires, doNAT);
+			req = BuildRegister(addr.original, reg.callId, tag, seq, expires, doNAT);
 
 			if (req == null) {
 				Logger.Debug("Failed to build REGISTER packet");
@@ -284,9 +282,7 @@ namespace SIP
 				return -1;
 			}
 
-			b = t.LocalRequest(req);;
-
-			if (!b) {
+			if (!t.LocalRequest(req)) {
 				Logger.Debug("Failed to process local REGISTER request");
 				ua.transactions.Remove(t);
 				return -1;
@@ -300,7 +296,6 @@ namespace SIP
 			string tag;
 			int seq;
 			RequestMessage req;
-			bool b;
 
 			Address remote;
 			try {
@@ -328,9 +323,7 @@ namespace SIP
 				return false;
 			}
 
-			b = t.LocalRequest(req);;
-
-			if (!b) {
+			if (!t.LocalRequest(req)) {
 				ua.transactions.Remove(t);
 				return false;
 			}
@@ -409,7 +402,7 @@ namespace SIP
 		{
 			// CANCEL must repeat the INVITE's Via branch, Call-ID, From and CSeq number so the
 			// server matches it to the pending INVITE.
-			CSeqHeader bye_seq = (CSeqHeader)call.invite.FindHeader(Header.HeaderType.CSeq,1);
+			CSeqHeader invite_seq = (CSeqHeader)call.invite.FindHeader(Header.HeaderType.CSeq,1);
 			ViaHeader invite_via = (ViaHeader)call.invite.FindHeader(Header.HeaderType.Via,1);
 			ToHeader invite_to = (ToHeader)call.invite.FindHeader(Header.HeaderType.To,1);
 			// Writing the remote tag changes the To header object taken from the stored INVITE.
@@ -422,7 +415,7 @@ namespace SIP
 			req.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.CallId,1));
 			req.AddHeaderLast(invite_to);
 			// The CSeq number is the INVITE's, with the method changed to CANCEL.
-			req.AddHeaderLast(Header.Parse("CSeq: " + bye_seq.seq + " CANCEL"));
+			req.AddHeaderLast(Header.Parse("CSeq: " + invite_seq.seq + " CANCEL"));
 			req.AddHeaderLast(call.invite.FindHeader(Header.HeaderType.From,1));
 			req.AddHeaderLast(Header.Parse("Max-Forwards: 70"));
 			req.AddHeaderLast(Header.Parse("Contact: <" + ua.BuildContact(ua.config.address, call.doNAT, false) + ">"));
