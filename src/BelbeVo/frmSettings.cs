@@ -1055,8 +1055,8 @@ namespace BelbeVo
 			this.helpProvider1.SetShowHelp(this, true);
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Settings";
-			this.Load += new System.EventHandler(this.frmContacts_Load);
-			this.Closed += new System.EventHandler(this.frmContacts_Closed);
+			this.Load += new System.EventHandler(this.frmSettings_Load);
+			this.Closed += new System.EventHandler(this.frmSettings_Closed);
 			this.tabControl1.ResumeLayout(false);
 			this.SettingsTab.ResumeLayout(false);
 			this.groupBox2.ResumeLayout(false);
@@ -1142,7 +1142,7 @@ namespace BelbeVo
 			settingsSaveButton.Enabled = true;
 		}
 
-		private void frmContacts_Load(object sender, System.EventArgs e)
+		private void frmSettings_Load(object sender, System.EventArgs e)
 		{
 			try 
 			{
@@ -1312,7 +1312,7 @@ namespace BelbeVo
 			captureVolumeChangeHandler.Invoke(sender, e);
 		}
 
-		private void frmContacts_Closed(object sender, System.EventArgs e)
+		private void frmSettings_Closed(object sender, System.EventArgs e)
 		{
 			RegistrySetting.InputVolume = inputTrackBar.Value.ToString();
 			RegistrySetting.OutputVolume = outputTrackBar.Value.ToString();
