@@ -1496,13 +1496,13 @@ namespace BelbeVo
 			mobileTextBox.Text = accountInfo.Mobile;
 			emailtextBox.Text = accountInfo.Email;
 			
-			foreach (Country items in accountInfo.Locations)
+			foreach (Country country in accountInfo.Locations)
 			{
-				cmbLocation.Items.Add (items);
+				cmbLocation.Items.Add (country);
 
-				if(items.CountryCode.Equals(accountInfo.Location))
+				if(country.CountryCode.Equals(accountInfo.Location))
 				{
-					cmbLocation.SelectedItem= items;
+					cmbLocation.SelectedItem= country;
 				}
 			}
 		}
