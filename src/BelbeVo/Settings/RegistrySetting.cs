@@ -503,10 +503,10 @@ namespace BelbeVo.Settings
 			{
 				try 
 				{
-					// value2 and value.ToString() give the same text, "True" or "False", so the
+					// valueText and value.ToString() give the same text, "True" or "False", so the
 					// cache always holds the same text that is encrypted and stored.
-					string value2 = value? true.ToString(): false.ToString();
-					registry.SetValue("beep", crypter.Encrypt(value2));
+					string valueText = value? true.ToString(): false.ToString();
+					registry.SetValue("beep", crypter.Encrypt(valueText));
 					beep = value.ToString();
 					registry.Flush();
 				} 
@@ -547,8 +547,8 @@ namespace BelbeVo.Settings
 			{
 				try 
 				{
-					string value2 = value? true.ToString(): false.ToString();
-					registry.SetValue("autoUpdate", value2);
+					string valueText = value? true.ToString(): false.ToString();
+					registry.SetValue("autoUpdate", valueText);
 					autoUpdate = value.ToString();
 					registry.Flush();
 				} 
@@ -589,8 +589,8 @@ namespace BelbeVo.Settings
 			{
 				try 
 				{
-					string value2 = value? true.ToString(): false.ToString();
-					registry.SetValue("autostart", value2);
+					string valueText = value? true.ToString(): false.ToString();
+					registry.SetValue("autostart", valueText);
 					autostart = value.ToString();
 					registry.Flush();
 				} 
@@ -631,8 +631,8 @@ namespace BelbeVo.Settings
 			{
 				try 
 				{
-					string value2 = value? true.ToString(): false.ToString();
-					registry.SetValue("minimizedStart", value2);
+					string valueText = value? true.ToString(): false.ToString();
+					registry.SetValue("minimizedStart", valueText);
 					minimizedStart = value.ToString();
 					registry.Flush();
 				} 
@@ -673,8 +673,8 @@ namespace BelbeVo.Settings
 			{
 				try 
 				{
-					string value2 = value? true.ToString(): false.ToString();
-					registry.SetValue("ec", crypter.Encrypt(value2));
+					string valueText = value? true.ToString(): false.ToString();
+					registry.SetValue("ec", crypter.Encrypt(valueText));
 					registry.Flush();
 					echoCanceling = value.ToString();
 				} 
@@ -751,10 +751,10 @@ namespace BelbeVo.Settings
 			// set
 			set { try 
 				 {
-					 string value2 = value? true.ToString(): false.ToString();
+					 string valueText = value? true.ToString(): false.ToString();
 					 // The getter above never reads this key or the cached field, so the value
 					 // stored here has no effect on what UseSipAuth returns.
-					 registry.SetValue("useSipAuth", crypter.Encrypt(value2));
+					 registry.SetValue("useSipAuth", crypter.Encrypt(valueText));
 					 useSipAuth = value.ToString();
 					 registry.Flush();
 				 } 
@@ -835,8 +835,8 @@ namespace BelbeVo.Settings
 			{
 				try 
 				{
-					string value2 = value? true.ToString(): false.ToString();
-					registry.SetValue("ol", crypter.Encrypt(value2));
+					string valueText = value? true.ToString(): false.ToString();
+					registry.SetValue("ol", crypter.Encrypt(valueText));
 					registry.Flush();
 					useOutlook = value.ToString();
 				} 
@@ -877,8 +877,8 @@ namespace BelbeVo.Settings
 			{
 				try 
 				{
-					string value2 = value? true.ToString(): false.ToString();
-					registry.SetValue("useSipProxy", crypter.Encrypt(value2));
+					string valueText = value? true.ToString(): false.ToString();
+					registry.SetValue("useSipProxy", crypter.Encrypt(valueText));
 					useSipProxy = value.ToString();
 					registry.Flush();
 				} 
@@ -914,10 +914,10 @@ namespace BelbeVo.Settings
 			{ 
 				try 
 				{
-					string value2 = value? true.ToString(): false.ToString();
+					string valueText = value? true.ToString(): false.ToString();
 					// The flag is still written to the registry, but the getter returns false no
 					// matter what is stored.
-					registry.SetValue("disableSIP", crypter.Encrypt(value2));
+					registry.SetValue("disableSIP", crypter.Encrypt(valueText));
 					disableSIP = value.ToString();
 					registry.Flush();
 				} 
