@@ -1022,7 +1022,7 @@ namespace BelbeVo.Settings
 		/// </summary>
 		private static GCrypt crypter = 
 			new GCrypt("CRYPT_KEY_PLACEHOLDER", "CRYPT_SALT_PLACEHOLDER");
-		// A set with supported codes, every codec is a CodecItem
+		// A set with supported codes, every codec is a CodecType
 		public static ArrayList supportedCodecs = new ArrayList();
 	}
 }
