@@ -684,9 +684,9 @@ namespace BelbeVo
 									settings.toggleEchoCancellingFeature(false);
 								}
 							}
-							catch(SIP.TransportException transaction)
+							catch(SIP.TransportException transportException)
 							{
-								display.Message = "Error calling " + tmp + ": " + transaction.Message;
+								display.Message = "Error calling " + tmp + ": " + transportException.Message;
 								sp.Call = null;
 							}
 							finally
@@ -774,9 +774,9 @@ namespace BelbeVo
 					sp.SipUA.AcceptCall(sp.Call);
 					
 				}
-				catch (SIP.TransportException transactionException)
+				catch (SIP.TransportException transportException)
 				{
-					D.Write(transactionException.Message);
+					D.Write(transportException.Message);
 				}
 				finally
 				{
@@ -1100,9 +1100,9 @@ namespace BelbeVo
 							sp.SipUA.Lock();
 							sp.SipUA.HangUp(sp.Call);
 						}
-						catch (SIP.TransportException transaction)
+						catch (SIP.TransportException transportException)
 						{
-							D.Write("SIP.TransportException: " + transaction.Message);
+							D.Write("SIP.TransportException: " + transportException.Message);
 						}
 						finally
 						{
@@ -1472,9 +1472,9 @@ namespace BelbeVo
 					D.Write("REGISTER RegistrySetting.SipAddres: " + accountInfo.RegisterAddress);
 					sp.SipUA.Register("sip:" + accountInfo.RegisterAddress);
 				}
-				catch (SIP.TransportException transaction)
+				catch (SIP.TransportException transportException)
 				{
-					D.Write("SIP.TransportException: " + transaction.Message);
+					D.Write("SIP.TransportException: " + transportException.Message);
 				}
 				catch (Exception exception)
 				{
