@@ -706,12 +706,12 @@ namespace BelbeVo
 
 				// sip call not enabled or number is number
 
-				string number = String.Empty;
+				string result = String.Empty;
 				string type = String.Empty;
-				string nameString = display.Number.ToLower();
+				string number = display.Number.ToLower();
 				
-				D.Write("num: " + nameString);
-				if (nameString == string.Empty) 
+				D.Write("num: " + number);
+				if (number == string.Empty) 
 				{
 					return;
 				}
@@ -737,26 +737,26 @@ namespace BelbeVo
 						break;
 				}
 
-				// Here the third argument is used as the result text, not a number. An empty value
+				// The third argument receives the result text, not a number. An empty value
 				// means success, as in the path above.
-				webServiceHandler.InitializeCall(nameString, type, ref number);
-				if (number == string.Empty)
+				webServiceHandler.InitializeCall(number, type, ref result);
+				if (result == string.Empty)
 				{
-					string disp = this.contactList.getNameByNumber(nameString);
+					string disp = this.contactList.getNameByNumber(number);
 					if (disp != String.Empty)
 					{
-						number = disp;
+						result = disp;
 					}
 					else
 					{
-						number = nameString;
+						result = number;
 					}
 
-					number = number.Insert(0, "Calling: ");
+					result = result.Insert(0, "Calling: ");
 					
-					this.BeginInvoke(this.startNotifier, new object[] {number});
+					this.BeginInvoke(this.startNotifier, new object[] {result});
 				}	
-				display.Message = number;
+				display.Message = result;
                 return;
 			}
 
