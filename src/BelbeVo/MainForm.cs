@@ -1373,13 +1373,13 @@ namespace BelbeVo
 		
 		private void contacts_SIP_DisableEnable(object sender, System.EventArgs e)
 		{
-			bool nowie = ((CheckBox)sender).Checked;
-			D.Write("SIP SHOULD BE " + (nowie?"DISABLED":"ENABLED"));
+			bool disable = ((CheckBox)sender).Checked;
+			D.Write("SIP SHOULD BE " + (disable?"DISABLED":"ENABLED"));
 			if (sp != null)
 			{
 				lock (sp)
 				{
-					if (nowie)
+					if (disable)
 					{
 						redPhoneButton_Click(null, null);
 						sp.SipUA.Lock();
