@@ -983,11 +983,11 @@ namespace BelbeVo
 		{
 			try
 			{
-				WebServiceHandler wsHandler2 = WebServiceHandler.GetInstance();
+				WebServiceHandler wsHandler = WebServiceHandler.GetInstance();
 				
 				AsyncCallback cb = new AsyncCallback(this.BalanceCallback);
 				
-				wsHandler2.AsyncGetBalance(this.accountInfo.Pin, 
+				wsHandler.AsyncGetBalance(this.accountInfo.Pin, 
 					this.accountInfo.Password, "", cb);
 			}
 			catch (Exception)
