@@ -334,18 +334,18 @@ namespace BelbeVo
 			Color bg_color		= Color.FromArgb(255, 255, 255);
 			GraphicsUnit guint	= GraphicsUnit.Pixel;
 
-			// Width goes into height and height into width. The loops index the pixels as (j, i),
-			// so every pixel is still visited. Any pixel that is not pure white becomes a 1x1
+			// The loops index the pixels as (j, i), column j of row i,
+			// so every pixel is visited. Any pixel that is not pure white becomes a 1x1
 			// rectangle in the path.
 			RectangleF rf		= bmp.GetBounds(ref guint);
-			int height			= Convert.ToInt32(rf.Width);
-			int width			= Convert.ToInt32(rf.Height);
+			int width			= Convert.ToInt32(rf.Width);
+			int height			= Convert.ToInt32(rf.Height);
 			
 			int i;
 			GraphicsPath grpath	= new GraphicsPath();
 			
-			for (i = 0; i < width; i++)
-				for (int j = 0; j < height; j++)
+			for (i = 0; i < height; i++)
+				for (int j = 0; j < width; j++)
 				{
 					if (bmp.GetPixel(j, i) != bg_color)
 					{
