@@ -59,16 +59,16 @@ namespace BelbeVo
 		private System.Windows.Forms.MenuItem miContacts;
 		private System.Windows.Forms.MenuItem miBalance;
 		private System.Windows.Forms.MenuItem miHomePage;
-		private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.MenuItem miSeparator;
 		private System.Windows.Forms.ToolTip toolTip1;
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem miMissedCalls;
 		private MyDebug D;
 		
 		private Hashtable actions = new Hashtable();
-		private System.Windows.Forms.MenuItem menuItem4;
+		private System.Windows.Forms.MenuItem miAbout;
 		private System.Windows.Forms.HelpProvider helpProvider1;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem miHelp;
 		private TaskbarNotifier taskbarNotifier;
 		
 		private Softphone sp;
@@ -151,11 +151,11 @@ namespace BelbeVo
 			this.miHangUp = new System.Windows.Forms.MenuItem();
 			this.miContacts = new System.Windows.Forms.MenuItem();
 			this.miBalance = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.miMissedCalls = new System.Windows.Forms.MenuItem();
 			this.miHomePage = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
+			this.miSeparator = new System.Windows.Forms.MenuItem();
+			this.miHelp = new System.Windows.Forms.MenuItem();
+			this.miAbout = new System.Windows.Forms.MenuItem();
 			this.miExit = new System.Windows.Forms.MenuItem();
 			this.helpProvider1 = new System.Windows.Forms.HelpProvider();
 			// 
@@ -166,11 +166,11 @@ namespace BelbeVo
 																						this.miHangUp,
 																						this.miContacts,
 																						this.miBalance,
-																						this.menuItem2,
+																						this.miMissedCalls,
 																						this.miHomePage,
-																						this.menuItem3,
-																						this.menuItem5,
-																						this.menuItem4,
+																						this.miSeparator,
+																						this.miHelp,
+																						this.miAbout,
 																						this.miExit});
 			this.contextMenu.RightToLeft = System.Windows.Forms.RightToLeft.No;
 			// 
@@ -200,11 +200,11 @@ namespace BelbeVo
 			this.miBalance.Text = "Update Balance";
 			this.miBalance.Click += new System.EventHandler(this.miBalance_Click);
 			// 
-			// menuItem2
+			// miMissedCalls
 			// 
-			this.menuItem2.Index = 4;
-			this.menuItem2.Text = "View missed calls";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+			this.miMissedCalls.Index = 4;
+			this.miMissedCalls.Text = "View missed calls";
+			this.miMissedCalls.Click += new System.EventHandler(this.miMissedCalls_Click);
 			// 
 			// miHomePage
 			// 
@@ -212,22 +212,22 @@ namespace BelbeVo
 			this.miHomePage.Text = "www.welvotec.example";
 			this.miHomePage.Click += new System.EventHandler(this.miHomePage_Click);
 			// 
-			// menuItem3
+			// miSeparator
 			// 
-			this.menuItem3.Index = 6;
-			this.menuItem3.Text = "-";
+			this.miSeparator.Index = 6;
+			this.miSeparator.Text = "-";
 			// 
-			// menuItem5
+			// miHelp
 			// 
-			this.menuItem5.Index = 7;
-			this.menuItem5.Text = "Help";
-			this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+			this.miHelp.Index = 7;
+			this.miHelp.Text = "Help";
+			this.miHelp.Click += new System.EventHandler(this.miHelp_Click);
 			// 
-			// menuItem4
+			// miAbout
 			// 
-			this.menuItem4.Index = 8;
-			this.menuItem4.Text = "About";
-			this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+			this.miAbout.Index = 8;
+			this.miAbout.Text = "About";
+			this.miAbout.Click += new System.EventHandler(this.miAbout_Click);
 			// 
 			// miExit
 			// 
@@ -409,7 +409,7 @@ namespace BelbeVo
             }
             if (display.iHelp != null)
             {
-                display.iHelp.Click += new System.EventHandler(this.menuItem5_Click);
+                display.iHelp.Click += new System.EventHandler(this.miHelp_Click);
             }
             if (display.iExit != null)
             {
@@ -1331,7 +1331,7 @@ namespace BelbeVo
 			}
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void miMissedCalls_Click(object sender, System.EventArgs e)
 		{
 			// test if list is loaded
 			if (sp != null)
@@ -1363,7 +1363,7 @@ namespace BelbeVo
             }
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void miAbout_Click(object sender, System.EventArgs e)
 		{
 			string title = "Welvotec information";
 			string message = "Dialer for Welvotec version 2.2\n\nCopyright(c) 2004-2006 Welvotec AB. All rights reserved.\r\rBuild: ";
@@ -1503,7 +1503,7 @@ namespace BelbeVo
 			}
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void miHelp_Click(object sender, System.EventArgs e)
 		{
 			D.Write("show help");
 			

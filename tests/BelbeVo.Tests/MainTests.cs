@@ -381,7 +381,7 @@ namespace BelbeVo.Tests
 				peer.ua.Unlock();
 				until(delegate { return message == "Missed call from peer"; });
 				Assert.Equal("Missed call from peer", message);
-				((MenuItem)field(form, "menuItem2")).PerformClick();
+				((MenuItem)field(form, "miMissedCalls")).PerformClick();
 				frmMissedCalls list = (frmMissedCalls)field(form, "missedCallsFrm");
 				Assert.Equal(softphone.Replace("4600100", "peer").Replace(":" + sipPort, ":" + PeerPort), ((ListView)list.Controls["callList"]).Items[0].SubItems[1].Text);
 			}
@@ -594,7 +594,7 @@ namespace BelbeVo.Tests
 			((System.Windows.Forms.Button)sms.Controls["sendButton"]).PerformClick();
 			Assert.Equal("Hello", ((SentSMS)server.Messages[0]).Body);
 
-			((MenuItem)field(form, "menuItem4")).PerformClick();
+			((MenuItem)field(form, "miAbout")).PerformClick();
 			Assert.EndsWith("Build: " + typeof(MainForm).Assembly.GetName().Version, (string)boxes[0]);
 
 			// No browser can start here: each link is named in the first commit's message
@@ -605,7 +605,7 @@ namespace BelbeVo.Tests
 			Assert.Equal("Could not launch browser, enter https://www.welvotec.example/login_check.php?login=test%40welvotec.example&password= manually.", boxes[2]);
 			Assert.Equal("Could not launch browser, enter http://www.welvotec.example/ manually.", boxes[3]);
 			// Help hands the help file to Mono's help viewer, which says when there is none
-			((MenuItem)field(form, "menuItem5")).PerformClick();
+			((MenuItem)field(form, "miHelp")).PerformClick();
 			Assert.Contains("welvotec.chm", (string)boxes[4]);
 		}
 
