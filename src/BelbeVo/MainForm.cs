@@ -381,8 +381,7 @@ namespace BelbeVo
 			{
 				RectangleF rect = path.GetBounds();
 				this.Size = new Size((int)rect.Width, (int)rect.Height);
-				Region region = new Region(path);
-				this.Region = region;
+				this.Region = new Region(path);
 			}
 			else
 			{
@@ -896,8 +895,7 @@ namespace BelbeVo
 
 		private void contacts_SelectedNumber(object sender, ContactFormEventArg arg)
 		{
-			string number = arg.Number;
-			this.display.Number = number;
+			this.display.Number = arg.Number;
 			if (arg.SpeedDial)
 			{
 				callButton_Click(this, null);
@@ -1672,8 +1670,7 @@ namespace BelbeVo
 
 		internal void checkForUpdate(bool forceUpdate)
 		{
-			bool autoUpdate = RegistrySetting.AutoUpdate;
-			if (autoUpdate || forceUpdate)
+			if (RegistrySetting.AutoUpdate || forceUpdate)
 			{
 				// The update check runs on its own thread so the constructor is not held up.
 				// Results come back through delegateUpdateAvailable.
