@@ -569,7 +569,7 @@ namespace BelbeVo
 						// Tones are sent only during a connected call. The lock on sp matches the
 						// hang-up path, which clears sp.Call under the same lock.
 						if (sp.Call != null && sp.Call.connected)
-							sp.PlayDTMF(((BelbeVo.Skin.Button)sender).Data[0]);
+							sp.PlayDTMF(numberButton.Data[0]);
 					}
 				}
 
