@@ -1226,7 +1226,7 @@ namespace BelbeVo
 				D.Write("FileLoadException when loading Softphone: " + fileDllNotFound.Message + 
 						"\n\n" + fileDllNotFound.StackTrace + "\n\n" + fileDllNotFound.InnerException);
 				sp = null;
-				RegistrySetting.DisableSIP = true;;
+				RegistrySetting.DisableSIP = true;
 				return;
 			}
 			
