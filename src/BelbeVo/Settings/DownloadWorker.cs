@@ -28,18 +28,18 @@ namespace BelbeVo.Settings
 
 			serverManifest.Load("http://update.example/softphone/UpdateVersion.xml");
 
-			string sHost = serverManifest.ApplicationUrl;
+			string applicationUrl = serverManifest.ApplicationUrl;
 
 			string tempPath = Environment.GetEnvironmentVariable("temp");
 			tempPath += @"\";
 
-			tempPath	= tempPath + sHost.Remove(0,sHost.LastIndexOf("/")+1);
+			tempPath	= tempPath + applicationUrl.Remove(0,applicationUrl.LastIndexOf("/")+1);
 			File.Delete(tempPath);
 			File.Delete(tempPath + "_");
 			
 			try
 			{
-				updateFile(sHost, tempPath + "_");
+				updateFile(applicationUrl, tempPath + "_");
 			}
 			catch (Exception ex)
 			{
