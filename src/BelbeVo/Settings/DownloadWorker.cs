@@ -96,7 +96,7 @@ namespace BelbeVo.Settings
                     throw;
 
                 HttpWebResponse webresponse = (HttpWebResponse) webException.Response;
-                if ((int) webresponse.StatusCode == 304)
+                if (webresponse.StatusCode == HttpStatusCode.NotModified)
                 {
                     // Not Modified
                     webException.Response.Close();
