@@ -144,7 +144,7 @@ namespace BelbeVo.Settings
 		{
 			byte[] buffer = new byte[4096];
 			int bytesReceived;
-		    int percent = 0;
+		    int bytesWritten = 0;
 					
 			// Open file for writing.
 			FileStream fileStream = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite);
@@ -157,9 +157,9 @@ namespace BelbeVo.Settings
 				bytesReceived = responseStream.Read(buffer, 0, 4096);
 
 				//Write progress to screen.
-				form.Invoke(form.delegateUpdateProgressBar, new object[2] { percent, streamLength});
+				form.Invoke(form.delegateUpdateProgressBar, new object[2] { bytesWritten, streamLength});
 				
-				percent = percent + 4096;
+				bytesWritten = bytesWritten + 4096;
 
 				if (eventStop.WaitOne(0,true))
 				{
