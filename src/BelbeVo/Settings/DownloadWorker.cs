@@ -194,15 +194,13 @@ namespace BelbeVo.Settings
                 throw;
             }
 
-            DateTime time = Convert.ToDateTime(
+            return Convert.ToDateTime(
                 response.GetResponseHeader( "Last-Modified" ) );
-            return time;
         }
 
         public static DateTime lastModFromDisk(String filePath)
         {
-            FileInfo file = new FileInfo(filePath);
-            return file.LastWriteTime;
+            return new FileInfo(filePath).LastWriteTime;
         }
     }
 }

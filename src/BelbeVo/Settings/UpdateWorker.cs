@@ -153,14 +153,12 @@ namespace BelbeVo.Settings
                 throw;
             }
             // Convert the Last Modified Header into a DateTime.
-            DateTime WebFileLastModified = Convert.ToDateTime(response.GetResponseHeader("Last-Modified"));
-            return WebFileLastModified;
+            return Convert.ToDateTime(response.GetResponseHeader("Last-Modified"));
         }
 
         public static DateTime lastModFromDisk(String filePath)
         {
-            FileInfo myFileInfo = new FileInfo(filePath);
-            return myFileInfo.LastWriteTime;
+            return new FileInfo(filePath).LastWriteTime;
         }
 
         #endregion
