@@ -59,16 +59,16 @@ namespace BelbeVo
 		private System.Windows.Forms.MenuItem miContacts;
 		private System.Windows.Forms.MenuItem miBalance;
 		private System.Windows.Forms.MenuItem miHomePage;
-		private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.MenuItem miSeparator;
 		private System.Windows.Forms.ToolTip toolTip1;
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem miMissedCalls;
 		private MyDebug D;
 		
 		private Hashtable actions = new Hashtable();
-		private System.Windows.Forms.MenuItem menuItem4;
+		private System.Windows.Forms.MenuItem miAbout;
 		private System.Windows.Forms.HelpProvider helpProvider1;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem miHelp;
 		private TaskbarNotifier taskbarNotifier;
 		
 		private Softphone sp;
@@ -151,11 +151,11 @@ namespace BelbeVo
 			this.miHangUp = new System.Windows.Forms.MenuItem();
 			this.miContacts = new System.Windows.Forms.MenuItem();
 			this.miBalance = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.miMissedCalls = new System.Windows.Forms.MenuItem();
 			this.miHomePage = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
+			this.miSeparator = new System.Windows.Forms.MenuItem();
+			this.miHelp = new System.Windows.Forms.MenuItem();
+			this.miAbout = new System.Windows.Forms.MenuItem();
 			this.miExit = new System.Windows.Forms.MenuItem();
 			this.helpProvider1 = new System.Windows.Forms.HelpProvider();
 			// 
@@ -166,11 +166,11 @@ namespace BelbeVo
 																						this.miHangUp,
 																						this.miContacts,
 																						this.miBalance,
-																						this.menuItem2,
+																						this.miMissedCalls,
 																						this.miHomePage,
-																						this.menuItem3,
-																						this.menuItem5,
-																						this.menuItem4,
+																						this.miSeparator,
+																						this.miHelp,
+																						this.miAbout,
 																						this.miExit});
 			this.contextMenu.RightToLeft = System.Windows.Forms.RightToLeft.No;
 			// 
@@ -200,11 +200,11 @@ namespace BelbeVo
 			this.miBalance.Text = "Update Balance";
 			this.miBalance.Click += new System.EventHandler(this.miBalance_Click);
 			// 
-			// menuItem2
+			// miMissedCalls
 			// 
-			this.menuItem2.Index = 4;
-			this.menuItem2.Text = "View missed calls";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+			this.miMissedCalls.Index = 4;
+			this.miMissedCalls.Text = "View missed calls";
+			this.miMissedCalls.Click += new System.EventHandler(this.miMissedCalls_Click);
 			// 
 			// miHomePage
 			// 
@@ -212,22 +212,22 @@ namespace BelbeVo
 			this.miHomePage.Text = "www.welvotec.example";
 			this.miHomePage.Click += new System.EventHandler(this.miHomePage_Click);
 			// 
-			// menuItem3
+			// miSeparator
 			// 
-			this.menuItem3.Index = 6;
-			this.menuItem3.Text = "-";
+			this.miSeparator.Index = 6;
+			this.miSeparator.Text = "-";
 			// 
-			// menuItem5
+			// miHelp
 			// 
-			this.menuItem5.Index = 7;
-			this.menuItem5.Text = "Help";
-			this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+			this.miHelp.Index = 7;
+			this.miHelp.Text = "Help";
+			this.miHelp.Click += new System.EventHandler(this.miHelp_Click);
 			// 
-			// menuItem4
+			// miAbout
 			// 
-			this.menuItem4.Index = 8;
-			this.menuItem4.Text = "About";
-			this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+			this.miAbout.Index = 8;
+			this.miAbout.Text = "About";
+			this.miAbout.Click += new System.EventHandler(this.miAbout_Click);
 			// 
 			// miExit
 			// 
@@ -334,18 +334,18 @@ namespace BelbeVo
 			Color bg_color		= Color.FromArgb(255, 255, 255);
 			GraphicsUnit guint	= GraphicsUnit.Pixel;
 
-			// Width goes into height and height into width. The loops index the pixels as (j, i),
-			// so every pixel is still visited. Any pixel that is not pure white becomes a 1x1
+			// The loops index the pixels as (j, i), column j of row i,
+			// so every pixel is visited. Any pixel that is not pure white becomes a 1x1
 			// rectangle in the path.
 			RectangleF rf		= bmp.GetBounds(ref guint);
-			int height			= Convert.ToInt32(rf.Width);
-			int width			= Convert.ToInt32(rf.Height);
+			int width			= Convert.ToInt32(rf.Width);
+			int height			= Convert.ToInt32(rf.Height);
 			
 			int i;
 			GraphicsPath grpath	= new GraphicsPath();
 			
-			for (i = 0; i < width; i++)
-				for (int j = 0; j < height; j++)
+			for (i = 0; i < height; i++)
+				for (int j = 0; j < width; j++)
 				{
 					if (bmp.GetPixel(j, i) != bg_color)
 					{
@@ -381,8 +381,7 @@ namespace BelbeVo
 			{
 				RectangleF rect = path.GetBounds();
 				this.Size = new Size((int)rect.Width, (int)rect.Height);
-				Region region = new Region(path);
-				this.Region = region;
+				this.Region = new Region(path);
 			}
 			else
 			{
@@ -409,7 +408,7 @@ namespace BelbeVo
             }
             if (display.iHelp != null)
             {
-                display.iHelp.Click += new System.EventHandler(this.menuItem5_Click);
+                display.iHelp.Click += new System.EventHandler(this.miHelp_Click);
             }
             if (display.iExit != null)
             {
@@ -570,7 +569,7 @@ namespace BelbeVo
 						// Tones are sent only during a connected call. The lock on sp matches the
 						// hang-up path, which clears sp.Call under the same lock.
 						if (sp.Call != null && sp.Call.connected)
-							sp.PlayDTMF(((BelbeVo.Skin.Button)sender).Data[0]);
+							sp.PlayDTMF(numberButton.Data[0]);
 					}
 				}
 
@@ -684,9 +683,9 @@ namespace BelbeVo
 									settings.toggleEchoCancellingFeature(false);
 								}
 							}
-							catch(SIP.TransportException transaction)
+							catch(SIP.TransportException transportException)
 							{
-								display.Message = "Error calling " + tmp + ": " + transaction.Message;
+								display.Message = "Error calling " + tmp + ": " + transportException.Message;
 								sp.Call = null;
 							}
 							finally
@@ -706,12 +705,12 @@ namespace BelbeVo
 
 				// sip call not enabled or number is number
 
-				string number = String.Empty;
+				string result = String.Empty;
 				string type = String.Empty;
-				string nameString = display.Number.ToLower();
+				string number = display.Number.ToLower();
 				
-				D.Write("num: " + nameString);
-				if (nameString == string.Empty) 
+				D.Write("num: " + number);
+				if (number == string.Empty) 
 				{
 					return;
 				}
@@ -737,26 +736,26 @@ namespace BelbeVo
 						break;
 				}
 
-				// Here the third argument is used as the result text, not a number. An empty value
+				// The third argument receives the result text, not a number. An empty value
 				// means success, as in the path above.
-				webServiceHandler.InitializeCall(nameString, type, ref number);
-				if (number == string.Empty)
+				webServiceHandler.InitializeCall(number, type, ref result);
+				if (result == string.Empty)
 				{
-					string disp = this.contactList.getNameByNumber(nameString);
+					string disp = this.contactList.getNameByNumber(number);
 					if (disp != String.Empty)
 					{
-						number = disp;
+						result = disp;
 					}
 					else
 					{
-						number = nameString;
+						result = number;
 					}
 
-					number = number.Insert(0, "Calling: ");
+					result = result.Insert(0, "Calling: ");
 					
-					this.BeginInvoke(this.startNotifier, new object[] {number});
+					this.BeginInvoke(this.startNotifier, new object[] {result});
 				}	
-				display.Message = number;
+				display.Message = result;
                 return;
 			}
 
@@ -774,9 +773,9 @@ namespace BelbeVo
 					sp.SipUA.AcceptCall(sp.Call);
 					
 				}
-				catch (SIP.TransportException transactionException)
+				catch (SIP.TransportException transportException)
 				{
-					D.Write(transactionException.Message);
+					D.Write(transportException.Message);
 				}
 				finally
 				{
@@ -896,8 +895,7 @@ namespace BelbeVo
 
 		private void contacts_SelectedNumber(object sender, ContactFormEventArg arg)
 		{
-			string number = arg.Number;
-			this.display.Number = number;
+			this.display.Number = arg.Number;
 			if (arg.SpeedDial)
 			{
 				callButton_Click(this, null);
@@ -983,11 +981,11 @@ namespace BelbeVo
 		{
 			try
 			{
-				WebServiceHandler wsHandler2 = WebServiceHandler.GetInstance();
+				WebServiceHandler wsHandler = WebServiceHandler.GetInstance();
 				
 				AsyncCallback cb = new AsyncCallback(this.BalanceCallback);
 				
-				wsHandler2.AsyncGetBalance(this.accountInfo.Pin, 
+				wsHandler.AsyncGetBalance(this.accountInfo.Pin, 
 					this.accountInfo.Password, "", cb);
 			}
 			catch (Exception)
@@ -1100,9 +1098,9 @@ namespace BelbeVo
 							sp.SipUA.Lock();
 							sp.SipUA.HangUp(sp.Call);
 						}
-						catch (SIP.TransportException transaction)
+						catch (SIP.TransportException transportException)
 						{
-							D.Write("SIP.TransportException: " + transaction.Message);
+							D.Write("SIP.TransportException: " + transportException.Message);
 						}
 						finally
 						{
@@ -1228,7 +1226,7 @@ namespace BelbeVo
 				D.Write("FileLoadException when loading Softphone: " + fileDllNotFound.Message + 
 						"\n\n" + fileDllNotFound.StackTrace + "\n\n" + fileDllNotFound.InnerException);
 				sp = null;
-				RegistrySetting.DisableSIP = true;;
+				RegistrySetting.DisableSIP = true;
 				return;
 			}
 			
@@ -1331,7 +1329,7 @@ namespace BelbeVo
 			}
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void miMissedCalls_Click(object sender, System.EventArgs e)
 		{
 			// test if list is loaded
 			if (sp != null)
@@ -1363,7 +1361,7 @@ namespace BelbeVo
             }
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void miAbout_Click(object sender, System.EventArgs e)
 		{
 			string title = "Welvotec information";
 			string message = "Dialer for Welvotec version 2.2\n\nCopyright(c) 2004-2006 Welvotec AB. All rights reserved.\r\rBuild: ";
@@ -1373,13 +1371,13 @@ namespace BelbeVo
 		
 		private void contacts_SIP_DisableEnable(object sender, System.EventArgs e)
 		{
-			bool nowie = ((CheckBox)sender).Checked;
-			D.Write("SIP SHOULD BE " + (nowie?"DISABLED":"ENABLED"));
+			bool disable = ((CheckBox)sender).Checked;
+			D.Write("SIP SHOULD BE " + (disable?"DISABLED":"ENABLED"));
 			if (sp != null)
 			{
 				lock (sp)
 				{
-					if (nowie)
+					if (disable)
 					{
 						redPhoneButton_Click(null, null);
 						sp.SipUA.Lock();
@@ -1472,9 +1470,9 @@ namespace BelbeVo
 					D.Write("REGISTER RegistrySetting.SipAddres: " + accountInfo.RegisterAddress);
 					sp.SipUA.Register("sip:" + accountInfo.RegisterAddress);
 				}
-				catch (SIP.TransportException transaction)
+				catch (SIP.TransportException transportException)
 				{
-					D.Write("SIP.TransportException: " + transaction.Message);
+					D.Write("SIP.TransportException: " + transportException.Message);
 				}
 				catch (Exception exception)
 				{
@@ -1503,7 +1501,7 @@ namespace BelbeVo
 			}
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void miHelp_Click(object sender, System.EventArgs e)
 		{
 			D.Write("show help");
 			
@@ -1672,8 +1670,7 @@ namespace BelbeVo
 
 		internal void checkForUpdate(bool forceUpdate)
 		{
-			bool autoUpdate = RegistrySetting.AutoUpdate;
-			if (autoUpdate || forceUpdate)
+			if (RegistrySetting.AutoUpdate || forceUpdate)
 			{
 				// The update check runs on its own thread so the constructor is not held up.
 				// Results come back through delegateUpdateAvailable.

@@ -28,18 +28,18 @@ namespace BelbeVo.Settings
 
 			serverManifest.Load("http://update.example/softphone/UpdateVersion.xml");
 
-			string sHost = serverManifest.ApplicationUrl;
+			string applicationUrl = serverManifest.ApplicationUrl;
 
 			string tempPath = Environment.GetEnvironmentVariable("temp");
 			tempPath += @"\";
 
-			tempPath	= tempPath + sHost.Remove(0,sHost.LastIndexOf("/")+1);
+			tempPath	= tempPath + applicationUrl.Remove(0,applicationUrl.LastIndexOf("/")+1);
 			File.Delete(tempPath);
 			File.Delete(tempPath + "_");
 			
 			try
 			{
-				updateFile(sHost, tempPath + "_");
+				updateFile(applicationUrl, tempPath + "_");
 			}
 			catch (Exception ex)
 			{
@@ -96,7 +96,7 @@ namespace BelbeVo.Settings
                     throw;
 
                 HttpWebResponse webresponse = (HttpWebResponse) webException.Response;
-                if ((int) webresponse.StatusCode == 304)
+                if (webresponse.StatusCode == HttpStatusCode.NotModified)
                 {
                     // Not Modified
                     webException.Response.Close();
@@ -144,7 +144,7 @@ namespace BelbeVo.Settings
 		{
 			byte[] buffer = new byte[4096];
 			int bytesReceived;
-		    int percent = 0;
+		    int bytesWritten = 0;
 					
 			// Open file for writing.
 			FileStream fileStream = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite);
@@ -157,9 +157,9 @@ namespace BelbeVo.Settings
 				bytesReceived = responseStream.Read(buffer, 0, 4096);
 
 				//Write progress to screen.
-				form.Invoke(form.delegateUpdateProgressBar, new object[2] { percent, streamLength});
+				form.Invoke(form.delegateUpdateProgressBar, new object[2] { bytesWritten, streamLength});
 				
-				percent = percent + 4096;
+				bytesWritten = bytesWritten + 4096;
 
 				if (eventStop.WaitOne(0,true))
 				{
@@ -194,15 +194,13 @@ namespace BelbeVo.Settings
                 throw;
             }
 
-            DateTime time = Convert.ToDateTime(
+            return Convert.ToDateTime(
                 response.GetResponseHeader( "Last-Modified" ) );
-            return time;
         }
 
         public static DateTime lastModFromDisk(String filePath)
         {
-            FileInfo file = new FileInfo(filePath);
-            return file.LastWriteTime;
+            return new FileInfo(filePath).LastWriteTime;
         }
     }
 }
