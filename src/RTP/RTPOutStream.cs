@@ -137,23 +137,23 @@ namespace RTP
 		}
 		private byte[] Consume( int size )
 		{
-		byte[] San = new byte[size];
+		byte[] chunk = new byte[size];
 			lock( this )
 			{
 				for( int i = 0; i < size; ++i )
 				{
 					// When the ring runs dry, the frame is filled out with zero bytes.
 					if( count == 0 )
-						San[ i ] = 0;	// padding when buffer empty
+						chunk[ i ] = 0;	// padding when buffer empty
 					else
 					{
-						San[i] = buffer[cur++];
+						chunk[i] = buffer[cur++];
 						cur %= buffer.Length;
 						count--;
 					}
 				}
 			}
-			return San;
+			return chunk;
 		}
 
 		private void Push(byte[] data, int offset, int length)
