@@ -444,7 +444,7 @@ namespace DNSLookup
 			try
 			{
 				// Zero is success; any other status leaves the list empty.
-				if ( ((uint)(DnsQuery(strDomain,dnstype,querytype,(UInt32)(0),ref pDnsRecord,(UInt32)(0)))) == 0 )
+				if ( DnsQuery(strDomain,dnstype,querytype,(UInt32)(0),ref pDnsRecord,(UInt32)(0)) == 0 )
 				{
 					IntPtr t1 = pDnsRecord;
 

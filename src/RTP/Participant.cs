@@ -64,7 +64,7 @@ namespace RTP
 					first = false;
 				}
 				// Media time and arrival time in ms since the first packet
-				long media = (long)(uint)(pkt.timestamp - firstTimestamp) * 1000 / rate;
+				long media = (long)(pkt.timestamp - firstTimestamp) * 1000 / rate;
 				offset += skew.Update((uint)(media + 0x40000000), (uint)(now - firstArrival));
 
 				if (played && (short)(pkt.seq - lastPlayed) <= 0)
