@@ -438,7 +438,7 @@ namespace DNSLookup
 			DNS_WRAPPER dnswrap;
 			// Receives the address of the first native record.
 			IntPtr pDnsRecord = IntPtr.Zero;
-			object myobj = new object();
+			object recordData = new object();
 			ArrayList arrayList = new ArrayList();
 			
 			try
@@ -446,28 +446,28 @@ namespace DNSLookup
 				// Zero is success; any other status leaves the list empty.
 				if ( DnsQuery(strDomain,dnstype,querytype,(UInt32)(0),ref pDnsRecord,(UInt32)(0)) == 0 )
 				{
-					IntPtr t1 = pDnsRecord;
+					IntPtr pCurrent = pDnsRecord;
 
 					do 
 					{
 						// cast the current dnsrecord info into a DNS_RECORD structure
-						dnsrec = (DNS_RECORD)Marshal.PtrToStructure(t1,typeof(DNS_RECORD));
+						dnsrec = (DNS_RECORD)Marshal.PtrToStructure(pCurrent,typeof(DNS_RECORD));
 						
 						// based on the type get the actual data record
-						GetData(t1.ToInt64(),ref dnsrec,ref myobj);
+						GetData(pCurrent.ToInt64(),ref dnsrec,ref recordData);
 
 						// build a wrapper structure
 						dnswrap = new DNS_WRAPPER();
 						dnswrap.dnsType = dnsrec.wType;
-						dnswrap.dnsData = myobj;
+						dnswrap.dnsData = recordData;
 
 						// add wrapper to array
 						arrayList.Add(dnswrap);
 
 						// move to the next position and keep looping until there are no records
-						t1 = dnsrec.pNext;
+						pCurrent = dnsrec.pNext;
 					} 
-					while (t1 != IntPtr.Zero);
+					while (pCurrent != IntPtr.Zero);
 				}
 			}
 			catch
