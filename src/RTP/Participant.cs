@@ -50,7 +50,7 @@ namespace RTP
 			if (codec == null || codec.codec == null || !codec.codec.Audio())
 				return;
 			short[] data = codec.codec.ToLinear(pkt.payload);
-			long now = DateTime.Now.Ticks / 10000;
+			long now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 			int rate = codec.freq > 0 ? codec.freq : 8000;
 
 			lock (this)

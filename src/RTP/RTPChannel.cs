@@ -125,7 +125,7 @@ namespace RTP
 				RTPPacket pkt = RTPPacket.Parse(data);
 				if (pkt != null)
 				{
-					pkt.received = DateTime.Now.Ticks / 10000;
+					pkt.received = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 					inStream.Process(pkt);
 				}
 			}

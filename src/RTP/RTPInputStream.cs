@@ -79,7 +79,7 @@ namespace RTP
 					Thread.Sleep(delta);
 				}
                                 // Note: playout time must be in milliseconds for output device
-				long playout = DateTime.Now.Ticks / 10000;
+				long playout = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
 				// Reads the sample offset returned by DataDelivery and the fade flags across
 				// frames. A positive value means samples to pad, a negative value means samples to
@@ -237,7 +237,7 @@ namespace RTP
 		{	// Check first active participant
 
 			foreach (Participant guy in participants)
-				return guy.GetFrame(DateTime.Now.Ticks / 10000);
+				return guy.GetFrame(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
 			return null;
 		}
 
