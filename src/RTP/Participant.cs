@@ -50,7 +50,7 @@ namespace RTP
 			if (codec == null || codec.codec == null || !codec.codec.Audio())
 				return;
 			short[] data = codec.codec.ToLinear(pkt.payload);
-			long now = DateTime.Now.Ticks / 10000;
+			long now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 			int rate = codec.freq > 0 ? codec.freq : 8000;
 
 			lock (this)
@@ -64,7 +64,7 @@ namespace RTP
 					first = false;
 				}
 				// Media time and arrival time in ms since the first packet
-				long media = (long)(uint)(pkt.timestamp - firstTimestamp) * 1000 / rate;
+				long media = (long)(pkt.timestamp - firstTimestamp) * 1000 / rate;
 				offset += skew.Update((uint)(media + 0x40000000), (uint)(now - firstArrival));
 
 				if (played && (short)(pkt.seq - lastPlayed) <= 0)
