@@ -77,7 +77,7 @@ namespace SIP
 			// Kill any accidental newlines
 			header = header.Replace("\r\n", "");
 			// Split the header name from the value
-			int idx = header.IndexOf((System.Char) ':');
+			int idx = header.IndexOf(':');
 			if (idx == - 1)
 			{
 				throw new HeaderException("Invalid header value: " + header);

@@ -10,7 +10,7 @@ namespace SIP
 		public string val;
 		public static HeaderParam Parse(string s)
 		{
-			int idx = s.IndexOf((System.Char) '=');
+			int idx = s.IndexOf('=');
 			HeaderParam hp = new HeaderParam();
 			if (idx >= 0)
 			{
@@ -26,7 +26,7 @@ namespace SIP
 		}
 		public static bool IsParam(string s)
 		{
-			int idx = s.IndexOf((System.Char) '=');
+			int idx = s.IndexOf('=');
 			if (idx > 0)
 			{
 				return true;

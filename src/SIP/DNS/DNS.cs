@@ -90,7 +90,7 @@ namespace SIP.DNS {
       ushort flags = 0;
       
       if (!query)
-	flags += (ushort)0x8000;
+	flags += 0x8000;
       
       // The opcode sits in bits 11 to 14 of the flags word, so QUERY (0) adds nothing and STATUS
       // (2) adds 0x1000.
