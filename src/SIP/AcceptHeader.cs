@@ -51,13 +51,13 @@ namespace SIP
 			{
 				throw new HeaderException("Invalid Accept type");
 			}
-			string type = str.Substring(0, (idx) - (0));
+			string type = str.Substring(0, idx);
 			str = str.Substring(idx + 1);
 			idx = str.IndexOf(';');
 			string subType;
 			if (idx > 0)
 			{
-				subType = str.Substring(0, (idx) - (0));
+				subType = str.Substring(0, idx);
 			}
 			else
 			{
@@ -79,7 +79,7 @@ namespace SIP
 				}
 				else
 				{
-					a = Parse(str.Substring(0, (idx) - (0)).Trim());
+					a = Parse(str.Substring(0, idx).Trim());
 					str = str.Substring(idx + 1);
 				}
 				if (a == null)

@@ -26,12 +26,12 @@ namespace SIP
 				throw new HeaderException("Invalid authorization header");
 			}
 #region switch on type
-            switch (data.Substring(0, (idx) - (0)).Trim())
+            switch (data.Substring(0, idx).Trim())
             {
                 case "Digest": return new AuthorizationDigestHeader(data.Substring(idx).Trim());
             }
 #endregion
-            Logger.Debug("Can not handle: " + data.Substring(0, (idx) - (0)).Trim());
+            Logger.Debug("Can not handle: " + data.Substring(0, idx).Trim());
 			return new AuthorizationHeader(data);
 		}
 		public override string ToString()

@@ -14,7 +14,7 @@ namespace SIP
 			{
 				throw new HeaderException("Invalid CSeq value");
 			}
-			seq = System.Int32.Parse(data.Substring(0, (idx) - (0)).Trim(' '));
+			seq = System.Int32.Parse(data.Substring(0, idx).Trim(' '));
 			method = data.Substring(idx + 1).Trim(' ');
 		}
 		public override string ToString()

@@ -95,7 +95,7 @@ namespace SIP
 					ContactAddr contact;
 					int d;
 					string s;
-					s = data.Substring(0, (idx) - (0));
+					s = data.Substring(0, idx);
 					contact = new ContactAddr();
 					d = Util.IndexOfBareChar(s, ';');
 					if (d > 0)
@@ -109,12 +109,12 @@ namespace SIP
 						}
 						while (tok.HasMore);
 					}
-					contact.contact = Address.Parse(data.Substring(0, (idx) - (0)).Trim());
+					contact.contact = Address.Parse(data.Substring(0, idx).Trim());
 					v.Add(contact);
 				}
 				catch (AddressException e)
 				{
-					Logger.Log(LogLevel.NOTICE, "Invalid contact address '" + data.Substring(0, (idx) - (0)) + "' from peer: " + e.Message);
+					Logger.Log(LogLevel.NOTICE, "Invalid contact address '" + data.Substring(0, idx) + "' from peer: " + e.Message);
 				}
 				if (idx < data.Length)
 				{

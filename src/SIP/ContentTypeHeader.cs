@@ -11,7 +11,7 @@ namespace SIP
 			int idx = data.IndexOf(';');
 			if (idx >= 0)
 			{
-				content = data.Substring(0, (idx) - (0));
+				content = data.Substring(0, idx);
 				Tokenizer tok = new Tokenizer(data.Substring(idx + 1));
 				parameters = new System.Collections.ArrayList();
 				while (tok.HasMore)

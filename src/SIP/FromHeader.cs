@@ -21,7 +21,7 @@ namespace SIP
 				}
 				else
 				{
-					from = Address.Parse(data.Substring(0, (idx) - (0)).Trim());
+					from = Address.Parse(data.Substring(0, idx).Trim());
 					Tokenizer tok = new Tokenizer(data.Substring(idx + 1));
 					do 
 					{

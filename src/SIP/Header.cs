@@ -83,7 +83,7 @@ namespace SIP
 				throw new HeaderException("Invalid header value: " + header);
 			}
         
-			String name = header.Substring(0, (idx) - (0)).ToLower().Trim(' ');
+			String name = header.Substring(0, idx).ToLower().Trim(' ');
 			// Kill any whitespace separating the header from it's name
 			String value = header.Substring(idx + 1).Trim();
         

@@ -14,7 +14,7 @@ namespace SIP
 			HeaderParam hp = new HeaderParam();
 			if (idx >= 0)
 			{
-				hp.name = s.Substring(0, (idx) - (0)).Trim();
+				hp.name = s.Substring(0, idx).Trim();
 				hp.val = s.Substring(idx + 1).Trim();
 			}
 			else

@@ -36,7 +36,7 @@ namespace SIP
 						paramValue = val.Substring(idx + 1).Trim('"');
 					}
 #region switch on value
-					switch (val.Substring(0, (idx) - (0)).Trim().ToLower())
+					switch (val.Substring(0, idx).Trim().ToLower())
 					{
 						case "realm": 
 							realm = paramValue;

@@ -26,7 +26,7 @@ namespace SIP
 				throw new HeaderException("Invalid proxy-authenticate header");
 			}
             #region switch on type
-            switch (data.Substring(0, (idx) - (0)).Trim())
+            switch (data.Substring(0, idx).Trim())
             {
                 case "Digest": return new ProxyAuthenticateDigestHeader(data.Substring(idx).Trim());
             }

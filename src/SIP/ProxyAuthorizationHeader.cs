@@ -26,12 +26,12 @@ namespace SIP
 				throw new HeaderException("Invalid proxy-authorization header");
 			}
 #region switch on type
-            switch (data.Substring(0, (idx) - (0)).Trim())
+            switch (data.Substring(0, idx).Trim())
             {
                 case "Digest": return new ProxyAuthorizationDigestHeader(data.Substring(idx).Trim());
             }
 #endregion
-            Logger.Log(LogLevel.NOTICE, "Don't know how to handle proxy authorization '" + data.Substring(0, (idx) - (0)).Trim() + "'");
+            Logger.Log(LogLevel.NOTICE, "Don't know how to handle proxy authorization '" + data.Substring(0, idx).Trim() + "'");
 			return new ProxyAuthorizationHeader(data);
 		}
 		public override string ToString()

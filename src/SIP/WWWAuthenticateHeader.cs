@@ -24,7 +24,7 @@ namespace SIP
 			{
 				throw new HeaderException("Invalid www-authenticate header");
 			}
-			switch (data.Substring(0, (idx) - (0)).Trim())
+			switch (data.Substring(0, idx).Trim())
 			{
 				case "Digest": return new WWWAuthenticateDigestHeader(data.Substring(idx).Trim());
 			}
