@@ -162,11 +162,9 @@ namespace SIP
 			int digCount = 0;
 			int num = 0;
 			int dotCount = 0;
-			char c;
 			
-			foreach (char tmp in str)
+			foreach (char c in str)
 			{
-				c = tmp;
 				if (Char.IsDigit(c))
 				{
 					num *= 10;
@@ -206,10 +204,8 @@ namespace SIP
 		public static bool IsHex(string str, int min, int max)
 		{
 			int count = 0;
-			char c;
-			foreach (char tmp in str)
+			foreach (char c in str)
 			{
-				c = tmp;
 				if (c >= '0' && c <= '9' || c >= 'a' && c <= 'f'
 					|| c >= 'A' && c <= 'F')
 				{
