@@ -441,8 +441,6 @@ namespace SIP
 			int i;
 			string head = "";
 			
-			System.Text.Encoding enc = Encoding.ASCII;
-			
 			// Encode and process headers
 			for (i = 0; i < headers.Count; i++)
 			{
