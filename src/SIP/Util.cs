@@ -113,11 +113,11 @@ namespace SIP
 		 *	starting at a given offset.
 		 */
 		public static UInt32 ByteToUint32(byte[] data, int offset) {
-			return (UInt32)( 
-				((UInt32) (data[offset]   & (UInt32) 0xff) << 24) +
-				((UInt32) (data[offset+1] & (UInt32) 0xff) << 16) +
-				((UInt32) (data[offset+2] & (UInt32) 0xff) << 8) +
-				(UInt32) (data[offset+3] & (UInt32) 0xff) );
+			return ( 
+				((data[offset]   & (UInt32) 0xff) << 24) +
+				((data[offset+1] & (UInt32) 0xff) << 16) +
+				((data[offset+2] & (UInt32) 0xff) << 8) +
+				(data[offset+3] & (UInt32) 0xff) );
 		}
 
 		public static bool IsIPv4(string str) {
