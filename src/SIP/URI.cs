@@ -160,7 +160,7 @@ namespace SIP
 		public static URI Parse(string s) 
 		{
 			ParseState state = ParseState.TYPE_START;
-			URI n = new URI();
+			URI uri = new URI();
 
 			int ts = -1, te = -1;
 			int us = -1, ue = -1;
@@ -354,12 +354,12 @@ namespace SIP
 						}
 						else if (s[i] == ';') {
 							pne = i - 1;
-							n.AddParameter(s.Substring(pns, pne - pns + 1), null);
+							uri.AddParameter(s.Substring(pns, pne - pns + 1), null);
 							state = ParseState.PNAME_START;
 						}
 						else if (s[i] == '?') {
 							pne = i - 1;
-							n.AddParameter(s.Substring(pns, pne - pns + 1), null);
+							uri.AddParameter(s.Substring(pns, pne - pns + 1), null);
 							state = ParseState.HEADER_START;
 						}
 						else if (!Parsing.IsToken(s[i]))
@@ -381,12 +381,12 @@ namespace SIP
 					case ParseState.PVALUE:
 						if (s[i] == ';') {
 							pve = i - 1;
-							n.AddParameter(s.Substring(pns, pne - pns + 1), s.Substring(pvs, pve - pvs + 1));
+							uri.AddParameter(s.Substring(pns, pne - pns + 1), s.Substring(pvs, pve - pvs + 1));
 							state = ParseState.PNAME_START;
 						}
 						else if (s[i] == '?') {
 							pve = i - 1;
-							n.AddParameter(s.Substring(pns, pne - pns + 1), s.Substring(pvs, pve - pvs + 1));
+							uri.AddParameter(s.Substring(pns, pne - pns + 1), s.Substring(pvs, pve - pvs + 1));
 							state = ParseState.HEADER_START;
 						}
 
@@ -436,12 +436,12 @@ namespace SIP
 
 				case ParseState.PNAME:
 					pne = i - 1;
-					n.AddParameter(s.Substring(pns, pne - pns + 1), null);
+					uri.AddParameter(s.Substring(pns, pne - pns + 1), null);
 					goto case ParseState.IPV6_PS;
 
 				case ParseState.PVALUE:
 					pve = i - 1;
-					n.AddParameter(s.Substring(pns, pne - pns + 1), s.Substring(pvs, pve - pvs + 1));
+					uri.AddParameter(s.Substring(pns, pne - pns + 1), s.Substring(pvs, pve - pvs + 1));
 					goto case ParseState.IPV6_PS;
 
 				case ParseState.HEADER:
@@ -450,13 +450,13 @@ namespace SIP
 
 				case ParseState.IPV6_PS:
 					if (te >= 0)
-						n.type = s.Substring(ts, te - ts + 1);
+						uri.type = s.Substring(ts, te - ts + 1);
 					else
 						throw new URIException("Missing type");
 
 					if (he >= 0) {
-						n.host = s.Substring(hs, he - hs + 1);
-						if (!Parsing.IsHostName(n.host) && !Parsing.IsIPv4(n.host) && !Parsing.IsIPv6Reference(n.host))
+						uri.host = s.Substring(hs, he - hs + 1);
+						if (!Parsing.IsHostName(uri.host) && !Parsing.IsIPv4(uri.host) && !Parsing.IsIPv6Reference(uri.host))
 							throw new URIException("Invalid host");
 					}
 					else
@@ -466,9 +466,9 @@ namespace SIP
 						string pstr = s.Substring(ports, porte - ports + 1);
 
 						try  {
-							n.port = Int32.Parse(pstr);
+							uri.port = Int32.Parse(pstr);
 							
-							if (n.port <= 0 || n.port > 65535)
+							if (uri.port <= 0 || uri.port > 65535)
 								throw new URIException("Invalid port number");
 						}							
 						catch	(FormatException) {
@@ -480,13 +480,13 @@ namespace SIP
 					}
 
 					if (ue >= 0)
-						n.user = s.Substring(us, ue - us + 1);
+						uri.user = s.Substring(us, ue - us + 1);
 
 					if (pe >= 0)
-						n.password = s.Substring(ps, pe - ps + 1);
+						uri.password = s.Substring(ps, pe - ps + 1);
 
 					if (hde >= 0)
-						n.header = s.Substring(hds, hde - hds + 1);
+						uri.header = s.Substring(hds, hde - hds + 1);
 
 					break;
 
@@ -494,7 +494,7 @@ namespace SIP
 					throw new URIException("Parsing of URI ended in state " + state);
 			}
 
-			return n;
+			return uri;
 		}
 
 		private enum ParseState {
