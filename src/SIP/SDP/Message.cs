@@ -58,15 +58,15 @@ namespace SIP.SDP
 		/// </summary>
 		public Item FindItem(char type, int occur)
 		{
-			int fo = 0;
+			int count = 0;
 			for (int i = 0; i < items.Count; i++)
 			{
 				Item item = (Item)items[i];
 
 				if (item.type == type)
 				{
-					fo++;
-					if (fo == occur)
+					count++;
+					if (count == occur)
 					{
 						return item;
 					}
