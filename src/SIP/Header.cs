@@ -77,13 +77,13 @@ namespace SIP
 			// Kill any accidental newlines
 			header = header.Replace("\r\n", "");
 			// Split the header name from the value
-			int idx = header.IndexOf((System.Char) ':');
+			int idx = header.IndexOf(':');
 			if (idx == - 1)
 			{
 				throw new HeaderException("Invalid header value: " + header);
 			}
         
-			String name = header.Substring(0, (idx) - (0)).ToLower().Trim(' ');
+			String name = header.Substring(0, idx).ToLower().Trim(' ');
 			// Kill any whitespace separating the header from it's name
 			String value = header.Substring(idx + 1).Trim();
         

@@ -10,11 +10,11 @@ namespace SIP
 		public string val;
 		public static HeaderParam Parse(string s)
 		{
-			int idx = s.IndexOf((System.Char) '=');
+			int idx = s.IndexOf('=');
 			HeaderParam hp = new HeaderParam();
 			if (idx >= 0)
 			{
-				hp.name = s.Substring(0, (idx) - (0)).Trim();
+				hp.name = s.Substring(0, idx).Trim();
 				hp.val = s.Substring(idx + 1).Trim();
 			}
 			else
@@ -26,7 +26,7 @@ namespace SIP
 		}
 		public static bool IsParam(string s)
 		{
-			int idx = s.IndexOf((System.Char) '=');
+			int idx = s.IndexOf('=');
 			if (idx > 0)
 			{
 				return true;
