@@ -34,7 +34,7 @@ namespace BelbeVo
 		private frmMissedCalls	missedCallsFrm;
 		private frmNewVersion	newVersion;
 		internal AccountInfo	accountInfo;
-		public	bool			port_5060_busy	= false;
+		public	bool			sipPortBusy	= false;
 		
 		internal DelegateUpdateAvailable	delegateUpdateAvailable;
 		internal DelegateStartNotifier startNotifier;
@@ -1230,14 +1230,14 @@ namespace BelbeVo
 				return;
 			}
 			
-			// initSoftPhone reports failure through its return value: -1 means UDP port 5060 is
+			// initSoftPhone reports failure through its return value: -1 means the SIP UDP port is
 			// taken, -2 a sound driver problem, -3 no DirectSound. On each, sp is set back to
 			// null, so every later handler that tests sp for null skips SIP work and the GREEN
 			// button falls back to the PSTN callback path.
 			if (ret == -1)
 			{
-				// no udp port 5060, already another voip softphone
-				port_5060_busy = true;
+				// the SIP UDP port is taken, already another voip softphone
+				sipPortBusy = true;
 				D.Write("SIP UDP port already used, ending application!");
 				MessageBox.Show("There is already another VoIP device started on this computer. VoIP features are not enabled.");
 				sp = null;
