@@ -76,7 +76,7 @@ namespace BelbeVo
 		
 		private BelbeVo.Settings.ContactList contactList;
 
-		public MainForm(string pin, string password)
+		public MainForm(string pin, string password, bool minimized)
 		{
 			InitializeComponent();
 			
@@ -99,6 +99,14 @@ namespace BelbeVo
 				contactList.refreshOutlookContacts();
 			}
 			
+			// Minimized and off the taskbar before the handle is made: a later change of
+			// ShowInTaskbar makes the handle anew, and the update check may report meanwhile.
+			if (minimized)
+			{
+				this.WindowState = FormWindowState.Minimized;
+				this.ShowInTaskbar = false;
+			}
+
 			// Check for new update (the worker reports through Invoke, which needs the handle)
 			this.CreateHandle();
 			this.checkForUpdate(false);

@@ -56,13 +56,7 @@ namespace BelbeVo
 
 			WelvotecRegistrySetting.Pin = pin;
 			WelvotecRegistrySetting.Password = password;
-			MainForm form = new MainForm(pin, password);
-			if (minimized)
-			{
-				form.WindowState = FormWindowState.Minimized;
-				form.ShowInTaskbar = false;
-			}
-			return form;
+			return new MainForm(pin, password, minimized);
 		}
 	}
 }
