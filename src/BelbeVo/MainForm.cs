@@ -1167,6 +1167,10 @@ namespace BelbeVo
 		/// </summary>
 		private void MainForm_Load(object sender, EventArgs e)
 		{
+			// Mono raises Load again when the handle is made anew (the tray's double-click after a
+			// minimized start changes ShowInTaskbar); the window is set up once, as under .NET.
+			if (D != null)
+				return;
 			D = MyDebug.GetInstance();
 			// Skin buttons look up their handler by the action name in this table. It has to be
 			// filled before setXMLSkin builds the buttons, or they get no click handler.

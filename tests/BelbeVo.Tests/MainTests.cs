@@ -178,6 +178,11 @@ namespace BelbeVo.Tests
 			Assert.Equal("1234", WelvotecRegistrySetting.Pin);
 			Assert.False(form.ShowInTaskbar);
 			Assert.NotNull(sp);
+			// The tray's double-click brings the window back, with the softphone it started
+			Softphone started = sp;
+			raise(field(form, "trayIcon"), "OnDoubleClick", EventArgs.Empty);
+			Assert.True(form.ShowInTaskbar);
+			Assert.Same(started, sp);
 			form.Close();
 
 			WelvotecRegistrySetting.Password = "wrong";
